@@ -55,9 +55,9 @@ namespace AreaCalculator
                 if (changed)
                 {
                     caclRow.Store();
-                    return new CalcResultBase(RezultStatus.Success, 1, null);
+                    return new CalcResultBase(RezultStatus.OK, 1, null);
                 }
-                return new CalcResultBase(RezultStatus.Success, 0, null);
+                return new CalcResultBase(RezultStatus.OK, 0, null);
             }
             catch (Exception ex)
             {
@@ -81,7 +81,7 @@ namespace AreaCalculator
             try
             {
                 scenario = AreaCalcConfToRuntimeLoader.LoadScenario(envHashtable);
-                return new CalcResultBase(RezultStatus.Success, 0, null);
+                return new CalcResultBase(RezultStatus.OK, 0, null);
             }
             catch (Exception ex)
             {

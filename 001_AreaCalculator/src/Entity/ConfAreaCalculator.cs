@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GEOToolkitHelperTools.Attributes;
-using GEOToolkitHelperTools.Drawing;
 
 namespace AreaCalculator.Entity
 {

@@ -7,6 +7,7 @@ using ESRI.ArcGIS.Carto;
 using ESRI.ArcGIS.Geodatabase;
 using ESRI.ArcGIS.Geometry;
 using ESRI.ArcGIS.Geoprocessing;
+using GEOToolkitHelperTools.OtherHelpers;
 
 namespace GEOToolkitForArcGIS.Geoprocessing
 {
@@ -643,7 +644,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     // do not build up over large tables.
                     if (pFeature != null)
                     {
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(pFeature);
+                        ComReleaser.ReleaseCOMObject(pFeature);
                     }
 
                     if (selection_used)
@@ -671,7 +672,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     // values are copied.
                     if (pRow != null)
                     {
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(pRow);
+                        ComReleaser.ReleaseCOMObject(pRow);
                     }
                 }
 
@@ -723,12 +724,12 @@ namespace GEOToolkitForArcGIS.Geoprocessing
             // Cursor and ID enumerator are released on both the success path and the error path.
             if (pCursor != null)
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(pCursor);
+                ComReleaser.ReleaseCOMObject(pCursor);
             }
 
             if (pEnumIDs != null)
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(pEnumIDs);
+                ComReleaser.ReleaseCOMObject(pEnumIDs);
             }
             
 

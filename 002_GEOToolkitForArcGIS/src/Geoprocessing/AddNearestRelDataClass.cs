@@ -1,6 +1,7 @@
 using System;
 using GEOToolkitHelperTools.GeometryHelpers;
 using GEOToolkitHelperTools.GeoprocessingHelpers;
+using GEOToolkitHelperTools.OtherHelpers;
 using ESRI.ArcGIS.esriSystem;
 using ESRI.ArcGIS.Carto;
 using ESRI.ArcGIS.Geodatabase;
@@ -610,7 +611,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     // The feature is released before the next one is fetched so COM objects do not
                     // pile up over large layers.
                     if (workLayerfeature != null)
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(workLayerfeature);
+                        ComReleaser.ReleaseCOMObject(workLayerfeature);
 
                     if (qSelectionLayer == true)
                     {
@@ -630,7 +631,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     // been stored.
                     GpSupportTools.GpEditRestartEditing(ref workspace, ref editInfo, changed);
                     if (nearestJoinLayerfeature != null)
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(nearestJoinLayerfeature);
+                        ComReleaser.ReleaseCOMObject(nearestJoinLayerfeature);
                 }
 
                 // The loop exits quietly on cancel, so the state is checked again here to tell the
@@ -675,9 +676,9 @@ namespace GEOToolkitForArcGIS.Geoprocessing
             // Cursor and ID enumerator are released on every path, including after errors and
             // early returns.
             if (workLayerCursor != null) 
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(workLayerCursor);
+                ComReleaser.ReleaseCOMObject(workLayerCursor);
             if (enumIds != null) 
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(enumIds);
+                ComReleaser.ReleaseCOMObject(enumIds);
         }
         #endregion
     }

@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using ESRI.ArcGIS.Carto;
 using GEOToolkitHelperTools.GeoprocessingHelpers;
 using GEOToolkitHelperTools.GeometryHelpers;
+using GEOToolkitHelperTools.OtherHelpers;
 using ESRI.ArcGIS.Geometry;
 using ESRI.ArcGIS.DataSourcesFile;
 /// <summary>
@@ -596,7 +597,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     }
                     // The processed feature is released before the variable is reassigned to the
                     // next one.
-                    if (filterFeature != null) { Marshal.ReleaseComObject(filterFeature); }
+                    if (filterFeature != null) { ComReleaser.ReleaseCOMObject(filterFeature); }
                     if (selectionsetflag == true)
                     {
                         oid = enumSelection.Next();
@@ -610,7 +611,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     // The running change count is passed to the edit helper after every record,
                     // together with the step computed from the total.
                     GpSupportTools.GpEditRestartEditing(ref workspaceEdit, ref editinfo, ChangeCnt);
-                    if (joinFeature != null) { Marshal.ReleaseComObject(joinFeature); }
+                    if (joinFeature != null) { ComReleaser.ReleaseCOMObject(joinFeature); }
                 }
 
                 // Re-checking the cancel state after the loop separates a cancelled run from a
@@ -655,10 +656,10 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
 
             // Release resources
-            if (filterFeaturecursor != null) { Marshal.ReleaseComObject(filterFeaturecursor); }
+            if (filterFeaturecursor != null) { ComReleaser.ReleaseCOMObject(filterFeaturecursor); }
             // The cursor and the ID enumerator are released on both the success path and the error
             // path, because this code runs after the catch.
-            if (enumSelection != null) { Marshal.ReleaseComObject(enumSelection); }
+            if (enumSelection != null) { ComReleaser.ReleaseCOMObject(enumSelection); }
            
 
 

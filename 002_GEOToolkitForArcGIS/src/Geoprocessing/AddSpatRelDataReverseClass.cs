@@ -8,6 +8,7 @@ using ESRI.ArcGIS.esriSystem;
 using GEOToolkitHelperTools;
 using GEOToolkitHelperTools.GeoprocessingHelpers;
 using GEOToolkitHelperTools.GeometryHelpers;
+using GEOToolkitHelperTools.OtherHelpers;
 
 namespace GEOToolkitForArcGIS.Geoprocessing
 {
@@ -460,7 +461,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     // Each source feature is released before the next is fetched so COM references
                     // do not pile up over a long run.
                     if (gotFeature != null)
-                        Marshal.ReleaseComObject(gotFeature);
+                        ComReleaser.ReleaseCOMObject(gotFeature);
                     if (useSelActive)
                     {
                         j = enumIds.Next();
@@ -510,12 +511,12 @@ namespace GEOToolkitForArcGIS.Geoprocessing
             // Clean the rubbish
 
             if (gotFeaturesCur != null)
-                Marshal.ReleaseComObject(gotFeaturesCur);
+                ComReleaser.ReleaseCOMObject(gotFeaturesCur);
 
             // The cursor and id enumerator are released outside the try so they are freed after
             // both success and failure.
             if (enumIds != null)
-                Marshal.ReleaseComObject(enumIds);
+                ComReleaser.ReleaseCOMObject(enumIds);
         }
 
     }

@@ -12,6 +12,7 @@ using ESRI.ArcGIS.Carto;
 using Microsoft.Win32;
 
 using GEOToolkitHelperTools;
+using GEOToolkitHelperTools.OtherHelpers;
 using GeoprocessingHelpers = GEOToolkitHelperTools.GeoprocessingHelpers;
 
 
@@ -459,7 +460,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     // from piling up over long runs.
                     if (inFeature != null)
                     {
-                        Marshal.ReleaseComObject(inFeature);
+                        ComReleaser.ReleaseCOMObject(inFeature);
                     }
 
                     if (SelectionUsing)
@@ -486,7 +487,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     // this release may act on the same object in later passes.
                     if (rezFeature != null)
                     {
-                        Marshal.ReleaseComObject(rezFeature);
+                        ComReleaser.ReleaseCOMObject(rezFeature);
                     }
                 }
 
@@ -548,12 +549,12 @@ namespace GEOToolkitForArcGIS.Geoprocessing
             // The cursor and the ID enumerator are released on both the normal and the error path.
             if (refCursor != null)
             {
-                Marshal.ReleaseComObject(refCursor);
+                ComReleaser.ReleaseCOMObject(refCursor);
             }
 
             if (enumIds != null)
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(enumIds);
+                ComReleaser.ReleaseCOMObject(enumIds);
             }
             
 

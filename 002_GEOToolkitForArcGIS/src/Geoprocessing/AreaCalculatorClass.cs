@@ -8,6 +8,7 @@ using System.Runtime.InteropServices;
 using System.ComponentModel;
 using GpUI = ESRI.ArcGIS.Geoprocessing.IGPUtilities;
 using GEOToolkitHelperTools.GeoprocessingHelpers;
+using GEOToolkitHelperTools.OtherHelpers;
 using ESRI.ArcGIS.Geometry;
 using System.Collections;
 using ESRI.ArcGIS.DataSourcesFile;
@@ -379,9 +380,9 @@ namespace GEOToolkitForArcGIS.Geoprocessing
             // The cursor and the ID enumerator are released on every path, including after an
             // error. Only the one used for the chosen mode is non-null.
             if (featCur != null)
-                Marshal.ReleaseComObject(featCur);
+                ComReleaser.ReleaseCOMObject(featCur);
             if (enumIDs != null)
-                Marshal.ReleaseComObject(enumIDs);
+                ComReleaser.ReleaseCOMObject(enumIDs);
         }
         #endregion
     }

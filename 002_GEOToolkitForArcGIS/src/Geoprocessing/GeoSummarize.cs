@@ -7,6 +7,7 @@ using ESRI.ArcGIS.Geoprocessing;
 using GEOToolkitHelperTools;
 using GEOToolkitHelperTools.GeoprocessingHelpers;
 using GEOToolkitHelperTools.GeometryHelpers;
+using GEOToolkitHelperTools.OtherHelpers;
 
 namespace GEOToolkitForArcGIS.Geoprocessing {
   /// <summary>
@@ -338,7 +339,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing {
           if (geoFindedFeature != null) {
             // Each feature is released here before the next is fetched, so COM references are not
             // kept for the whole run.
-            Marshal.ReleaseComObject(geoFindedFeature);
+            ComReleaser.ReleaseCOMObject(geoFindedFeature);
           }
           if (hasSelection) {
             int tmpId = pEnumIDs.Next();
@@ -385,10 +386,10 @@ namespace GEOToolkitForArcGIS.Geoprocessing {
       // Released outside the try block so they are freed on success, on early return and after an
       // error alike.
       if (geoFindedCursor != null) {
-        Marshal.ReleaseComObject(geoFindedCursor);
+        ComReleaser.ReleaseCOMObject(geoFindedCursor);
       }
       if (pEnumIDs != null) {
-        Marshal.ReleaseComObject(pEnumIDs);
+        ComReleaser.ReleaseCOMObject(pEnumIDs);
       }
     }
     #endregion

@@ -10,10 +10,9 @@ namespace GEOToolkitForArcGIS.Geoprocessing
     public static class GpToolsUtil
     {
         /// <summary>
-        /// The config folder sits beside the executing assembly, found by cutting its path at the
-        /// last backslash.
+        /// The config folder sits beside the executing assembly.
         /// </summary>
-        public static string ConfigPath { get; } = Path.Combine(Assembly.GetExecutingAssembly().Location.Substring(0, Assembly.GetExecutingAssembly().Location.LastIndexOf(@"\", StringComparison.Ordinal)), @"ConfigAndTemplates\");
+        public static string ConfigPath { get; } = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "ConfigAndTemplates");
 
         private static ConfAppenderHelper appenderHelperConfig;
         private static ConfAreaCalculator areaCalculatorConfig;
@@ -53,7 +52,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
         /// <summary>
         /// Takes a file name without extension, so "ConfAreaCalculator" becomes
-        /// ConfigAndTemplates\ConfAreaCalculator.xml.
+        /// ConfigAndTemplates/ConfAreaCalculator.xml.
         /// </summary>
         public static string LocalConfigFilePath(string fileName)
         {

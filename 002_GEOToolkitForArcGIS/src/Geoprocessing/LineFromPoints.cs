@@ -12,6 +12,7 @@ using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using AreaCalculator;
 using GEOToolkitHelperTools;
+using GEOToolkitHelperTools.OtherHelpers;
 
 namespace GEOToolkitForArcGIS.Geoprocessing
 {
@@ -271,7 +272,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
             public void Dispose() 
             {
-                if(PointCollection != null) Marshal.ReleaseComObject(PointCollection);
+                if(PointCollection != null) ComReleaser.ReleaseCOMObject(PointCollection);
                 foreach (PointsToLineFieldsHelper pFieldHelper in summFields)
                 {
                     pFieldHelper.Dispose();
@@ -1240,7 +1241,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
             createHelper.Dispose();
 
             if (inFCursor != null) {
-                Marshal.ReleaseComObject(inFCursor);
+                ComReleaser.ReleaseCOMObject(inFCursor);
             }
             GC.Collect();
             GC.WaitForPendingFinalizers();
@@ -1258,19 +1259,4 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
     }
 
-    #region enums
-
-    /// <summary>
-    /// PointsToLineStatsTypes lists the summary statistics. None keeps the value from the last row.
-    /// </summary>
-    public enum PointsToLineStatsTypes
-    {
-        None,
-        Min,
-        Max,
-        Avg,
-        Sum,
-    }
-
-    #endregion
     }

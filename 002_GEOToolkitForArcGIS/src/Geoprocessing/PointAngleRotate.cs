@@ -8,6 +8,7 @@ using ESRI.ArcGIS.Geoprocessing;
 using ESRI.ArcGIS.Carto;
 
 using GEOToolkitHelperTools.GeoprocessingHelpers;
+using GEOToolkitHelperTools.OtherHelpers;
 
 namespace GEOToolkitForArcGIS.Geoprocessing
 {
@@ -330,7 +331,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     // The next feature is fetched only after the current one has been stored and
                     // released.
                     if (pointFeature != null)
-                        Marshal.ReleaseComObject((object)pointFeature);
+                        ComReleaser.ReleaseCOMObject((object)pointFeature);
 
                     if (boolIsSelectionSet)
                     {
@@ -346,7 +347,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     // nearestLine keeps the geometry from the last point that found lines. When a
                     // later point finds none, this can release that same geometry again.
                     if (nearestLine != null)
-                        Marshal.ReleaseComObject(nearestLine);
+                        ComReleaser.ReleaseCOMObject(nearestLine);
 
                     if (stepProgressor != null)
                         stepProgressor.Step();
@@ -385,7 +386,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
             }
             // This sits outside the try so the cursor is released on both success and error.
             if (pointFeatureCursor != null)
-                Marshal.ReleaseComObject(pointFeatureCursor);
+                ComReleaser.ReleaseCOMObject(pointFeatureCursor);
         }
 
         #region Comon Methodes
@@ -422,7 +423,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     searchRes.Add(pFeature.ShapeCopy);
                     pFeature = pFeatureCursor.NextFeature();
                 }
-                Marshal.ReleaseComObject(pFeatureCursor);
+                ComReleaser.ReleaseCOMObject(pFeatureCursor);
             }
             return searchRes;
 

@@ -8,6 +8,7 @@ using ESRI.ArcGIS.Geometry;
 using GEOToolkitHelperTools;
 using GEOToolkitHelperTools.GeoprocessingHelpers;
 using GEOToolkitHelperTools.GeometryHelpers;
+using GEOToolkitHelperTools.OtherHelpers;
 using GeoprocessingHelpers = GEOToolkitHelperTools.GeoprocessingHelpers;
 using OtherHelpers = GEOToolkitHelperTools.OtherHelpers;
 
@@ -448,7 +449,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                                 IPointCollection pc = myPointCollection;
                                 // First vertex: the point projected onto the start road.
                                 // distToEdge1 is later checked against the search distance.
-                                var ipnt = (IPoint) GeometryTools.MyMegaNearest(feature1.Shape, feature2.Shape, gpeom, ref distToEdge1);
+                                var ipnt = (IPoint) GeometryTools.MyMegaNearest(feature1.Shape, feature2.Shape, gpeom, out distToEdge1);
                                 pc.AddPoint(ipnt);
 
                                 var ipos = 0.0;
@@ -460,8 +461,8 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                                 // The start road's from and to ends are both projected onto the
                                 // end road. The end closer to it decides which end the turn leaves
                                 // by.
-                                ipnt = (IPoint) GeometryTools.MyMegaNearest(((IPolyline) feature2.Shape).FromPoint, feature3.Shape, gpeom, ref fromPointDist);
-                                var ipnt2 = (IPoint) GeometryTools.MyMegaNearest(((IPolyline) feature2.Shape).ToPoint, feature3.Shape, gpeom, ref toPointDist);
+                                ipnt = (IPoint) GeometryTools.MyMegaNearest(((IPolyline) feature2.Shape).FromPoint, feature3.Shape, gpeom, out fromPointDist);
+                                var ipnt2 = (IPoint) GeometryTools.MyMegaNearest(((IPolyline) feature2.Shape).ToPoint, feature3.Shape, gpeom, out toPointDist);
                                 string stpCalc;
 
                                 // A tie counts as the to end, so equal distances give "Y".
@@ -481,7 +482,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
                                 // Third vertex: the point projected onto the end road. distToEdge2
                                 // is also checked against the search distance.
-                                ipnt = (IPoint) GeometryTools.MyMegaNearest(feature1.Shape, feature3.Shape, gpeom, ref distToEdge2);
+                                ipnt = (IPoint) GeometryTools.MyMegaNearest(feature1.Shape, feature3.Shape, gpeom, out distToEdge2);
 
                                 pc.AddPoint(ipnt);
                                 ((IPolycurve) feature3.Shape).QueryPointAndDistance(esriSegmentExtension.esriExtendTangents, ipnt, false, null, ref edgeBeforePoint,
@@ -593,7 +594,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
             // happen before the cursor exists.
             if (fCurNA != null)
             {
-                Marshal.ReleaseComObject(fCurNA);
+                ComReleaser.ReleaseCOMObject(fCurNA);
             }
 
             #endregion

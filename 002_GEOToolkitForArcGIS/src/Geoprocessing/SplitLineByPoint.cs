@@ -25,6 +25,85 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 "SplitLineByPoint", "Split line by point", (IName)GlobalTools.GetGpFactory.GetFunctionName("SplitLineByPoint"))
         {
         }
+        #region override properties
+
+        public override IArray ParameterInfo
+        {
+            get
+            {
+                IArray parameters = new ArrayClass();
+
+                // line layer to split
+                IGPParameterEdit3 gpParam = new GPParameterClass();
+                gpParam.DataType = new GPFeatureLayerTypeClass() as IGPDataType;
+                gpParam.Value = new GPFeatureLayerClass() as IGPValue;
+                gpParam.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
+                gpParam.DisplayName = "Line layer";
+                gpParam.Name = "LineFeatures";
+                gpParam.ParameterType = esriGPParameterType.esriGPParameterTypeRequired;
+                parameters.Add(gpParam);
+
+                // line layer query
+                gpParam = new GPParameterClass();
+                gpParam.DataType = new GPSQLExpressionTypeClass() as IGPDataType;
+                gpParam.Value = new GPSQLExpressionClass() as IGPValue;
+                gpParam.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
+                gpParam.DisplayName = "Line layer query";
+                gpParam.Name = "LineQuery";
+                gpParam.AddDependency("LineFeatures");
+                gpParam.ParameterType = esriGPParameterType.esriGPParameterTypeOptional;
+                parameters.Add(gpParam);
+
+                // point layer
+                gpParam = new GPParameterClass();
+                gpParam.DataType = new GPFeatureLayerTypeClass() as IGPDataType;
+                gpParam.Value = new GPFeatureLayerClass() as IGPValue;
+                gpParam.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
+                gpParam.DisplayName = "Point layer";
+                gpParam.Name = "PointFeatures";
+                gpParam.ParameterType = esriGPParameterType.esriGPParameterTypeRequired;
+                parameters.Add(gpParam);
+
+                // point layer query
+                gpParam = new GPParameterClass();
+                gpParam.DataType = new GPSQLExpressionTypeClass() as IGPDataType;
+                gpParam.Value = new GPSQLExpressionClass() as IGPValue;
+                gpParam.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
+                gpParam.DisplayName = "Point layer query";
+                gpParam.Name = "PointQuery";
+                gpParam.AddDependency("PointFeatures");
+                gpParam.ParameterType = esriGPParameterType.esriGPParameterTypeOptional;
+                parameters.Add(gpParam);
+
+                // search distance
+                gpParam = new GPParameterClass();
+                gpParam.DataType = new GPDoubleTypeClass() as IGPDataType;
+                gpParam.Value = new GPDoubleClass() as IGPValue;
+                gpParam.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
+                gpParam.DisplayName = "Search distance";
+                gpParam.Name = "SearchDistance";
+                gpParam.ParameterType = esriGPParameterType.esriGPParameterTypeRequired;
+                parameters.Add(gpParam);
+
+                // outFeatureclass
+                IGPParameterEdit3 paramOut = new GPParameterClass();
+                paramOut.DataType = new GPFeatureLayerTypeClass() as IGPDataType;
+                paramOut.Value = (IGPValue)new DEFeatureClassClass();
+                IGPSchema schema = (IGPSchema)new GPFeatureSchemaClass();
+                schema.CloneDependency = true;
+                paramOut.Direction = esriGPParameterDirection.esriGPParameterDirectionOutput;
+                paramOut.DisplayName = "Output FeatureClass";
+                paramOut.Name = "OutFeatureclass";
+                paramOut.ParameterType = esriGPParameterType.esriGPParameterTypeDerived;
+                paramOut.Schema = schema;
+                paramOut.AddDependency("LineFeatures");
+                parameters.Add(paramOut);
+
+                return parameters;
+            }
+        }
+        #endregion
+
         #region Executes
         /// <summary>
         /// This method performs the analysis required for this tool
@@ -205,7 +284,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     {
                         // Each COM feature is released as soon as it is used so that long runs do
                         // not hold many features open.
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(lineObject);
+                        ComReleaser.ReleaseCOMObject(lineObject);
                     }
 
                     if (pointSelexists)
@@ -224,7 +303,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
                     if (snapObject != null)
                     {
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(snapObject);
+                        ComReleaser.ReleaseCOMObject(snapObject);
                     }
                 }
 

@@ -218,7 +218,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                             // raises an exception is not released here.
                             if (row != null)
                             {
-                                Marshal.ReleaseComObject(row);
+                                ComReleaser.ReleaseCOMObject(row);
                             }
                         }
                         catch (Exception e)

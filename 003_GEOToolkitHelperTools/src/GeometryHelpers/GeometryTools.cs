@@ -349,7 +349,7 @@ namespace GEOToolkitHelperTools.GeometryHelpers
                         {
                             // The previous best feature is released once a closer one replaces it.
                             // Only the final winner is handed back to the caller unreleased.
-                            System.Runtime.InteropServices.Marshal.ReleaseComObject(featureNear);
+                            ComReleaser.ReleaseCOMObject(featureNear);
                         }
                         featureNear = feature;
                         searchDist = distance;
@@ -362,7 +362,7 @@ namespace GEOToolkitHelperTools.GeometryHelpers
                             // Candidates that are too far away are released at once. The null
                             // check can never fail, because the loop only runs while feature is
                             // not null.
-                            System.Runtime.InteropServices.Marshal.ReleaseComObject(feature);
+                            ComReleaser.ReleaseCOMObject(feature);
                         }
                     }
                     feature = searchCursor.NextFeature();
