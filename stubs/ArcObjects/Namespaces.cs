@@ -4,7 +4,11 @@ namespace ESRI.ArcGIS.ADF { }
 namespace ESRI.ArcGIS.ADF.CATIDs { }
 namespace ESRI.ArcGIS.Carto { }
 namespace ESRI.ArcGIS.DataManagementTools { }
-namespace ESRI.ArcGIS.DataSourcesFile { }
+namespace ESRI.ArcGIS.DataSourcesFile
+{
+    // The code imports this namespace and calls nothing in it; a namespace exists in an assembly only through a type.
+    internal static class NamespaceMarker { }
+}
 namespace ESRI.ArcGIS.DataSourcesGDB { }
 namespace ESRI.ArcGIS.Geodatabase { }
 namespace ESRI.ArcGIS.Geometry { }

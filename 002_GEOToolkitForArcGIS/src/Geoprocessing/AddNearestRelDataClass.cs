@@ -479,7 +479,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                             try
                             {
                                 nearestJoinLayerfeature = GeometryTools.FindFeatureNearest(workLayerfeature,
-                                    joinLayerFC, maxDist, message, null, ref nearpoint);
+                                    joinLayerFC, maxDist, message, null, out nearpoint);
                             }
                             catch (Exception e2)
                             {

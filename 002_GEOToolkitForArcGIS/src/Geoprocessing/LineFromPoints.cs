@@ -13,6 +13,7 @@ using System.Runtime.InteropServices;
 using AreaCalculator;
 using GEOToolkitHelperTools;
 using GEOToolkitHelperTools.OtherHelpers;
+using GeoprocessingHelpers = GEOToolkitHelperTools.GeoprocessingHelpers;
 
 namespace GEOToolkitForArcGIS.Geoprocessing
 {

@@ -1,0 +1,99 @@
+// A stand-in for ArcObjects, not the real library: selection sets, ID enumerators and table sorting.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using ESRI.ArcGIS.esriSystem;
+
+namespace ESRI.ArcGIS.Geodatabase
+{
+    /// <summary>A set of ObjectIDs of one table, enumerated in OID order.</summary>
+    public class SelectionSetClass : ISelectionSet
+    {
+        private readonly SortedSet<int> ids = new SortedSet<int>();
+
+        public SelectionSetClass(ITable table)
+        {
+            Target = table;
+        }
+
+        public ITable Target { get; private set; }
+
+        public int Count { get { return ids.Count; } }
+
+        public IEnumIDs IDs { get { return new EnumIDs(ids.ToList()); } }
+
+        public void Add(int oid) { ids.Add(oid); }
+
+        /// <summary>The selected rows that the filter also selects.</summary>
+        public void Search(IQueryFilter queryFilter, bool recycling, out ICursor cursor)
+        {
+            var store = Target as StoreTable;
+            if (store == null) throw new InvalidOperationException("The selection's table is not a table of the folder store.");
+            var oids = store.QueryOids(queryFilter, null).Where(ids.Contains).ToList();
+            cursor = new StoreCursor(store, oids);
+        }
+    }
+
+    /// <summary>Enumerates IDs; Next gives -1 after the last one.</summary>
+    public class EnumIDs : IEnumIDs
+    {
+        private readonly IList<int> ids;
+        private int position;
+
+        public EnumIDs(IList<int> ids)
+        {
+            this.ids = ids;
+        }
+
+        public int Next()
+        {
+            return position < ids.Count ? ids[position++] : -1;
+        }
+
+        public void Reset() { position = 0; }
+    }
+
+    /// <summary>Sorts the rows of a table that a query filter selects, by DataView.Sort.</summary>
+    public class TableSort : ITableSort
+    {
+        private readonly Dictionary<string, bool> ascending = new Dictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
+        private List<int> sorted;
+
+        /// <summary>Comma-separated field names.</summary>
+        public string Fields { get; set; }
+
+        public bool get_Ascending(string field)
+        {
+            bool value;
+            return !ascending.TryGetValue(field.Trim(), out value) || value;
+        }
+
+        public void set_Ascending(string field, bool value) { ascending[field.Trim()] = value; }
+
+        public IQueryFilter QueryFilter { get; set; }
+
+        public ITable Table { get; set; }
+
+        public void Sort(ITrackCancel trackCancel)
+        {
+            var store = Table as StoreTable;
+            if (store == null) throw new InvalidOperationException("TableSort needs a table of the folder store.");
+            var keys = (Fields ?? string.Empty).Split(',').Select(f => f.Trim()).Where(f => f.Length > 0).ToList();
+            foreach (var key in keys)
+            {
+                if (store.FindField(key) == -1) throw new ArgumentException(string.Format("Sort field [{0}] is not in [{1}].", key, store.Name));
+            }
+            var sort = string.Join(", ", keys.Select(k => "[" + k + "] " + (get_Ascending(k) ? "ASC" : "DESC"))
+                .Concat(new[] { "[" + store.OIDFieldName + "] ASC" }));
+            sorted = store.QueryOids(QueryFilter, sort);
+        }
+
+        /// <summary>A cursor over the sorted rows (also a feature cursor for a feature class); null before Sort.</summary>
+        public ICursor Rows
+        {
+            get { return sorted == null ? null : new StoreCursor((StoreTable)Table, sorted); }
+        }
+    }
+
+    public class TableSortClass : TableSort { }
+}

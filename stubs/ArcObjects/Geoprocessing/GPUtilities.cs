@@ -1,0 +1,360 @@
+// A stand-in for ArcObjects, not the real library: GPUtilities (unpacking and decoding values, internal validation).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using ESRI.ArcGIS.Carto;
+using ESRI.ArcGIS.esriSystem;
+using ESRI.ArcGIS.Geodatabase;
+
+namespace ESRI.ArcGIS.Geoprocessing
+{
+    public interface IGPUtilities
+    {
+        /// <summary>The value of a parameter (or the value itself); null for null.</summary>
+        IGPValue UnpackGPValue(object paramOrValue);
+        /// <summary>The feature class a value names and the layer's query filter; nulls when there is none.</summary>
+        void DecodeFeatureLayer(IGPValue value, out IFeatureClass featureClass, out IQueryFilter queryFilter);
+        /// <summary>The feature layer of a value: the same FeatureLayerClass each time for one value (so its selection stays).</summary>
+        ILayer DecodeLayer(IGPValue value);
+        /// <summary>The table (or feature class as a table) a value names and a query filter; nulls when there is none.</summary>
+        void DecodeTableView(IGPValue value, out ITable table, out IQueryFilter queryFilter);
+        /// <summary>The standalone table of a value: the same StandaloneTableClass each time for one value.</summary>
+        IStandaloneTable DecodeStandaloneTable(IGPValue value);
+        IFeatureClass OpenFeatureClassFromString(string catalogPath);
+        ITable OpenTableFromString(string catalogPath);
+        /// <summary>Validates parameter values: one message per parameter (see GPUtilities).</summary>
+        IGPMessages InternalValidate(IArray paramInfo, IArray paramValues, bool updateValues, bool checkInputs, IGPEnvironmentManager envMgr);
+        void ReleaseInternals();
+    }
+
+    /// <summary>
+    /// Decodes values whose text is a catalog path (data/sample.gdb/parcels, relative to the current directory
+    /// or absolute) through the geodatabase file store, and does the host's internal validation.
+    /// </summary>
+    public class GPUtilities : IGPUtilities
+    {
+        public IGPValue UnpackGPValue(object paramOrValue)
+        {
+            if (paramOrValue == null) return null;
+            IGPParameter parameter = paramOrValue as IGPParameter;
+            if (parameter != null) return parameter.Value;
+            IGPValue value = paramOrValue as IGPValue;
+            if (value != null) return value;
+            throw new ArgumentException("Not a geoprocessing parameter or value: " + paramOrValue.GetType().Name);
+        }
+
+        public void DecodeFeatureLayer(IGPValue value, out IFeatureClass featureClass, out IQueryFilter queryFilter)
+        {
+            featureClass = null;
+            queryFilter = null;
+            IFeatureLayer layer = DecodeLayer(value) as IFeatureLayer;
+            if (layer == null) return;
+            featureClass = layer.FeatureClass;
+            queryFilter = new QueryFilterClass();
+            IFeatureLayerDefinition definition = layer as IFeatureLayerDefinition;
+            queryFilter.WhereClause = definition != null ? definition.DefinitionExpression : string.Empty;
+        }
+
+        public ILayer DecodeLayer(IGPValue value)
+        {
+            GPCatalogPathValue pathValue = value as GPCatalogPathValue;
+            if (pathValue != null && pathValue.DecodedLayer != null) return (ILayer)pathValue.DecodedLayer;
+            IFeatureClass fc = OpenDataset(value) as IFeatureClass;
+            if (fc == null) return null;
+            FeatureLayerClass layer = new FeatureLayerClass();
+            layer.FeatureClass = fc;
+            layer.Name = NameOf(value, (IDataset)fc);
+            if (pathValue != null) pathValue.DecodedLayer = layer;
+            return layer;
+        }
+
+        public void DecodeTableView(IGPValue value, out ITable table, out IQueryFilter queryFilter)
+        {
+            table = OpenDataset(value) as ITable;
+            queryFilter = table == null ? null : new QueryFilterClass { WhereClause = string.Empty };
+        }
+
+        public IStandaloneTable DecodeStandaloneTable(IGPValue value)
+        {
+            GPCatalogPathValue pathValue = value as GPCatalogPathValue;
+            if (pathValue != null && pathValue.DecodedTable != null) return (IStandaloneTable)pathValue.DecodedTable;
+            ITable table = OpenDataset(value) as ITable;
+            if (table == null) return null;
+            StandaloneTableClass standalone = new StandaloneTableClass();
+            standalone.Table = table;
+            standalone.Name = NameOf(value, table as IDataset);
+            if (pathValue != null) pathValue.DecodedTable = standalone;
+            return standalone;
+        }
+
+        public IFeatureClass OpenFeatureClassFromString(string catalogPath)
+        {
+            return FileStore.OpenDataset(FullPath(catalogPath)) as IFeatureClass;
+        }
+
+        public ITable OpenTableFromString(string catalogPath)
+        {
+            return FileStore.OpenDataset(FullPath(catalogPath)) as ITable;
+        }
+
+        public void ReleaseInternals() { }
+
+        /// <summary>Stand-in internals: the dataset a value's text names, or null.</summary>
+        internal static IDataset OpenDataset(IGPValue value)
+        {
+            if (value == null || value.IsEmpty()) return null;
+            return FileStore.OpenDataset(FullPath(value.GetAsText()));
+        }
+
+        private static string FullPath(string path)
+        {
+            if (string.IsNullOrEmpty(path)) return path;
+            try { return Path.GetFullPath(path.Trim()); }
+            catch (Exception) { return path; }
+        }
+
+        private static string NameOf(IGPValue value, IDataset dataset)
+        {
+            if (dataset != null && !string.IsNullOrEmpty(dataset.Name)) return dataset.Name;
+            return Path.GetFileName(value.GetAsText().TrimEnd('/', '\\'));
+        }
+
+        // -----------------------------------------------------------------------------------------
+        // internal validation
+
+        /// <summary>
+        /// What the host checks before a tool's UpdateMessages, giving one message per parameter (in order):
+        /// a required input (or required, non-derived output) that is enabled but has no value is an error
+        /// (000735); an input naming a dataset or file that does not exist is an error (000732); a layer's
+        /// geometry type, a field's existence and type in the table its parameter depends on, coded values and
+        /// value-table cells are checked against the parameter's domain. A derived output that depends on an
+        /// input takes over that input's value. Parameters without a problem get an empty message.
+        /// </summary>
+        public IGPMessages InternalValidate(IArray paramInfo, IArray paramValues, bool updateValues, bool checkInputs, IGPEnvironmentManager envMgr)
+        {
+            GPMessagesClass messages = new GPMessagesClass();
+            IArray values = paramValues ?? paramInfo;
+            if (values == null) return messages;
+
+            for (int i = 0; i < values.Count; i++)
+            {
+                IGPParameter parameter = values.get_Element(i) as IGPParameter;
+                IGPParameter definition = paramInfo != null && i < paramInfo.Count ? paramInfo.get_Element(i) as IGPParameter : null;
+                IGPMessage message = null;
+                if (parameter == null)
+                {
+                    messages.Add(new GPMessage());
+                    continue;
+                }
+                try
+                {
+                    message = ValidateOne(parameter, definition ?? parameter, values, checkInputs);
+                }
+                catch (Exception e)
+                {
+                    message = GPText.Error(string.Format("ERROR 000582: Error occurred during validation of {0}: {1}", parameter.DisplayName, e.Message));
+                }
+                messages.Add(message ?? new GPMessage());
+                IGPParameterEdit3 edit = parameter as IGPParameterEdit3;
+                if (edit != null) edit.HasBeenValidated = true;
+            }
+            return messages;
+        }
+
+        private IGPMessage ValidateOne(IGPParameter parameter, IGPParameter definition, IArray values, bool checkInputs)
+        {
+            IGPValue value = parameter.Value;
+            bool empty = value == null || value.IsEmpty();
+            esriGPParameterType type = definition.ParameterType;
+
+            if (type == esriGPParameterType.esriGPParameterTypeDerived)
+            {
+                TakeOverDependency(parameter, values);
+                return null;
+            }
+
+            if (empty)
+            {
+                if (type == esriGPParameterType.esriGPParameterTypeRequired && parameter.Enabled)
+                {
+                    return GPText.Error(string.Format("ERROR 000735: {0}: Value is required", parameter.DisplayName));
+                }
+                return null;
+            }
+
+            if (parameter.Direction != esriGPParameterDirection.esriGPParameterDirectionInput || !parameter.Enabled || !checkInputs)
+            {
+                return null;
+            }
+
+            // datasets and files must exist (a multi-value's members each)
+            IGPMultiValue members = value as IGPMultiValue;
+            if (members == null)
+            {
+                IGPMessage missing = CheckExists(parameter, value);
+                if (missing != null) return missing;
+            }
+            else
+            {
+                for (int m = 0; m < members.Count; m++)
+                {
+                    IGPMessage missing = CheckExists(parameter, members.get_Value(m));
+                    if (missing != null) return missing;
+                }
+            }
+
+            IGPDomain domain = parameter.Domain;
+            IGPFieldDomain fieldDomain = domain as IGPFieldDomain;
+
+            // fields (alone or in a multi-value) must be in the table the parameter depends on
+            List<IGPValue> fieldValues = new List<IGPValue>();
+            if (value is IField) fieldValues.Add(value);
+            IGPMultiValue multi = value as IGPMultiValue;
+            if (multi != null)
+            {
+                for (int m = 0; m < multi.Count; m++)
+                {
+                    if (multi.get_Value(m) is IField) fieldValues.Add(multi.get_Value(m));
+                }
+            }
+            if (fieldValues.Count > 0)
+            {
+                ITable table = DependencyTable(parameter, values);
+                if (table != null)
+                {
+                    foreach (IGPValue fieldValue in fieldValues)
+                    {
+                        string name = fieldValue.GetAsText();
+                        int index = table.FindField(name);
+                        if (index < 0)
+                        {
+                            return GPText.Error(string.Format("ERROR 000728: {0}: Field {1} does not exist within table", parameter.DisplayName, name));
+                        }
+                        IField found = table.Fields.get_Field(index);
+                        GPFieldDomain typed = fieldDomain as GPFieldDomain;
+                        if (typed != null && !typed.Allows(found.Type))
+                        {
+                            return GPText.Error(string.Format("ERROR 000800: {0}: Field {1} is of type {2}, not one of {3}", parameter.DisplayName, name,
+                                found.Type.ToString().Replace("esriFieldType", string.Empty), typed.TypeList()));
+                        }
+                    }
+                }
+            }
+            else if (domain != null && !(domain is IGPFieldDomain))
+            {
+                if (multi != null)
+                {
+                    for (int m = 0; m < multi.Count; m++)
+                    {
+                        IGPMessage memberMessage = domain.MemberOf(multi.get_Value(m));
+                        if (memberMessage != null) return Prefixed(parameter, memberMessage);
+                    }
+                }
+                else
+                {
+                    IGPMessage domainMessage = domain.MemberOf(value);
+                    if (domainMessage != null) return Prefixed(parameter, domainMessage);
+                }
+            }
+
+            // value-table cells that are fields must be in the table the parameter depends on
+            IGPValueTable valueTable = value as IGPValueTable;
+            if (valueTable != null)
+            {
+                ITable table = DependencyTable(parameter, values);
+                for (int r = 0; table != null && r < valueTable.RecordCount; r++)
+                {
+                    IArray record = valueTable.GetRecord(r);
+                    for (int c = 0; c < record.Count; c++)
+                    {
+                        IGPValue cell = record.get_Element(c) as IGPValue;
+                        if (cell is IField && !cell.IsEmpty() && table.FindField(cell.GetAsText()) < 0)
+                        {
+                            return GPText.Error(string.Format("ERROR 000728: {0}: Field {1} does not exist within table", parameter.DisplayName, cell.GetAsText()));
+                        }
+                    }
+                }
+            }
+            return null;
+        }
+
+        /// <summary>An error when a catalog-path value names no dataset (of features, for layers and feature
+        /// classes) or, for files and map documents, no file.</summary>
+        private static IGPMessage CheckExists(IGPParameter parameter, IGPValue value)
+        {
+            GPCatalogPathValue pathValue = value as GPCatalogPathValue;
+            if (pathValue == null || pathValue.IsEmpty()) return null;
+            string typeName = value.DataType != null ? value.DataType.Name : string.Empty;
+            bool exists;
+            if (typeName == "DEFile" || typeName == "DEMapDocument")
+            {
+                exists = File.Exists(pathValue.FullPath);
+            }
+            else
+            {
+                IDataset dataset = OpenDataset(value);
+                bool wantsFeatures = typeName == "GPFeatureLayer" || typeName == "DEFeatureClass";
+                exists = dataset != null && (!wantsFeatures || dataset is IFeatureClass);
+            }
+            if (exists) return null;
+            return GPText.Error(string.Format("ERROR 000732: {0}: Dataset {1} does not exist or is not supported", parameter.DisplayName, value.GetAsText()));
+        }
+
+        private static IGPMessage Prefixed(IGPParameter parameter, IGPMessage message)
+        {
+            string d = message.Description ?? string.Empty;
+            int colon = d.StartsWith("ERROR ", StringComparison.Ordinal) ? d.IndexOf(": ", StringComparison.Ordinal) : -1;
+            message.Description = colon > 0
+                ? d.Substring(0, colon + 2) + parameter.DisplayName + ": " + d.Substring(colon + 2)
+                : parameter.DisplayName + ": " + d;
+            return message;
+        }
+
+        private static IGPParameter FindParameter(IArray values, string name)
+        {
+            for (int i = 0; i < values.Count; i++)
+            {
+                IGPParameter p = values.get_Element(i) as IGPParameter;
+                if (p != null && string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase)) return p;
+            }
+            return null;
+        }
+
+        private static IGPParameter FirstDependency(IGPParameter parameter, IArray values)
+        {
+            IArray dependencies = parameter.Dependencies;
+            for (int d = 0; dependencies != null && d < dependencies.Count; d++)
+            {
+                IGPParameter p = FindParameter(values, dependencies.get_Element(d) as string);
+                if (p != null) return p;
+            }
+            return null;
+        }
+
+        private static ITable DependencyTable(IGPParameter parameter, IArray values)
+        {
+            IGPParameter dependency = FirstDependency(parameter, values);
+            return dependency == null ? null : OpenDataset(dependency.Value) as ITable;
+        }
+
+        /// <summary>A derived output shows the value of the input it depends on.</summary>
+        private static void TakeOverDependency(IGPParameter parameter, IArray values)
+        {
+            IGPParameterEdit3 edit = parameter as IGPParameterEdit3;
+            IGPParameter dependency = FirstDependency(parameter, values);
+            if (edit == null || dependency == null || dependency.Value == null || dependency.Value.IsEmpty()) return;
+            string text = dependency.Value.GetAsText();
+            IGPDataType type = parameter.DataType ?? dependency.Value.DataType;
+            try
+            {
+                edit.Value = type.CreateValue(text);
+            }
+            catch (ArgumentException)
+            {
+                edit.Value = dependency.Value;
+            }
+        }
+    }
+
+    public class GPUtilitiesClass : GPUtilities { }
+}
