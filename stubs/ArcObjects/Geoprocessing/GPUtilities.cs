@@ -125,10 +125,8 @@ namespace ESRI.ArcGIS.Geoprocessing
         /// <summary>
         /// What the host checks before a tool's UpdateMessages, giving one message per parameter (in order):
         /// a required input (or required, non-derived output) that is enabled but has no value is an error
-        /// (000735); an input naming a dataset or file that does not exist is an error (000732); a layer's
-        /// geometry type, a field's existence and type in the table its parameter depends on, coded values and
-        /// value-table cells are checked against the parameter's domain. A derived output that depends on an
-        /// input takes over that input's value. Parameters without a problem get an empty message.
+        /// (000735). A derived output that depends on an input takes over that input's value. Parameters
+        /// without a problem get an empty message.
         /// </summary>
         public IGPMessages InternalValidate(IArray paramInfo, IArray paramValues, bool updateValues, bool checkInputs, IGPEnvironmentManager envMgr)
         {
@@ -164,150 +162,16 @@ namespace ESRI.ArcGIS.Geoprocessing
         private IGPMessage ValidateOne(IGPParameter parameter, IGPParameter definition, IArray values, bool checkInputs)
         {
             IGPValue value = parameter.Value;
-            bool empty = value == null || value.IsEmpty();
             esriGPParameterType type = definition.ParameterType;
-
             if (type == esriGPParameterType.esriGPParameterTypeDerived)
             {
                 TakeOverDependency(parameter, values);
-                return null;
             }
-
-            if (empty)
+            else if ((value == null || value.IsEmpty()) && type == esriGPParameterType.esriGPParameterTypeRequired && parameter.Enabled)
             {
-                if (type == esriGPParameterType.esriGPParameterTypeRequired && parameter.Enabled)
-                {
-                    return GPText.Error(string.Format("ERROR 000735: {0}: Value is required", parameter.DisplayName));
-                }
-                return null;
-            }
-
-            if (parameter.Direction != esriGPParameterDirection.esriGPParameterDirectionInput || !parameter.Enabled || !checkInputs)
-            {
-                return null;
-            }
-
-            // datasets and files must exist (a multi-value's members each)
-            IGPMultiValue members = value as IGPMultiValue;
-            if (members == null)
-            {
-                IGPMessage missing = CheckExists(parameter, value);
-                if (missing != null) return missing;
-            }
-            else
-            {
-                for (int m = 0; m < members.Count; m++)
-                {
-                    IGPMessage missing = CheckExists(parameter, members.get_Value(m));
-                    if (missing != null) return missing;
-                }
-            }
-
-            IGPDomain domain = parameter.Domain;
-            IGPFieldDomain fieldDomain = domain as IGPFieldDomain;
-
-            // fields (alone or in a multi-value) must be in the table the parameter depends on
-            List<IGPValue> fieldValues = new List<IGPValue>();
-            if (value is IField) fieldValues.Add(value);
-            IGPMultiValue multi = value as IGPMultiValue;
-            if (multi != null)
-            {
-                for (int m = 0; m < multi.Count; m++)
-                {
-                    if (multi.get_Value(m) is IField) fieldValues.Add(multi.get_Value(m));
-                }
-            }
-            if (fieldValues.Count > 0)
-            {
-                ITable table = DependencyTable(parameter, values);
-                if (table != null)
-                {
-                    foreach (IGPValue fieldValue in fieldValues)
-                    {
-                        string name = fieldValue.GetAsText();
-                        int index = table.FindField(name);
-                        if (index < 0)
-                        {
-                            return GPText.Error(string.Format("ERROR 000728: {0}: Field {1} does not exist within table", parameter.DisplayName, name));
-                        }
-                        IField found = table.Fields.get_Field(index);
-                        GPFieldDomain typed = fieldDomain as GPFieldDomain;
-                        if (typed != null && !typed.Allows(found.Type))
-                        {
-                            return GPText.Error(string.Format("ERROR 000800: {0}: Field {1} is of type {2}, not one of {3}", parameter.DisplayName, name,
-                                found.Type.ToString().Replace("esriFieldType", string.Empty), typed.TypeList()));
-                        }
-                    }
-                }
-            }
-            else if (domain != null && !(domain is IGPFieldDomain))
-            {
-                if (multi != null)
-                {
-                    for (int m = 0; m < multi.Count; m++)
-                    {
-                        IGPMessage memberMessage = domain.MemberOf(multi.get_Value(m));
-                        if (memberMessage != null) return Prefixed(parameter, memberMessage);
-                    }
-                }
-                else
-                {
-                    IGPMessage domainMessage = domain.MemberOf(value);
-                    if (domainMessage != null) return Prefixed(parameter, domainMessage);
-                }
-            }
-
-            // value-table cells that are fields must be in the table the parameter depends on
-            IGPValueTable valueTable = value as IGPValueTable;
-            if (valueTable != null)
-            {
-                ITable table = DependencyTable(parameter, values);
-                for (int r = 0; table != null && r < valueTable.RecordCount; r++)
-                {
-                    IArray record = valueTable.GetRecord(r);
-                    for (int c = 0; c < record.Count; c++)
-                    {
-                        IGPValue cell = record.get_Element(c) as IGPValue;
-                        if (cell is IField && !cell.IsEmpty() && table.FindField(cell.GetAsText()) < 0)
-                        {
-                            return GPText.Error(string.Format("ERROR 000728: {0}: Field {1} does not exist within table", parameter.DisplayName, cell.GetAsText()));
-                        }
-                    }
-                }
+                return GPText.Error(string.Format("ERROR 000735: {0}: Value is required", parameter.DisplayName));
             }
             return null;
-        }
-
-        /// <summary>An error when a catalog-path value names no dataset (of features, for layers and feature
-        /// classes) or, for files and map documents, no file.</summary>
-        private static IGPMessage CheckExists(IGPParameter parameter, IGPValue value)
-        {
-            GPCatalogPathValue pathValue = value as GPCatalogPathValue;
-            if (pathValue == null || pathValue.IsEmpty()) return null;
-            string typeName = value.DataType != null ? value.DataType.Name : string.Empty;
-            bool exists;
-            if (typeName == "DEFile" || typeName == "DEMapDocument")
-            {
-                exists = File.Exists(pathValue.FullPath);
-            }
-            else
-            {
-                IDataset dataset = OpenDataset(value);
-                bool wantsFeatures = typeName == "GPFeatureLayer" || typeName == "DEFeatureClass";
-                exists = dataset != null && (!wantsFeatures || dataset is IFeatureClass);
-            }
-            if (exists) return null;
-            return GPText.Error(string.Format("ERROR 000732: {0}: Dataset {1} does not exist or is not supported", parameter.DisplayName, value.GetAsText()));
-        }
-
-        private static IGPMessage Prefixed(IGPParameter parameter, IGPMessage message)
-        {
-            string d = message.Description ?? string.Empty;
-            int colon = d.StartsWith("ERROR ", StringComparison.Ordinal) ? d.IndexOf(": ", StringComparison.Ordinal) : -1;
-            message.Description = colon > 0
-                ? d.Substring(0, colon + 2) + parameter.DisplayName + ": " + d.Substring(colon + 2)
-                : parameter.DisplayName + ": " + d;
-            return message;
         }
 
         private static IGPParameter FindParameter(IArray values, string name)
@@ -329,12 +193,6 @@ namespace ESRI.ArcGIS.Geoprocessing
                 if (p != null) return p;
             }
             return null;
-        }
-
-        private static ITable DependencyTable(IGPParameter parameter, IArray values)
-        {
-            IGPParameter dependency = FirstDependency(parameter, values);
-            return dependency == null ? null : OpenDataset(dependency.Value) as ITable;
         }
 
         /// <summary>A derived output shows the value of the input it depends on.</summary>

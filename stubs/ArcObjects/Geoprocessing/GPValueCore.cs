@@ -25,8 +25,6 @@ namespace ESRI.ArcGIS.Geodatabase
     /// <summary>A parameter's domain (field types, geometry types, coded values, ...).</summary>
     public interface IGPDomain
     {
-        /// <summary>Null when the value is a member of the domain, else an error message.</summary>
-        IGPMessage MemberOf(IGPValue value);
     }
 
     public enum esriGPMessageType

@@ -1,0 +1,73 @@
+using System.Linq;
+using ESRI.ArcGIS.Geodatabase;
+using ESRI.ArcGIS.Geoprocessing;
+using GEOToolkitForArcGIS;
+using Xunit;
+
+namespace GEOToolkit.Tests
+{
+    public class RunnerTests
+    {
+        private static readonly string[] Tools =
+        {
+            "AddSpatRelatedData", "AddSpatRelDataReverseClass", "AddAtribRelDataClass", "AppenderHelper", "GeoSummarize",
+            "MxdValidator", "SplitLineByPoint", "PointAngleRotate", "AreaCalculator", "PointsToNaTurns", "LineFromPoints",
+            "ValidateTable", "AddNearestRelDataClass"
+        };
+
+        [Fact]
+        public void FactoryNamesAndCreatesItsThirteenTools()
+        {
+            IGPFunctionFactory factory = GlobalTools.GetGpFactory;
+            IEnumGPName names = factory.GetFunctionNames();
+            var listed = new System.Collections.Generic.List<string>();
+            for (IGPName name = names.Next(); name != null; name = names.Next()) listed.Add(name.Name);
+            Assert.Equal(Tools, listed);
+            foreach (var tool in Tools)
+            {
+                Assert.Equal(tool, factory.GetFunction(tool).Name);
+                Assert.Equal(tool, factory.GetFunctionName(tool).Name);
+                Assert.NotNull(factory.GetFunction(tool).ParameterInfo);
+            }
+        }
+
+        [Fact]
+        public void RunnerListsToolsAndParameters()
+        {
+            var list = Sample.Run();
+            Assert.Equal(0, list.Code);
+            Assert.Equal(Tools, list.Output.Trim().Split('\n').Select(line => line.Split('\t')[0]));
+
+            var parameters = Sample.Run("AreaCalculator");
+            Assert.Equal(new[] { "WorkLayer", "Configuration", "OutFeatureclass" },
+                parameters.Output.Trim().Split('\n').Select(line => line.Split('\t')[0]));
+            Assert.Contains("required\tGPFeatureLayer", parameters.Output);
+        }
+
+        [Fact]
+        public void RequiredValueLeftOutFailsValidation()
+        {
+            var run = Sample.Run("SplitLineByPoint", "#", "#", "#", "#", "5");
+            Assert.Equal(1, run.Code);
+            Assert.Contains("ERROR", run.Output);
+        }
+
+        [Fact]
+        public void MxdValidatorWarnsForEachFaultyLayer()
+        {
+            using (var sample = new Sample())
+            {
+                var run = Sample.Run("MxdValidator", System.IO.Path.Combine(sample.Folder, "sample.mxd"));
+                Assert.Equal(0, run.Code);
+                var warnings = run.Output.Split('\n').Where(line => line.StartsWith("WARNING")).ToList();
+                Assert.Equal(4, warnings.Count);
+                foreach (var layer in new[] { "Parcels by owner", "Fast roads", "Roads", "Buildings" })
+                    Assert.Single(warnings, line => line.Contains(": " + layer + " "));
+                Assert.DoesNotContain(warnings, line => line.Contains(": Parcels ") || line.Contains("Orthophoto"));
+
+                var missing = Sample.Run("MxdValidator", System.IO.Path.Combine(sample.Folder, "none.mxd"));
+                Assert.Equal(1, missing.Code);
+            }
+        }
+    }
+}
