@@ -63,7 +63,7 @@ namespace GEOToolkit.Tests
                 Assert.Equal(4, warnings.Count);
                 foreach (var layer in new[] { "Parcels by owner", "Fast roads", "Roads", "Buildings" })
                     Assert.Single(warnings, line => line.Contains(": " + layer + " "));
-                Assert.DoesNotContain(warnings, line => line.Contains(": Parcels ") || line.Contains("Orthophoto"));
+                Assert.DoesNotContain(warnings, line => line.Contains(": Parcels neat") || line.Contains("Orthophoto"));
 
                 var missing = Sample.Run("MxdValidator", System.IO.Path.Combine(sample.Folder, "none.mxd"));
                 Assert.Equal(1, missing.Code);

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using ESRI.ArcGIS.esriSystem;
 using ESRI.ArcGIS.Geodatabase;
 using GpToolRunner;
 using Xunit;
@@ -38,8 +39,14 @@ namespace GEOToolkit.Tests
         /// <summary>Runs the runner with these arguments; returns its exit code and what it printed.</summary>
         public static (int Code, string Output) Run(params string[] args)
         {
+            return Run(null, args);
+        }
+
+        /// <summary>Runs the runner; beforeExecute sees the validated parameters before Execute.</summary>
+        public static (int Code, string Output) Run(Action<IArray> beforeExecute, params string[] args)
+        {
             var output = new StringWriter();
-            int code = ToolRunner.Run(args, output);
+            int code = ToolRunner.Run(args, output, beforeExecute);
             return (code, output.ToString());
         }
 

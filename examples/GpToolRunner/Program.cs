@@ -18,7 +18,11 @@ namespace GpToolRunner
             return Run(args, Console.Out);
         }
 
-        public static int Run(string[] args, TextWriter output)
+        /// <summary>
+        /// beforeExecute, when given, sees the validated parameters before Execute, as a user working in the map
+        /// would (selecting features of an input layer, say).
+        /// </summary>
+        public static int Run(string[] args, TextWriter output, Action<IArray> beforeExecute = null)
         {
             IGPFunctionFactory factory = GlobalTools.GetGpFactory;
             if (args.Length == 0)
@@ -82,6 +86,7 @@ namespace GpToolRunner
             }
             if (failed) return 1;
 
+            beforeExecute?.Invoke(parameters);
             IGPMessages messages = new GPMessagesClass();
             function.Execute(parameters, new TrackCancelClass(), envMgr, messages);
             for (int i = 0; i < messages.Messages.Count; i++)

@@ -1,0 +1,209 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using ESRI.ArcGIS.Carto;
+using ESRI.ArcGIS.esriSystem;
+using ESRI.ArcGIS.Geodatabase;
+using ESRI.ArcGIS.Geometry;
+using ESRI.ArcGIS.Geoprocessing;
+using GEOToolkitForArcGIS;
+using Xunit;
+
+namespace GEOToolkit.Tests
+{
+    /// <summary>
+    /// The attribute tools on the sample data: parcels P-001..P-006 (OID 1..6), zones R, C, I (OID 1..3),
+    /// owners by PARCEL_ID, permits with two invalid rows, parcels_archive holding P-001.
+    /// </summary>
+    public class AttributeToolsTests
+    {
+        /// <summary>A field's values in OID order.</summary>
+        private static object[] Values(Sample s, string table, string field)
+        {
+            ITable t = s.Table(table);
+            int i = t.FindField(field);
+            var values = new List<object>();
+            ICursor cursor = t.Search(null, false);
+            for (IRow row = cursor.NextRow(); row != null; row = cursor.NextRow())
+                values.Add(row.get_Value(i) is DBNull ? null : row.get_Value(i));
+            return values.ToArray();
+        }
+
+        /// <summary>
+        /// Runs a tool the runner's way (values from text, altered, validated), but first selects OIDs
+        /// in the layer or table of parameter selectIn; returns the messages.
+        /// </summary>
+        private static string RunSelected(int selectIn, int[] oids, params string[] args)
+        {
+            var run = Sample.Run(parameters =>
+            {
+                IGPValue value = ((IGPParameter)parameters.get_Element(selectIn)).Value;
+                var utilities = new GPUtilitiesClass();
+                ISelectionSet selection = value.DataType.Name == "GPTableView"
+                    ? ((ITableSelection)utilities.DecodeStandaloneTable(value)).SelectionSet
+                    : ((IFeatureSelection)utilities.DecodeLayer(value)).SelectionSet;
+                foreach (int oid in oids) selection.Add(oid);
+            }, args);
+            Assert.True(run.Code == 0, run.Output);
+            return run.Output;
+        }
+
+        /// <summary>Runs the tool twice (the second run must save nothing), checks, then runs it with a field the layer lacks.</summary>
+        private static void RunTwiceThenMissingField(Action check, int fieldArg, string error, params string[] args)
+        {
+            var first = Sample.Run(args);
+            Assert.True(first.Code == 0, first.Output);
+            var again = Sample.Run(args);
+            Assert.Equal(0, again.Code);
+            Assert.Contains("saved 0 records", again.Output);
+            check();
+            var missing = (string[])args.Clone();
+            missing[fieldArg] = "NO_SUCH_FIELD";
+            var broken = Sample.Run(missing);
+            Assert.Equal(1, broken.Code);
+            Assert.Contains("ERROR: " + error, broken.Output);
+        }
+
+        [Fact]
+        public void AddSpatRelatedDataTakesTheMostOverlappingZoneOrNull()
+        {
+            using var s = new Sample();
+            // P-002 lies 30% in R and 70% in C; P-004 only 20% in I; P-005 and P-006 in no zone
+            RunTwiceThenMissingField(() => Assert.Equal(new object[] { "R", "C", "C", null, null, null }, Values(s, "parcels", "ZONE_CODE")),
+                2, "Cannot find Calculate field in Calculate Layer",
+                "AddSpatRelatedData", s.Path_("parcels"), "ZONE_CODE", "#", s.Path_("zones"), "ZONE_CODE", "50");
+        }
+
+        [Fact]
+        public void AddSpatRelatedDataUsesTheSelectionAndTheSecondPair()
+        {
+            using var s = new Sample();
+            string output = RunSelected(0, new[] { 3, 5 }, "AddSpatRelatedData", s.Path_("parcels"), "ZONE_CODE",
+                "OBJECTID = 1", s.Path_("zones"), "ZONE_CODE", "50", "true", "ZONE_NAME", "NAME");
+            Assert.Contains("Selection will be used", output);
+            Assert.Equal(new object[] { "X", null, "C", null, null, null }, Values(s, "parcels", "ZONE_CODE"));
+            Assert.Equal(new object[] { null, null, "Commercial", null, null, null }, Values(s, "parcels", "ZONE_NAME"));
+            // an empty second field ends in the tool's own error
+            var empty = Sample.Run("AddSpatRelatedData", s.Path_("parcels"), "ZONE_CODE", "#", s.Path_("zones"), "ZONE_CODE", "50", "true", "#", "NAME");
+            Assert.Equal(1, empty.Code);
+            Assert.Contains("ERROR: Cannot find Calculate field #2 in Calculate Layer", empty.Output);
+        }
+
+        [Fact]
+        public void AddSpatRelDataReverseGivesEachQueriedZoneToTheParcelsItOverlaps()
+        {
+            using var s = new Sample();
+            RunTwiceThenMissingField(() => Assert.Equal(new object[] { null, "C", "C", "I", "R", null }, Values(s, "parcels", "REV_ZONE")),
+                2, "Cannot find Calculate field in Calculate Layer",
+                "AddSpatRelDataReverseClass", s.Path_("parcels"), "REV_ZONE", "#", s.Path_("zones"), "ZONE_CODE", "ZONE_CODE <> 'R'");
+        }
+
+        [Fact]
+        public void AddSpatRelDataReverseUsesTheSourceSelectionAndTheSecondPair()
+        {
+            using var s = new Sample();
+            RunSelected(3, new[] { 1 }, "AddSpatRelDataReverseClass", s.Path_("parcels"), "REV_ZONE", "#", s.Path_("zones"),
+                "ZONE_CODE", "ZONE_CODE = 'I'", "0", "true", "ZONE_NAME", "NAME");
+            // zone R (selected, its query ignored) overlaps P-001 and P-002
+            Assert.Equal(new object[] { "R", "R", null, null, "R", null }, Values(s, "parcels", "REV_ZONE"));
+            Assert.Equal(new object[] { "Residential", "Residential", null, null, "Residential", null }, Values(s, "parcels", "ZONE_NAME"));
+        }
+
+        [Fact]
+        public void AddAtribRelDataTakesTheRelatedRowOrClears()
+        {
+            using var s = new Sample();
+            RunTwiceThenMissingField(() => Assert.Equal(new object[] { "J. Berzins", "Riga City", "Ozols Ltd", null, "A. Kalnina", null }, Values(s, "parcels", "OWNER_NAME")),
+                6, "Cannot find Join field in Source Table",
+                "AddAtribRelDataClass", s.Path_("parcels"), "PARCEL_ID", "OWNER_NAME", "#", s.Path_("owners"), "PARCEL_ID", "OWNER");
+        }
+
+        [Fact]
+        public void AddAtribRelDataUsesTheSelectionAndTheSecondPair()
+        {
+            using var s = new Sample();
+            RunSelected(0, new[] { 2, 4 }, "AddAtribRelDataClass", s.Path_("parcels"), "PARCEL_ID", "OWNER_NAME", "OBJECTID = 1",
+                s.Path_("owners"), "PARCEL_ID", "OWNER", "true", "OWNER_TYPE", "OWNER_TYPE");
+            Assert.Equal(new object[] { null, "Riga City", null, null, null, null }, Values(s, "parcels", "OWNER_NAME"));
+            Assert.Equal(new object[] { null, "Municipality", null, null, null, null }, Values(s, "parcels", "OWNER_TYPE"));
+        }
+
+        [Fact]
+        public void AddNearestRelDataTakesTheNearestZoneInReach()
+        {
+            using var s = new Sample();
+            // P-005 is 50 m from zone I, P-006 far from all (its old C is cleared); P-002 and P-004 touch two zones each
+            RunTwiceThenMissingField(() =>
+                {
+                    object[] near = Values(s, "parcels", "NEAR_ZONE");
+                    Assert.Equal(new object[] { "R", "C", "I", null }, new[] { near[0], near[2], near[4], near[5] });
+                },
+                2, "Cannot find Calculate field in Calculate Layer",
+                "AddNearestRelDataClass", s.Path_("parcels"), "NEAR_ZONE", "#", s.Path_("zones"), "ZONE_CODE", "100");
+            // out of reach (40 m) both fields are cleared; in reach (100 m) both are set; only the selected P-005
+            RunSelected(0, new[] { 5 }, "AddNearestRelDataClass", s.Path_("parcels"), "NEAR_ZONE", "#", s.Path_("zones"),
+                "ZONE_CODE", "40", "true", "ZONE_NAME", "NAME");
+            Assert.Equal(new object[] { null, null, null, null, null, null }, Values(s, "parcels", "ZONE_NAME"));
+            RunSelected(0, new[] { 5 }, "AddNearestRelDataClass", s.Path_("parcels"), "NEAR_ZONE", "#", s.Path_("zones"),
+                "ZONE_CODE", "100", "true", "ZONE_NAME", "NAME");
+            Assert.Equal(new object[] { null, null, null, null, "Industrial", null }, Values(s, "parcels", "ZONE_NAME"));
+        }
+
+        [Fact]
+        public void AppenderHelperAppendsNewParcelsOnceAndStopsOverMaxReccount()
+        {
+            using var s = new Sample();
+            var run = Sample.Run("AppenderHelper", s.Path_("parcels"));
+            Assert.True(run.Code == 0, run.Output);
+            Assert.Contains("WARNING: \t target features already have feature with id P-001", run.Output);
+            Assert.Equal(new object[] { "P-001", "P-002", "P-003", "P-004", "P-005", "P-006" }, Values(s, "parcels_archive", "PARCEL_ID"));
+            Assert.Equal(new object[] { "Birch Farm", "Mill Plot", "Market Square", "Old Depot", "River Meadow", "Forest Edge" },
+                Values(s, "parcels_archive", "NAME"));
+            Assert.Equal(Values(s, "parcels", "SHAPE").Select(g => NtsBridge.ToWkt((IGeometry)g)),
+                Values(s, "parcels_archive", "SHAPE").Select(g => NtsBridge.ToWkt((IGeometry)g)));
+            Assert.Contains("saved 0 records", Sample.Run("AppenderHelper", s.Path_("parcels")).Output);
+            // the zones scenario allows two features; zones has three
+            var over = Sample.Run("AppenderHelper", s.Path_("zones"));
+            Assert.Equal(1, over.Code);
+            Assert.Contains("ERROR: To many features selected. Select maximums of 2 feature!", over.Output);
+            Assert.Equal(6, Values(s, "parcels_archive", "NAME").Length);
+            // a selection of two zones is within the limit
+            RunSelected(0, new[] { 1, 3 }, "AppenderHelper", s.Path_("zones"));
+            Assert.Equal(new object[] { "Residential", "Industrial" }, Values(s, "parcels_archive", "NAME").Skip(6));
+            // a layer without a scenario
+            Assert.Contains("ERROR: No Configuration found for this Layer", Sample.Run("AppenderHelper", s.Path_("parcels_archive")).Output);
+        }
+
+        [Fact]
+        public void GeoSummarizeSumsTheOverlappingParcels()
+        {
+            using var s = new Sample();
+            // R: P-001 + P-002 (23% of R); C: P-002 + P-003; I: P-004 covers only 9%
+            RunTwiceThenMissingField(() => Assert.Equal(new object[] { 2.0, 2.5, null }, Values(s, "zones", "SUM_HA")),
+                2, "Cannot find Calculate field in Calculate Layer",
+                "GeoSummarize", s.Path_("zones"), "SUM_HA", "#", s.Path_("parcels"), "AREA_HA", "20");
+            // only the selected C, where P-002 (41%) now falls under 50%
+            RunSelected(0, new[] { 2 }, "GeoSummarize", s.Path_("zones"), "SUM_HA", "OBJECTID = 1", s.Path_("parcels"), "AREA_HA", "50");
+            Assert.Equal(new object[] { 2.0, 1.5, null }, Values(s, "zones", "SUM_HA"));
+        }
+
+        [Fact]
+        public void ValidateTableWarnsOfInvalidRowsAndChangesNothing()
+        {
+            using var s = new Sample();
+            string before = System.IO.File.ReadAllText(s.Path_("permits") + ".xml");
+            var run = Sample.Run("ValidateTable", s.Path_("permits"));
+            Assert.Equal(0, run.Code);
+            Assert.Equal(new[]
+            {
+                "WARNING: \t\t... row is invalid - OID: [2] - error: The value [9] of field [STATUS] is not in the coded value domain [PermitStatus].",
+                "WARNING: \t\t... row is invalid - OID: [3] - error: Field [PERMIT_NO] does not allow a null value."
+            }, run.Output.Split('\n').Select(line => line.TrimEnd('\r')).Where(line => line.StartsWith("WARNING")));
+            Assert.Equal(before, System.IO.File.ReadAllText(s.Path_("permits") + ".xml"));
+            Assert.DoesNotContain("OID: [2]", Sample.Run("ValidateTable", s.Path_("permits"), "OBJECTID <> 2").Output);
+            string selected = RunSelected(0, new[] { 1, 3 }, "ValidateTable", s.Path_("permits"), "OBJECTID = 2");
+            Assert.Contains("OID: [3]", selected);
+            Assert.DoesNotContain("OID: [2]", selected);
+        }
+    }
+}
