@@ -52,6 +52,27 @@ namespace GEOToolkit.Tests
             Assert.Contains("ERROR", run.Output);
         }
 
+        [Theory]
+        [InlineData("AppenderHelper", "parcels", "ParcelsToArchive")]
+        [InlineData("AreaCalculator", "road_areas", "RoadAreas")]
+        public void ConfigurationOffersTheLayersScenariosOrFails(string tool, string layer, string scenario)
+        {
+            using (var sample = new Sample())
+            {
+                IGPCodedValueDomain offered = null;
+                var run = Sample.Run(parameters => offered = (IGPCodedValueDomain)((IGPParameter)parameters.get_Element(1)).Domain,
+                    tool, sample.Path_(layer));
+                Assert.Equal(1, offered.CodeCount);
+                Assert.Equal(scenario, offered.get_Value(0).GetAsText());
+                Assert.Contains("Configuration = " + scenario, run.Output);
+
+                var none = Sample.Run(tool, sample.Path_("tracks"));
+                Assert.Equal(1, none.Code);
+                Assert.Contains("Configuration = Not selected", none.Output);
+                Assert.Contains("ERROR: No Configuration found for this Layer", none.Output);
+            }
+        }
+
         [Fact]
         public void MxdValidatorWarnsForEachFaultyLayer()
         {
