@@ -1,26 +1,20 @@
 // A stand-in for ArcObjects, not the real library: runtime binding (RuntimeManager) and the licence initializer, which always refuses.
-using System.Collections.Generic;
 
 namespace ESRI.ArcGIS
 {
     public enum ProductCode
     {
-        Engine = 1,
-        Desktop = 2,
-        Server = 3
+        Desktop = 2
     }
 
     public class RuntimeInfo
     {
-        public RuntimeInfo(ProductCode product, string version)
+        public RuntimeInfo(ProductCode product)
         {
             Product = product;
-            Version = version;
         }
 
         public ProductCode Product { get; private set; }
-        public string Version { get; private set; }
-        public string Path { get { return string.Empty; } }
     }
 
     /// <summary>Records which runtime a program bound to; Bind succeeds for any product.</summary>
@@ -30,14 +24,9 @@ namespace ESRI.ArcGIS
 
         public static RuntimeInfo ActiveRuntime { get { return active; } }
 
-        public static IEnumerable<RuntimeInfo> InstalledRuntimes
-        {
-            get { return new[] { new RuntimeInfo(ProductCode.Desktop, "10.8") }; }
-        }
-
         public static bool Bind(ProductCode product)
         {
-            active = new RuntimeInfo(product, "10.8");
+            active = new RuntimeInfo(product);
             return true;
         }
     }
@@ -55,20 +44,15 @@ namespace ESRI.ArcGIS.esriSystem
     public enum esriLicenseStatus
     {
         esriLicenseAvailable = 10,
-        esriLicenseNotLicensed = 20,
         esriLicenseUnavailable = 30,
         esriLicenseFailure = 40,
-        esriLicenseAlreadyInitialized = 50,
-        esriLicenseNotInitialized = 60,
-        esriLicenseCheckedOut = 70,
-        esriLicenseCheckedIn = 80
+        esriLicenseAlreadyInitialized = 50
     }
 
     public interface IAoInitialize
     {
         esriLicenseStatus IsProductCodeAvailable(esriLicenseProductCode productCode);
         esriLicenseStatus Initialize(esriLicenseProductCode productCode);
-        esriLicenseProductCode InitializedProduct();
         void Shutdown();
     }
 
@@ -86,12 +70,6 @@ namespace ESRI.ArcGIS.esriSystem
         public esriLicenseStatus Initialize(esriLicenseProductCode productCode)
         {
             return esriLicenseStatus.esriLicenseFailure;
-        }
-
-        /// <summary>Nothing was initialized; throws as the host does in that state.</summary>
-        public esriLicenseProductCode InitializedProduct()
-        {
-            throw new System.Runtime.InteropServices.COMException("No product is initialized.");
         }
 
         public void Shutdown() { }
