@@ -88,6 +88,7 @@ namespace GEOToolkit.Tests
 
                 var missing = Sample.Run("MxdValidator", System.IO.Path.Combine(sample.Folder, "none.mxd"));
                 Assert.Equal(1, missing.Code);
+                Assert.Contains("none.mxd' does not exist", missing.Output);
             }
         }
     }

@@ -32,20 +32,10 @@ namespace ESRI.ArcGIS.Carto
     /// <summary>Graphic elements placed by labelling; nothing is drawn here, so these stay empty.</summary>
     public interface IElementCollection
     {
-        int Count { get; }
-        void Clear();
     }
 
     public class ElementCollectionClass : IElementCollection
     {
-        public int Count
-        {
-            get { return 0; }
-        }
-
-        public void Clear()
-        {
-        }
     }
 
     public interface IAnnotateLayerPropertiesCollection
@@ -54,7 +44,6 @@ namespace ESRI.ArcGIS.Carto
         void QueryItem(int index, out IAnnotateLayerProperties properties,
             out IElementCollection placedElements, out IElementCollection unplacedElements);
         void Add(IAnnotateLayerProperties item);
-        void Clear();
     }
 
     public class AnnotateLayerPropertiesCollectionClass : IAnnotateLayerPropertiesCollection
@@ -79,11 +68,6 @@ namespace ESRI.ArcGIS.Carto
         {
             if (item == null) throw new ArgumentNullException("item");
             items.Add(item);
-        }
-
-        public void Clear()
-        {
-            items.Clear();
         }
     }
 }

@@ -9,45 +9,40 @@ namespace ESRI.ArcGIS.Carto
 {
     public interface ILayer
     {
-        string Name { get; set; }
+        string Name { get; }
         bool Valid { get; }
     }
 
     public interface IFeatureLayer : ILayer
     {
-        IFeatureClass FeatureClass { get; set; }
-        string DisplayField { get; set; }
+        IFeatureClass FeatureClass { get; }
+        string DisplayField { get; }
     }
 
     public interface IGeoFeatureLayer : IFeatureLayer
     {
-        IAnnotateLayerPropertiesCollection AnnotationProperties { get; set; }
+        IAnnotateLayerPropertiesCollection AnnotationProperties { get; }
     }
 
     public interface IFeatureLayerDefinition
     {
-        string DefinitionExpression { get; set; }
+        string DefinitionExpression { get; }
     }
 
     public interface ITableFields
     {
         int FieldCount { get; }
         IField get_Field(int index);
-        IndexedView<IField> Field { get; }
-        int FindField(string fieldName);
     }
 
     public interface ICompositeLayer
     {
         int Count { get; }
         ILayer get_Layer(int index);
-        IndexedView<ILayer> Layer { get; }
     }
 
     public interface IGroupLayer : ILayer
     {
-        void Add(ILayer layer);
-        void Clear();
     }
 
     /// <summary>
@@ -115,7 +110,6 @@ namespace ESRI.ArcGIS.Carto
         public IAnnotateLayerPropertiesCollection AnnotationProperties
         {
             get { return annotationProperties; }
-            set { annotationProperties = value; }
         }
 
         // ITableFields: the fields of the layer's class (none while the layer has no class).
@@ -130,43 +124,10 @@ namespace ESRI.ArcGIS.Carto
             return featureClass.Fields.get_Field(index);
         }
 
-        public IndexedView<IField> Field
-        {
-            get { return new IndexedView<IField>(get_Field); }
-        }
-
-        public int FindField(string fieldName)
-        {
-            return featureClass == null ? -1 : featureClass.FindField(fieldName);
-        }
-
         // IFeatureSelection
         public ISelectionSet SelectionSet
         {
             get { return selectionSet; }
-            set { selectionSet = value; }
-        }
-
-        public void SelectFeatures(IQueryFilter filter, esriSelectionResultEnum method, bool justOne)
-        {
-            if (featureClass == null) throw new InvalidOperationException("The layer has no feature class to select from.");
-            selectionSet = SelectionWork.Select((ITable)featureClass, definitionExpression, filter, method, justOne, selectionSet);
-        }
-
-        public void Add(IFeature feature)
-        {
-            if (featureClass == null) throw new InvalidOperationException("The layer has no feature class to select from.");
-            if (selectionSet == null) selectionSet = new SelectionSetClass((ITable)featureClass);
-            selectionSet.Add(feature.OID);
-        }
-
-        public void Clear()
-        {
-            selectionSet = featureClass == null ? null : new SelectionSetClass((ITable)featureClass);
-        }
-
-        public void SelectionChanged()
-        {
         }
     }
 
@@ -198,27 +159,15 @@ namespace ESRI.ArcGIS.Carto
             return layers[index];
         }
 
-        public IndexedView<ILayer> Layer
-        {
-            get { return new IndexedView<ILayer>(get_Layer); }
-        }
-
         public void Add(ILayer layer)
         {
             if (layer == null) throw new ArgumentNullException("layer");
             layers.Add(layer);
         }
-
-        public void Clear()
-        {
-            layers.Clear();
-        }
     }
 
     public interface IRasterLayer : ILayer
     {
-        string FilePath { get; }
-        void CreateFromFilePath(string path);
     }
 
     /// <summary>

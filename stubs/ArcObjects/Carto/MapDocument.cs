@@ -11,16 +11,13 @@ namespace ESRI.ArcGIS.Carto
 {
     public interface IMap
     {
-        string Name { get; set; }
         int LayerCount { get; }
         ILayer get_Layer(int index);
-        IndexedView<ILayer> Layer { get; }
-        void AddLayer(ILayer layer);
     }
 
     public interface IActiveView
     {
-        IMap FocusMap { get; set; }
+        IMap FocusMap { get; }
     }
 
     /// <summary>A map: a named, ordered list of top-level layers. It is its own active view.</summary>
@@ -45,11 +42,6 @@ namespace ESRI.ArcGIS.Carto
             return layers[index];
         }
 
-        public IndexedView<ILayer> Layer
-        {
-            get { return new IndexedView<ILayer>(get_Layer); }
-        }
-
         public void AddLayer(ILayer layer)
         {
             if (layer == null) throw new ArgumentNullException("layer");
@@ -59,10 +51,6 @@ namespace ESRI.ArcGIS.Carto
         public IMap FocusMap
         {
             get { return this; }
-            set
-            {
-                if (!ReferenceEquals(value, this)) throw new ArgumentException("A map is only its own active view.");
-            }
         }
     }
 
@@ -70,7 +58,6 @@ namespace ESRI.ArcGIS.Carto
     {
         void Open(string sDocument, string bsPassword = "");
         IActiveView ActiveView { get; }
-        void Close();
     }
 
     /// <summary>
@@ -131,11 +118,6 @@ namespace ESRI.ArcGIS.Carto
                     read.AddLayer(ReadLayer(child, folder, path));
             }
             map = read;
-        }
-
-        public void Close()
-        {
-            map = null;
         }
 
         private static ILayer ReadLayer(XmlElement element, string folder, string documentPath)

@@ -23,15 +23,14 @@ namespace ESRI.ArcGIS.Geodatabase
 
     public interface IFieldEdit : IField
     {
-        new string Name { get; set; }
-        new string AliasName { get; set; }
-        new esriFieldType Type { get; set; }
-        new int Length { get; set; }
-        new int Precision { get; set; }
-        new int Scale { get; set; }
-        new bool IsNullable { get; set; }
-        new IDomain Domain { get; set; }
-        new IGeometryDef GeometryDef { get; set; }
+        new string Name { set; }
+        new string AliasName { set; }
+        new esriFieldType Type { set; }
+        new int Length { set; }
+        new int Precision { set; }
+        new int Scale { set; }
+        new bool IsNullable { set; }
+        new IGeometryDef GeometryDef { set; }
     }
 
     /// <summary>
@@ -67,8 +66,6 @@ namespace ESRI.ArcGIS.Geodatabase
         public IGPDataType DataType { get { return new GPFieldType(); } }
 
         public bool IsEmpty() { return string.IsNullOrEmpty(Name); }
-
-        public void Empty() { Name = null; }
 
         public string GetAsText() { return Name ?? string.Empty; }
 
@@ -109,7 +106,7 @@ namespace ESRI.ArcGIS.Geodatabase
 
         public IField get_Field(int index) { return Items[index]; }
 
-        public IndexedView<IField> Field { get { return new IndexedView<IField>(get_Field, (i, f) => Items[i] = f); } }
+        public IndexedView<IField> Field { get { return new IndexedView<IField>(get_Field); } }
 
         public int FindField(string name)
         {
@@ -140,10 +137,10 @@ namespace ESRI.ArcGIS.Geodatabase
 
     public interface IGeometryDefEdit : IGeometryDef
     {
-        new esriGeometryType GeometryType { get; set; }
-        new bool HasZ { get; set; }
-        new bool HasM { get; set; }
-        new ISpatialReference SpatialReference { get; set; }
+        new esriGeometryType GeometryType { set; }
+        new bool HasZ { set; }
+        new bool HasM { set; }
+        new ISpatialReference SpatialReference { set; }
     }
 
     public class GeometryDef : IGeometryDefEdit
@@ -158,8 +155,7 @@ namespace ESRI.ArcGIS.Geodatabase
 
     public interface IDomain
     {
-        string Name { get; set; }
-        esriFieldType FieldType { get; set; }
+        string Name { get; }
     }
 
     public interface ICodedValueDomain : IDomain
@@ -167,7 +163,6 @@ namespace ESRI.ArcGIS.Geodatabase
         int CodeCount { get; }
         string get_Name(int index);
         object get_Value(int index);
-        void AddCode(object value, string name);
     }
 
     /// <summary>A list of allowed codes, each with a description.</summary>

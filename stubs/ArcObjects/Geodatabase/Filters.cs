@@ -8,14 +8,10 @@ namespace ESRI.ArcGIS.Geodatabase
         public QueryFilter()
         {
             WhereClause = string.Empty;
-            SubFields = "*";
         }
 
         /// <summary>Evaluated by System.Data's expression engine (DataTable.Select); empty means all rows.</summary>
         public string WhereClause { get; set; }
-
-        /// <summary>Kept for callers; every row always carries all its fields.</summary>
-        public string SubFields { get; set; }
     }
 
     public class QueryFilterClass : QueryFilter { }

@@ -63,7 +63,6 @@ namespace ESRI.ArcGIS.Geodatabase
         IFields Fields { get; }
         int FindField(string name);
         void AddField(IField field);
-        bool HasOID { get; }
         string OIDFieldName { get; }
     }
 
@@ -89,7 +88,6 @@ namespace ESRI.ArcGIS.Geodatabase
         int FeatureCount(IQueryFilter queryFilter);
         string ShapeFieldName { get; }
         esriGeometryType ShapeType { get; }
-        esriFeatureType FeatureType { get; }
         IFeatureDataset FeatureDataset { get; }
     }
 
@@ -113,7 +111,6 @@ namespace ESRI.ArcGIS.Geodatabase
     public interface IRow : IRowBuffer
     {
         int OID { get; }
-        bool HasOID { get; }
         ITable Table { get; }
         void Store();
         void Delete();
@@ -154,38 +151,33 @@ namespace ESRI.ArcGIS.Geodatabase
     public interface IQueryFilter
     {
         string WhereClause { get; set; }
-        string SubFields { get; set; }
     }
 
     public interface ISpatialFilter : IQueryFilter
     {
         IGeometry Geometry { get; set; }
-        esriSpatialRelEnum SpatialRel { get; set; }
-        string GeometryField { get; set; }
+        esriSpatialRelEnum SpatialRel { set; }
+        string GeometryField { get; }
     }
 
     public interface IEnumIDs
     {
         int Next();
-        void Reset();
     }
 
     public interface ISelectionSet
     {
         int Count { get; }
         IEnumIDs IDs { get; }
-        ITable Target { get; }
         void Add(int oid);
-        void Search(IQueryFilter queryFilter, bool recycling, out ICursor cursor);
     }
 
     public interface ITableSort
     {
-        string Fields { get; set; }
-        bool get_Ascending(string field);
+        string Fields { set; }
         void set_Ascending(string field, bool value);
-        IQueryFilter QueryFilter { get; set; }
-        ITable Table { get; set; }
+        IQueryFilter QueryFilter { set; }
+        ITable Table { set; }
         void Sort(ITrackCancel trackCancel);
         ICursor Rows { get; }
     }

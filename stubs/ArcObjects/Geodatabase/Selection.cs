@@ -13,25 +13,13 @@ namespace ESRI.ArcGIS.Geodatabase
 
         public SelectionSetClass(ITable table)
         {
-            Target = table;
         }
-
-        public ITable Target { get; private set; }
 
         public int Count { get { return ids.Count; } }
 
         public IEnumIDs IDs { get { return new EnumIDs(ids.ToList()); } }
 
         public void Add(int oid) { ids.Add(oid); }
-
-        /// <summary>The selected rows that the filter also selects.</summary>
-        public void Search(IQueryFilter queryFilter, bool recycling, out ICursor cursor)
-        {
-            var store = Target as StoreTable;
-            if (store == null) throw new InvalidOperationException("The selection's table is not a table of the folder store.");
-            var oids = store.QueryOids(queryFilter, null).Where(ids.Contains).ToList();
-            cursor = new StoreCursor(store, oids);
-        }
     }
 
     /// <summary>Enumerates IDs; Next gives -1 after the last one.</summary>
@@ -49,8 +37,6 @@ namespace ESRI.ArcGIS.Geodatabase
         {
             return position < ids.Count ? ids[position++] : -1;
         }
-
-        public void Reset() { position = 0; }
     }
 
     /// <summary>Sorts the rows of a table that a query filter selects, by DataView.Sort.</summary>

@@ -184,8 +184,6 @@ namespace ESRI.ArcGIS.Geodatabase
 
         public int FindField(string name) { return fields.FindField(name); }
 
-        public bool HasOID { get { return true; } }
-
         public string OIDFieldName { get { return Data.Columns[oidIndex].ColumnName; } }
 
         public string AliasName
@@ -406,8 +404,6 @@ namespace ESRI.ArcGIS.Geodatabase
 
         public esriGeometryType ShapeType { get { return StoreSchema.GeometryTypeOf(StoreSchema.Prop(Data.ExtendedProperties, StoreSchema.ShapeType)); } }
 
-        public esriFeatureType FeatureType { get { return esriFeatureType.esriFTSimple; } }
-
         /// <summary>The store has no feature datasets.</summary>
         public IFeatureDataset FeatureDataset { get { return null; } }
 
@@ -484,8 +480,6 @@ namespace ESRI.ArcGIS.Geodatabase
 
         public int OID { get { return oid; } }
 
-        public bool HasOID { get { return true; } }
-
         public ITable Table { get { return table; } }
 
         public IObjectClass Class { get { return table; } }
@@ -505,7 +499,7 @@ namespace ESRI.ArcGIS.Geodatabase
             values[index] = StoreSchema.ToColumnValue(value, table.Column(index).DataType);
         }
 
-        public IndexedView<object> Value { get { return new IndexedView<object>(get_Value, set_Value); } }
+        public IndexedView<object> Value { get { return new IndexedView<object>(get_Value); } }
 
         private void CheckIndex(int index)
         {

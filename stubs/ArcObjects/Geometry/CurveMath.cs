@@ -112,57 +112,5 @@ namespace ESRI.ArcGIS.Geometry
         {
             return new Nts.CoordinateZM(c.X, c.Y, c.Z, c.M);
         }
-
-        /// <summary>
-        /// Splits the polyline at the location nearest to the point into the part before and the part after
-        /// it; null when that location is the start or the end of the line.
-        /// </summary>
-        public static IPolyline[] Split(Polyline line, IPoint at)
-        {
-            var hit = Nearest(line.Parts, esriSegmentExtension.esriNoExtension, at.X, at.Y);
-            double total = line.Parts.Sum(PartLength);
-            if (hit.Along <= 0 || hit.Along >= total)
-            {
-                return null;
-            }
-            var before = new PolylineClass();
-            var after = new PolylineClass();
-            before.CopyStateFrom(line);
-            after.CopyStateFrom(line);
-            for (int pi = 0; pi < line.Parts.Count; pi++)
-            {
-                var part = line.Parts[pi];
-                if (pi < hit.Part)
-                {
-                    before.Parts.Add(part.Select(Copy).ToList());
-                }
-                else if (pi > hit.Part)
-                {
-                    after.Parts.Add(part.Select(Copy).ToList());
-                }
-                else
-                {
-                    var head = part.Take(hit.Segment + 1).Select(Copy).ToList();
-                    var tail = part.Skip(hit.Segment + 1).Select(Copy).ToList();
-                    if (!head[head.Count - 1].Equals2D(hit.Point))
-                    {
-                        head.Add(Copy(hit.Point));
-                    }
-                    if (tail.Count == 0 || !tail[0].Equals2D(hit.Point))
-                    {
-                        tail.Insert(0, Copy(hit.Point));
-                    }
-                    if (head.Count > 1)
-                    {
-                        before.Parts.Add(head);
-                    }
-                    if (tail.Count > 1)
-                    {
-                        after.Parts.Add(tail);
-                    }
-                }
-            }
-            return new IPolyline[] { before, after };
-        }
     }
 }

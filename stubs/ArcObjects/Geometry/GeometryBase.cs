@@ -32,15 +32,6 @@ namespace ESRI.ArcGIS.Geometry
         /// <summary>Replaces this geometry's vertices by the parts of <paramref name="g"/> of this geometry's dimension.</summary>
         internal abstract void LoadNts(Nts.Geometry g);
 
-        /// <summary>A copy with the same vertices, flags and spatial reference.</summary>
-        internal virtual GeometryBase Clone()
-        {
-            var copy = NtsBridge.Create(GeometryType);
-            copy.LoadNts(NtsShape);
-            copy.CopyStateFrom(this);
-            return copy;
-        }
-
         /// <summary>The cached NTS form; never hand it out to be changed.</summary>
         internal Nts.Geometry NtsShape
         {

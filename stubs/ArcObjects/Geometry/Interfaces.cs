@@ -11,7 +11,6 @@ namespace ESRI.ArcGIS.Geometry
         IEnvelope Envelope { get; }
         ISpatialReference SpatialReference { get; set; }
         void Project(ISpatialReference newReferenceSystem);
-        void SetEmpty();
     }
 
     public interface IZAware
@@ -31,8 +30,8 @@ namespace ESRI.ArcGIS.Geometry
 
     public interface IPoint : IGeometry
     {
-        double X { get; set; }
-        double Y { get; set; }
+        double X { get; }
+        double Y { get; }
         double Z { get; set; }
         double M { get; set; }
         void PutCoords(double x, double y);
@@ -40,12 +39,10 @@ namespace ESRI.ArcGIS.Geometry
 
     public interface IEnvelope : IGeometry
     {
-        double XMin { get; set; }
-        double YMin { get; set; }
-        double XMax { get; set; }
-        double YMax { get; set; }
-        double Width { get; }
-        double Height { get; }
+        double XMin { get; }
+        double YMin { get; }
+        double XMax { get; }
+        double YMax { get; }
         void PutCoords(double xMin, double yMin, double xMax, double yMax);
     }
 
@@ -99,13 +96,11 @@ namespace ESRI.ArcGIS.Geometry
     {
         int SegmentCount { get; }
         ISegment get_Segment(int i);
-        IndexedView<ISegment> Segment { get; }
     }
 
     public interface IGeometryCollection
     {
         int GeometryCount { get; }
-        IGeometry get_Geometry(int i);
         IndexedView<IGeometry> Geometry { get; }
         void AddGeometry(IGeometry inGeometry);
     }
@@ -118,7 +113,7 @@ namespace ESRI.ArcGIS.Geometry
 
     public interface ITopologicalOperator
     {
-        bool IsKnownSimple { get; set; }
+        bool IsKnownSimple { set; }
         void Simplify();
         IGeometry Buffer(double distance);
         IGeometry Intersect(IGeometry other, esriGeometryDimension resultDimension);

@@ -132,26 +132,6 @@ namespace ESRI.ArcGIS.Geometry
             return new SpatialReferenceEnvironment().CreateProjectedCoordinateSystem(wkid);
         }
 
-        /// <summary>A deep copy of the geometry with its spatial reference and Z/M flags (for ShapeCopy). Null gives null.</summary>
-        public static IGeometry Copy(IGeometry g)
-        {
-            return g == null ? null : AsBase(g).Clone();
-        }
-
-        /// <summary>
-        /// Splits a polyline at the location on it nearest to the point: {part before, part after}, both
-        /// with the line's spatial reference and flags; null when that location is the line's start or end.
-        /// </summary>
-        public static IPolyline[] SplitPolyline(IPolyline line, IPoint at)
-        {
-            var polyline = line as Polyline;
-            if (polyline == null)
-            {
-                throw new ArgumentException("Not a stand-in polyline.", "line");
-            }
-            return CurveMath.Split(polyline, at);
-        }
-
         // ---- internals ----
 
         internal static GeometryBase AsBase(IGeometry g)

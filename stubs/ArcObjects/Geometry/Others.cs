@@ -86,10 +86,10 @@ namespace ESRI.ArcGIS.Geometry
         private double xMax = double.NaN;
         private double yMax = double.NaN;
 
-        public double XMin { get { return xMin; } set { xMin = value; Changed(); } }
-        public double YMin { get { return yMin; } set { yMin = value; Changed(); } }
-        public double XMax { get { return xMax; } set { xMax = value; Changed(); } }
-        public double YMax { get { return yMax; } set { yMax = value; Changed(); } }
+        public double XMin { get { return xMin; } }
+        public double YMin { get { return yMin; } }
+        public double XMax { get { return xMax; } }
+        public double YMax { get { return yMax; } }
         public double Width { get { return IsEmpty ? 0.0 : xMax - xMin; } }
         public double Height { get { return IsEmpty ? 0.0 : yMax - yMin; } }
         public double Area { get { return Width * Height; } }
@@ -212,17 +212,6 @@ namespace ESRI.ArcGIS.Geometry
                 }
             }
             Changed();
-        }
-
-        internal override GeometryBase Clone()
-        {
-            var copy = new GeometryBagClass();
-            copy.CopyStateFrom(this);
-            foreach (var m in members)
-            {
-                copy.members.Add(NtsBridge.AsBase(m).Clone());
-            }
-            return copy;
         }
     }
 }

@@ -58,17 +58,6 @@ namespace ESRI.ArcGIS.Geometry
             m = c.M;
             Changed();
         }
-
-        internal override GeometryBase Clone()
-        {
-            var copy = new PointClass();
-            copy.CopyStateFrom(this);
-            copy.x = x;
-            copy.y = y;
-            copy.z = z;
-            copy.m = m;
-            return copy;
-        }
     }
 
     public class PointClass : Point { }

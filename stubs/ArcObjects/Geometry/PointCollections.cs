@@ -76,18 +76,6 @@ namespace ESRI.ArcGIS.Geometry
         {
             return coordinates.Select(c => new Nts.CoordinateZM(c.X, c.Y, c.Z, c.M)).ToList();
         }
-
-        internal override GeometryBase Clone()
-        {
-            var copy = NtsBridge.Create(GeometryType);
-            copy.CopyStateFrom(this);
-            var target = (PointCollectionBase)copy;
-            foreach (var part in Parts)
-            {
-                target.Parts.Add(part.Select(c => new Nts.CoordinateZM(c.X, c.Y, c.Z, c.M)).ToList());
-            }
-            return copy;
-        }
     }
 
     /// <summary>Stand-in internals: polylines, polygons, paths and rings.</summary>
@@ -165,8 +153,6 @@ namespace ESRI.ArcGIS.Geometry
             }
             throw new ArgumentOutOfRangeException("i");
         }
-
-        public IndexedView<ISegment> Segment { get { return new IndexedView<ISegment>(get_Segment); } }
 
         // ---- IGeometryCollection: the parts as paths (polylines) or rings (polygons) ----
 

@@ -27,15 +27,6 @@ namespace ESRI.ArcGIS.ADF.CATIDs
             }
         }
 
-        /// <summary>Whether the key is registered (stand-in internals, for checks).</summary>
-        public static bool IsRegistered(string regKey)
-        {
-            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(CategoryKey + "\\" + Clean(regKey)))
-            {
-                return key != null;
-            }
-        }
-
         /// <summary>A COM registration key looks like HKEY_CLASSES_ROOT\CLSID\{guid}: the last part names the entry.</summary>
         private static string Clean(string regKey)
         {

@@ -10,8 +10,6 @@ namespace ESRI.ArcGIS.Geoprocessing
     public interface IGPFieldDomain : IGPDomain
     {
         void AddType(esriFieldType fieldType);
-        int TypeCount { get; }
-        esriFieldType GetType(int index);
     }
 
     /// <summary>The geometry and feature types a layer parameter accepts.</summary>
@@ -25,18 +23,14 @@ namespace ESRI.ArcGIS.Geoprocessing
     public interface IGPCodedValueDomain : IGPDomain
     {
         void AddStringCode(string code, string name);
-        void AddCode(IGPValue code, string name);
         int CodeCount { get; }
         IGPValue get_Value(int index);
-        string get_Name(int index);
     }
 
     /// <summary>One domain per column of a value table (null for a column without one).</summary>
     public interface IGPCompositeDomain : IGPDomain
     {
         void AddDomain(IGPDomain domain);
-        int DomainCount { get; }
-        IGPDomain GetDomain(int index);
     }
 
     public class GPFieldDomain : IGPFieldDomain
@@ -44,8 +38,6 @@ namespace ESRI.ArcGIS.Geoprocessing
         private readonly List<esriFieldType> types = new List<esriFieldType>();
 
         public void AddType(esriFieldType fieldType) { if (!types.Contains(fieldType)) types.Add(fieldType); }
-        public int TypeCount { get { return types.Count; } }
-        public esriFieldType GetType(int index) { return types[index]; }
     }
 
     public class GPFieldDomainClass : GPFieldDomain { }
@@ -79,7 +71,6 @@ namespace ESRI.ArcGIS.Geoprocessing
 
         public int CodeCount { get { return codes.Count; } }
         public IGPValue get_Value(int index) { return codes[index]; }
-        public string get_Name(int index) { return names[index]; }
     }
 
     public class GPCodedValueDomainClass : GPCodedValueDomain { }
@@ -89,8 +80,6 @@ namespace ESRI.ArcGIS.Geoprocessing
         private readonly List<IGPDomain> domains = new List<IGPDomain>();
 
         public void AddDomain(IGPDomain domain) { domains.Add(domain); }
-        public int DomainCount { get { return domains.Count; } }
-        public IGPDomain GetDomain(int index) { return domains[index]; }
     }
 
     public class GPCompositeDomainClass : GPCompositeDomain { }
@@ -99,26 +88,23 @@ namespace ESRI.ArcGIS.Geoprocessing
     public interface IGPSchema
     {
         /// <summary>True: the output's schema is a copy of the schema of the parameter it depends on.</summary>
-        bool CloneDependency { get; set; }
+        bool CloneDependency { set; }
     }
 
     public interface IGPFeatureSchema : IGPSchema
     {
         /// <summary>Fields the output gets beyond the cloned ones.</summary>
-        IFields AdditionalFields { get; set; }
-        esriGeometryType GeometryType { get; set; }
+        IFields AdditionalFields { set; }
     }
 
     public interface IGPTableSchema : IGPSchema
     {
-        IFields AdditionalFields { get; set; }
     }
 
     public class GPFeatureSchema : IGPFeatureSchema
     {
         public bool CloneDependency { get; set; }
         public IFields AdditionalFields { get; set; }
-        public esriGeometryType GeometryType { get; set; }
     }
 
     public class GPFeatureSchemaClass : GPFeatureSchema { }
@@ -126,7 +112,6 @@ namespace ESRI.ArcGIS.Geoprocessing
     public class GPTableSchema : IGPTableSchema
     {
         public bool CloneDependency { get; set; }
-        public IFields AdditionalFields { get; set; }
     }
 
     public class GPTableSchemaClass : GPTableSchema { }

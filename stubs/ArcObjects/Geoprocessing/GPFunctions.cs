@@ -6,14 +6,14 @@ namespace ESRI.ArcGIS.Geodatabase
 {
     using ESRI.ArcGIS.Geoprocessing;
 
-    /// <summary>The name of a geoprocessing function; also an IName whose Open gives the function.</summary>
+    /// <summary>The name of a geoprocessing function; also an IName.</summary>
     public interface IGPName : IName
     {
         string Name { get; set; }
         string DisplayName { get; set; }
-        string Category { get; set; }
-        string Description { get; set; }
-        IGPFunctionFactory Factory { get; set; }
+        string Category { set; }
+        string Description { set; }
+        IGPFunctionFactory Factory { set; }
     }
 
     public interface IEnumGPName
@@ -29,44 +29,17 @@ namespace ESRI.ArcGIS.Geoprocessing
 {
     using ESRI.ArcGIS.Geodatabase;
 
-    public interface IGPEnvironment
-    {
-        string Name { get; }
-        IGPValue Value { get; set; }
-    }
-
     public interface IEnumGPEnvironment
     {
-        IGPEnvironment Next();
-        void Reset();
     }
 
     public interface IGPEnvironmentManager
     {
-        IEnumGPEnvironment GetEnvironments();
-        IGPEnvironment FindEnvironment(string name);
     }
 
     /// <summary>An environment manager holding no environments (the tools read none).</summary>
     public class GPEnvironmentManager : IGPEnvironmentManager
     {
-        private readonly System.Collections.Generic.List<IGPEnvironment> environments = new System.Collections.Generic.List<IGPEnvironment>();
-
-        public IEnumGPEnvironment GetEnvironments() { return new EnumGPEnvironment(environments); }
-
-        public IGPEnvironment FindEnvironment(string name)
-        {
-            return environments.Find(e => string.Equals(e.Name, name, System.StringComparison.OrdinalIgnoreCase));
-        }
-
-        private class EnumGPEnvironment : IEnumGPEnvironment
-        {
-            private readonly System.Collections.Generic.List<IGPEnvironment> list;
-            private int next;
-            public EnumGPEnvironment(System.Collections.Generic.List<IGPEnvironment> list) { this.list = list; }
-            public IGPEnvironment Next() { return next < list.Count ? list[next++] : null; }
-            public void Reset() { next = 0; }
-        }
     }
 
     public class GPEnvironmentManagerClass : GPEnvironmentManager { }
@@ -106,8 +79,6 @@ namespace ESRI.ArcGIS.Geoprocessing
 
     public interface IGPFunctionName
     {
-        /// <summary>The function this name stands for, made by its factory.</summary>
-        IGPFunction Function { get; }
     }
 
     public class GPFunctionName : IGPFunctionName, IGPName
@@ -125,25 +96,6 @@ namespace ESRI.ArcGIS.Geoprocessing
         public string Category { get; set; }
         public string Description { get; set; }
         public IGPFunctionFactory Factory { get; set; }
-
-        /// <summary>The name string is the factory's name and the function's name, "factory/function".</summary>
-        public string NameString
-        {
-            get { return (Factory != null ? Factory.Name + "/" : string.Empty) + Name; }
-            set
-            {
-                string v = value ?? string.Empty;
-                int slash = v.LastIndexOf('/');
-                Name = slash >= 0 ? v.Substring(slash + 1) : v;
-            }
-        }
-
-        public IGPFunction Function
-        {
-            get { return Factory == null ? null : Factory.GetFunction(Name); }
-        }
-
-        public object Open() { return Function; }
     }
 
     public class GPFunctionNameClass : GPFunctionName { }

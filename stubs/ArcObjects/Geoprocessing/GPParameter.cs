@@ -29,10 +29,8 @@ namespace ESRI.ArcGIS.Geoprocessing
         esriGPParameterType ParameterType { get; }
         bool Enabled { get; }
         bool Altered { get; }
-        bool HasBeenValidated { get; }
         IGPDomain Domain { get; }
         IGPSchema Schema { get; }
-        string Category { get; }
         /// <summary>Names of the parameters this one depends on, as an array of strings.</summary>
         IArray Dependencies { get; }
     }
@@ -44,20 +42,19 @@ namespace ESRI.ArcGIS.Geoprocessing
     /// <summary>Write side of a parameter.</summary>
     public interface IGPParameterEdit3
     {
-        string Name { get; set; }
-        string DisplayName { get; set; }
-        IGPDataType DataType { get; set; }
-        IGPValue Value { get; set; }
-        esriGPParameterDirection Direction { get; set; }
-        esriGPParameterType ParameterType { get; set; }
-        bool Enabled { get; set; }
-        bool Altered { get; set; }
-        bool HasBeenValidated { get; set; }
-        IGPDomain Domain { get; set; }
-        IGPSchema Schema { get; set; }
-        string Category { get; set; }
+        string Name { set; }
+        string DisplayName { set; }
+        IGPDataType DataType { set; }
+        IGPValue Value { set; }
+        esriGPParameterDirection Direction { set; }
+        esriGPParameterType ParameterType { set; }
+        bool Enabled { set; }
+        bool Altered { set; }
+        bool HasBeenValidated { set; }
+        IGPDomain Domain { set; }
+        IGPSchema Schema { set; }
+        string Category { set; }
         void AddDependency(string name);
-        void RemoveDependency(string name);
     }
 
     public class GPParameter : IGPParameter3, IGPParameterEdit3
@@ -90,8 +87,6 @@ namespace ESRI.ArcGIS.Geoprocessing
             if (!string.IsNullOrEmpty(name) && !dependencies.Contains(name)) dependencies.Add(name);
         }
 
-        public void RemoveDependency(string name) { dependencies.Remove(name); }
-
         public IArray Dependencies
         {
             get
@@ -101,8 +96,6 @@ namespace ESRI.ArcGIS.Geoprocessing
                 return a;
             }
         }
-
-        public int DependencyCount { get { return dependencies.Count; } }
 
         public override string ToString() { return Name + " = " + (Value == null ? "" : Value.GetAsText()); }
     }

@@ -18,13 +18,6 @@ namespace ESRI.ArcGIS.Geoprocessing
         ILayer DecodeLayer(IGPValue value);
         /// <summary>The table (or feature class as a table) a value names and a query filter; nulls when there is none.</summary>
         void DecodeTableView(IGPValue value, out ITable table, out IQueryFilter queryFilter);
-        /// <summary>The standalone table of a value: the same StandaloneTableClass each time for one value.</summary>
-        IStandaloneTable DecodeStandaloneTable(IGPValue value);
-        IFeatureClass OpenFeatureClassFromString(string catalogPath);
-        ITable OpenTableFromString(string catalogPath);
-        /// <summary>Validates parameter values: one message per parameter (see GPUtilities).</summary>
-        IGPMessages InternalValidate(IArray paramInfo, IArray paramValues, bool updateValues, bool checkInputs, IGPEnvironmentManager envMgr);
-        void ReleaseInternals();
     }
 
     /// <summary>
@@ -74,6 +67,7 @@ namespace ESRI.ArcGIS.Geoprocessing
             queryFilter = table == null ? null : new QueryFilterClass { WhereClause = string.Empty };
         }
 
+        /// <summary>The standalone table of a value: the same StandaloneTableClass each time for one value.</summary>
         public IStandaloneTable DecodeStandaloneTable(IGPValue value)
         {
             GPCatalogPathValue pathValue = value as GPCatalogPathValue;
@@ -91,13 +85,6 @@ namespace ESRI.ArcGIS.Geoprocessing
         {
             return FileStore.OpenDataset(FullPath(catalogPath)) as IFeatureClass;
         }
-
-        public ITable OpenTableFromString(string catalogPath)
-        {
-            return FileStore.OpenDataset(FullPath(catalogPath)) as ITable;
-        }
-
-        public void ReleaseInternals() { }
 
         /// <summary>Stand-in internals: the dataset a value's text names, or null.</summary>
         internal static IDataset OpenDataset(IGPValue value)

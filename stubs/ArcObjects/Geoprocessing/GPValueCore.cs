@@ -7,7 +7,6 @@ namespace ESRI.ArcGIS.Geodatabase
     public interface IGPDataType
     {
         string Name { get; }
-        string DisplayName { get; }
         IGPValue CreateValue(string text);
     }
 
@@ -19,7 +18,6 @@ namespace ESRI.ArcGIS.Geodatabase
         /// <summary>Sets the value from text; returns null when accepted, else an error message.</summary>
         IGPMessage SetAsText(string text);
         bool IsEmpty();
-        void Empty();
     }
 
     /// <summary>A parameter's domain (field types, geometry types, coded values, ...).</summary>
@@ -29,7 +27,6 @@ namespace ESRI.ArcGIS.Geodatabase
 
     public enum esriGPMessageType
     {
-        esriGPMessageTypeEmpty = 0,
         esriGPMessageTypeInformative = 4,
         esriGPMessageTypeWarning = 50,
         esriGPMessageTypeError = 100
@@ -46,10 +43,7 @@ namespace ESRI.ArcGIS.Geodatabase
     {
         esriGPMessageType Type { get; set; }
         string Description { get; set; }
-        int ErrorCode { get; set; }
-        bool IsError();
         bool IsWarning();
-        bool IsInformational();
     }
 
     public interface IGPMessages
@@ -59,14 +53,9 @@ namespace ESRI.ArcGIS.Geodatabase
         /// <summary>The messages as an array of IGPMessage (after validation: one per parameter).</summary>
         IArray Messages { get; }
         esriGPMessageSeverity MaxSeverity { get; }
-        void Add(IGPMessage message);
         void AddMessage(string message);
         void AddWarning(string message);
         void AddError(int errorCode, string message);
-        void ReplaceError(int index, int errorCode, string message);
-        void ReplaceWarning(int index, string message);
-        void Replace(int index, IGPMessage message);
-        void Clear();
     }
 }
 
@@ -87,9 +76,7 @@ namespace ESRI.ArcGIS.Geodatabase
         public string Description { get; set; }
         public int ErrorCode { get; set; }
 
-        public bool IsError() { return Type == esriGPMessageType.esriGPMessageTypeError; }
         public bool IsWarning() { return Type == esriGPMessageType.esriGPMessageTypeWarning; }
-        public bool IsInformational() { return Type == esriGPMessageType.esriGPMessageTypeInformative; }
 
         /// <summary>Severity of one message: 2 error, 1 warning, 0 anything else.</summary>
         public static esriGPMessageSeverity SeverityOf(IGPMessage message)
@@ -102,8 +89,6 @@ namespace ESRI.ArcGIS.Geodatabase
 
         public override string ToString() { return Description; }
     }
-
-    public class GPMessageClass : GPMessage { }
 
     /// <summary>A list of messages; MaxSeverity is worked out from the messages as they are now,
     /// so a message whose Type a tool changes afterwards counts with its new type.</summary>
@@ -147,24 +132,6 @@ namespace ESRI.ArcGIS.Geodatabase
         {
             items.Add(new GPMessage(esriGPMessageType.esriGPMessageTypeError, errorCode, message));
         }
-
-        public void ReplaceError(int index, int errorCode, string message)
-        {
-            Replace(index, new GPMessage(esriGPMessageType.esriGPMessageTypeError, errorCode, message));
-        }
-
-        public void ReplaceWarning(int index, string message)
-        {
-            Replace(index, new GPMessage(esriGPMessageType.esriGPMessageTypeWarning, 0, message));
-        }
-
-        public void Replace(int index, IGPMessage message)
-        {
-            items.Remove(index);
-            items.Insert(index, message);
-        }
-
-        public void Clear() { items.RemoveAll(); }
     }
 
     public class GPMessagesClass : GPMessages { }

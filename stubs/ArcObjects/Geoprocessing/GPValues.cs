@@ -10,9 +10,9 @@ namespace ESRI.ArcGIS.Geoprocessing
 {
     public interface IGPString : IGPValue { string Value { get; set; } }
     public interface IGPDouble : IGPValue { double Value { get; set; } }
-    public interface IGPLong : IGPValue { int Value { get; set; } }
+    public interface IGPLong : IGPValue { int Value { set; } }
     public interface IGPBoolean : IGPValue { bool Value { get; set; } }
-    public interface IGPSQLExpression : IGPValue { string Value { get; set; } }
+    public interface IGPSQLExpression : IGPValue { }
 
     public interface IGPStringType : IGPDataType { }
 
@@ -20,46 +20,32 @@ namespace ESRI.ArcGIS.Geoprocessing
     {
         /// <summary>The next value, or null after the last.</summary>
         IGPValue Next();
-        void Reset();
     }
 
     public interface IGPMultiValue : IGPValue
     {
-        IGPDataType MemberDataType { get; set; }
+        IGPDataType MemberDataType { set; }
         int Count { get; }
         IGPValue get_Value(int index);
-        IndexedView<IGPValue> Value { get; }
-        void AddValue(IGPValue value);
-        void Remove(int index);
-        void Clear();
         IEnumGPValue Values { get; }
     }
 
     public interface IGPMultiValueType : IGPDataType
     {
-        IGPDataType MemberDataType { get; set; }
+        IGPDataType MemberDataType { set; }
     }
 
     /// <summary>A table of values: each record is an IArray of IGPValue, one per column.</summary>
     public interface IGPValueTable : IGPValue
     {
         void AddDataType(IGPDataType dataType);
-        int ColumnCount { get; }
-        IGPDataType GetDataType(int column);
         int RecordCount { get; }
         IArray GetRecord(int index);
-        void AddRecord(IArray record);
-        void RemoveRecord(int index);
-        IGPValue GetValue(int record, int column);
-        void SetValue(int record, int column, IGPValue value);
     }
 
     public interface IGPValueTableType : IGPDataType
     {
         void AddDataType(IGPDataType dataType, string name, int width, IGPDomain domain);
-        int ColumnCount { get; }
-        IGPDataType GetDataType(int column);
-        string GetName(int column);
     }
 
     // ---------------------------------------------------------------------------------------------
@@ -69,7 +55,6 @@ namespace ESRI.ArcGIS.Geoprocessing
     public abstract class GPDataTypeBase : IGPDataType
     {
         public abstract string Name { get; }
-        public abstract string DisplayName { get; }
         protected abstract IGPValue NewValue();
 
         /// <summary>Makes a value from text; throws ArgumentException when the text is not a valid value of this type.</summary>
@@ -101,7 +86,6 @@ namespace ESRI.ArcGIS.Geoprocessing
 
         protected virtual void OnTextChanged() { }
         public virtual bool IsEmpty() { return text.Length == 0; }
-        public void Empty() { SetAsText(string.Empty); }
         public override string ToString() { return GetAsText(); }
     }
 
@@ -114,17 +98,6 @@ namespace ESRI.ArcGIS.Geoprocessing
         internal object DecodedTable;
 
         protected override void OnTextChanged() { DecodedLayer = null; DecodedTable = null; }
-
-        /// <summary>The full path the text names (relative text is taken from the current directory).</summary>
-        public string FullPath
-        {
-            get
-            {
-                if (IsEmpty()) return string.Empty;
-                try { return System.IO.Path.GetFullPath(text.Trim()); }
-                catch (Exception) { return text.Trim(); }
-            }
-        }
     }
 
     /// <summary>Stand-in internals: splitting and joining value text the way ArcGIS writes it.</summary>
@@ -178,7 +151,6 @@ namespace ESRI.ArcGIS.Geoprocessing
     public class GPStringType : GPDataTypeBase, IGPStringType
     {
         public override string Name { get { return "GPString"; } }
-        public override string DisplayName { get { return "String"; } }
         protected override IGPValue NewValue() { return new GPStringClass(); }
     }
 
@@ -195,7 +167,6 @@ namespace ESRI.ArcGIS.Geoprocessing
     public class GPSQLExpressionType : GPDataTypeBase
     {
         public override string Name { get { return "GPSQLExpression"; } }
-        public override string DisplayName { get { return "SQL Expression"; } }
         protected override IGPValue NewValue() { return new GPSQLExpressionClass(); }
     }
 
@@ -204,7 +175,6 @@ namespace ESRI.ArcGIS.Geoprocessing
     public class GPSQLExpression : GPTextValue, IGPSQLExpression
     {
         public override IGPDataType DataType { get { return new GPSQLExpressionTypeClass(); } }
-        public string Value { get { return text; } set { SetAsText(value); } }
     }
 
     public class GPSQLExpressionClass : GPSQLExpression { }
@@ -212,7 +182,6 @@ namespace ESRI.ArcGIS.Geoprocessing
     public class GPDoubleType : GPDataTypeBase
     {
         public override string Name { get { return "GPDouble"; } }
-        public override string DisplayName { get { return "Double"; } }
         protected override IGPValue NewValue() { return new GPDoubleClass(); }
     }
 
@@ -250,7 +219,6 @@ namespace ESRI.ArcGIS.Geoprocessing
     public class GPLongType : GPDataTypeBase
     {
         public override string Name { get { return "GPLong"; } }
-        public override string DisplayName { get { return "Long"; } }
         protected override IGPValue NewValue() { return new GPLongClass(); }
     }
 
@@ -288,7 +256,6 @@ namespace ESRI.ArcGIS.Geoprocessing
     public class GPBooleanType : GPDataTypeBase
     {
         public override string Name { get { return "GPBoolean"; } }
-        public override string DisplayName { get { return "Boolean"; } }
         protected override IGPValue NewValue() { return new GPBooleanClass(); }
     }
 
@@ -312,7 +279,6 @@ namespace ESRI.ArcGIS.Geoprocessing
         }
 
         public bool IsEmpty() { return false; }
-        public void Empty() { Value = false; }
         public override string ToString() { return GetAsText(); }
     }
 
@@ -324,7 +290,6 @@ namespace ESRI.ArcGIS.Geoprocessing
     public class GPFeatureLayerType : GPDataTypeBase
     {
         public override string Name { get { return "GPFeatureLayer"; } }
-        public override string DisplayName { get { return "Feature Layer"; } }
         protected override IGPValue NewValue() { return new GPFeatureLayerClass(); }
     }
 
@@ -342,7 +307,6 @@ namespace ESRI.ArcGIS.Geoprocessing
     public class GPTableViewType : GPDataTypeBase
     {
         public override string Name { get { return "GPTableView"; } }
-        public override string DisplayName { get { return "Table View"; } }
         protected override IGPValue NewValue() { return new GPTableViewClass(); }
     }
 
@@ -365,11 +329,6 @@ namespace ESRI.ArcGIS.Geoprocessing
         public IGPDataType MemberDataType { get; set; }
         public override string Name { get { return "GPMultiValue"; } }
 
-        public override string DisplayName
-        {
-            get { return "Multiple Value" + (MemberDataType != null ? " of " + MemberDataType.DisplayName : string.Empty); }
-        }
-
         protected override IGPValue NewValue() { return new GPMultiValueClass { MemberDataType = MemberDataType }; }
     }
 
@@ -384,10 +343,6 @@ namespace ESRI.ArcGIS.Geoprocessing
         public IGPDataType DataType { get { return new GPMultiValueTypeClass { MemberDataType = MemberDataType }; } }
         public int Count { get { return values.Count; } }
         public IGPValue get_Value(int index) { return values[index]; }
-        public IndexedView<IGPValue> Value { get { return new IndexedView<IGPValue>(get_Value, (i, v) => values[i] = v); } }
-        public void AddValue(IGPValue value) { values.Add(value); }
-        public void Remove(int index) { values.RemoveAt(index); }
-        public void Clear() { values.Clear(); }
         public IEnumGPValue Values { get { return new EnumGPValue(values); } }
 
         public string GetAsText()
@@ -414,7 +369,6 @@ namespace ESRI.ArcGIS.Geoprocessing
         }
 
         public bool IsEmpty() { return values.Count == 0; }
-        public void Empty() { values.Clear(); }
         public override string ToString() { return GetAsText(); }
 
         private class EnumGPValue : IEnumGPValue
@@ -423,7 +377,6 @@ namespace ESRI.ArcGIS.Geoprocessing
             private int next;
             public EnumGPValue(List<IGPValue> list) { this.list = new List<IGPValue>(list); }
             public IGPValue Next() { return next < list.Count ? list[next++] : null; }
-            public void Reset() { next = 0; }
         }
     }
 
@@ -435,22 +388,13 @@ namespace ESRI.ArcGIS.Geoprocessing
     public class GPValueTableType : GPDataTypeBase, IGPValueTableType
     {
         private readonly List<IGPDataType> types = new List<IGPDataType>();
-        private readonly List<string> names = new List<string>();
-        private readonly List<IGPDomain> domains = new List<IGPDomain>();
 
         public override string Name { get { return "GPValueTable"; } }
-        public override string DisplayName { get { return "Value Table"; } }
 
         public void AddDataType(IGPDataType dataType, string name, int width, IGPDomain domain)
         {
             types.Add(dataType);
-            names.Add(name);
-            domains.Add(domain);
         }
-
-        public int ColumnCount { get { return types.Count; } }
-        public IGPDataType GetDataType(int column) { return types[column]; }
-        public string GetName(int column) { return names[column]; }
 
         protected override IGPValue NewValue()
         {
@@ -480,21 +424,8 @@ namespace ESRI.ArcGIS.Geoprocessing
         }
 
         public void AddDataType(IGPDataType dataType) { columns.Add(dataType ?? new GPStringTypeClass()); }
-        public int ColumnCount { get { return columns.Count; } }
-        public IGPDataType GetDataType(int column) { return columns[column]; }
         public int RecordCount { get { return records.Count; } }
         public IArray GetRecord(int index) { return records[index]; }
-        public void AddRecord(IArray record) { records.Add(record); }
-        public void RemoveRecord(int index) { records.RemoveAt(index); }
-        public IGPValue GetValue(int record, int column) { return records[record].get_Element(column) as IGPValue; }
-
-        public void SetValue(int record, int column, IGPValue value)
-        {
-            IArray r = records[record];
-            while (r.Count <= column) r.Add(null);
-            r.Remove(column);
-            r.Insert(column, value);
-        }
 
         public string GetAsText()
         {
@@ -535,7 +466,6 @@ namespace ESRI.ArcGIS.Geoprocessing
         }
 
         public bool IsEmpty() { return records.Count == 0; }
-        public void Empty() { records.Clear(); }
         public override string ToString() { return GetAsText(); }
     }
 
@@ -552,7 +482,6 @@ namespace ESRI.ArcGIS.Geodatabase
     public class FieldType : GPDataTypeBase, IFieldType
     {
         public override string Name { get { return "Field"; } }
-        public override string DisplayName { get { return "Field"; } }
         protected override IGPValue NewValue() { return (IGPValue)new FieldClass(); }
     }
 
@@ -561,7 +490,6 @@ namespace ESRI.ArcGIS.Geodatabase
     public class DEFeatureClassType : GPDataTypeBase
     {
         public override string Name { get { return "DEFeatureClass"; } }
-        public override string DisplayName { get { return "Feature Class"; } }
         protected override IGPValue NewValue() { return new DEFeatureClassClass(); }
     }
 
@@ -578,7 +506,6 @@ namespace ESRI.ArcGIS.Geodatabase
     public class DEFileType : GPDataTypeBase
     {
         public override string Name { get { return "DEFile"; } }
-        public override string DisplayName { get { return "File"; } }
         protected override IGPValue NewValue() { return new DEFileClass(); }
     }
 
@@ -601,7 +528,6 @@ namespace ESRI.ArcGIS.Carto
     public class DEMapDocumentType : GPDataTypeBase
     {
         public override string Name { get { return "DEMapDocument"; } }
-        public override string DisplayName { get { return "ArcMap Document"; } }
         protected override IGPValue NewValue() { return new DEMapDocumentClass(); }
     }
 

@@ -15,18 +15,8 @@ namespace ESRI.ArcGIS.Geoprocessing
     {
         /// <summary>0 informative only, 1 warnings, 2 errors.</summary>
         int MaxSeverity { get; }
-        int MessageCount { get; }
-        string GetMessage(int index);
         /// <summary>Messages of the severity (0 or null: all), one per line.</summary>
         string GetMessages(object severity);
-        object ReturnValue { get; }
-        esriJobStatus Status { get; }
-    }
-
-    public enum esriJobStatus
-    {
-        esriJobSucceeded = 4,
-        esriJobFailed = 5
     }
 
     /// <summary>Stand-in internals: one message of the Geoprocessor (text and severity 0/1/2).</summary>
@@ -68,25 +58,19 @@ namespace ESRI.ArcGIS.Geoprocessing
     {
         private readonly List<GeoProcessorMessage> messages;
 
-        public GeoProcessorResult(List<GeoProcessorMessage> messages, object returnValue, bool succeeded)
+        public GeoProcessorResult(List<GeoProcessorMessage> messages)
         {
             this.messages = new List<GeoProcessorMessage>(messages);
-            ReturnValue = returnValue;
-            Status = succeeded ? esriJobStatus.esriJobSucceeded : esriJobStatus.esriJobFailed;
         }
 
         public int MaxSeverity { get { return GeoProcessorMessageText.Max(messages); } }
-        public int MessageCount { get { return messages.Count; } }
-        public string GetMessage(int index) { return messages[index].Text; }
         public string GetMessages(object severity) { return GeoProcessorMessageText.Join(messages, severity); }
-        public object ReturnValue { get; private set; }
-        public esriJobStatus Status { get; private set; }
     }
 
     public class GeoProcessorResultClass : GeoProcessorResult
     {
-        public GeoProcessorResultClass(List<GeoProcessorMessage> messages, object returnValue, bool succeeded)
-            : base(messages, returnValue, succeeded) { }
+        public GeoProcessorResultClass(List<GeoProcessorMessage> messages)
+            : base(messages) { }
     }
 }
 
@@ -98,9 +82,6 @@ namespace ESRI.ArcGIS.Geoprocessor
     public interface IGPProcess
     {
         string ToolName { get; }
-        string Alias { get; }
-        string ToolboxName { get; }
-        string ToolboxDirectory { get; }
         object[] ParameterInfo { get; }
     }
 
@@ -122,13 +103,11 @@ namespace ESRI.ArcGIS.Geoprocessor
         public bool OverwriteOutput { get; set; }
         public bool AddOutputsToMap { get; set; }
         public bool TemporaryMapLayers { get; set; }
-        public bool LogHistory { get; set; }
 
         /// <summary>0 informative only, 1 warnings, 2 errors (over the messages not yet cleared).</summary>
         public int MaxSeverity { get { return GeoProcessorMessageText.Max(messages); } }
         public int MessageCount { get { return messages.Count; } }
         public string GetMessage(int index) { return messages[index].Text; }
-        public int GetSeverity(int index) { return messages[index].Severity; }
 
         /// <summary>The messages of the given severity (0 or null: all), one per line.</summary>
         public string GetMessages(ref object severity) { return GeoProcessorMessageText.Join(messages, severity); }
@@ -142,7 +121,6 @@ namespace ESRI.ArcGIS.Geoprocessor
             DateTime start = DateTime.Now;
             run.Add(new GeoProcessorMessage(0, "Executing: " + process.ToolName + " " + ArgumentText(process)));
             run.Add(new GeoProcessorMessage(0, "Start Time: " + start.ToString("ddd MMM d HH:mm:ss yyyy", CultureInfo.InvariantCulture)));
-            object output = null;
             Exception failure = null;
             ISystemToolRun tool = process as ISystemToolRun;
             if (trackCancel != null && !trackCancel.Continue())
@@ -159,7 +137,7 @@ namespace ESRI.ArcGIS.Geoprocessor
             {
                 try
                 {
-                    output = tool.Run(this, run);
+                    tool.Run(this, run);
                 }
                 catch (Exception e)
                 {
@@ -177,7 +155,7 @@ namespace ESRI.ArcGIS.Geoprocessor
             {
                 throw new COMException(GeoProcessorMessageText.Join(run, 2), failure);
             }
-            return new GeoProcessorResultClass(run, output, true);
+            return new GeoProcessorResultClass(run);
         }
 
         private static string ArgumentText(IGPProcess process)
@@ -204,26 +182,7 @@ namespace ESRI.ArcGIS.Geoprocessor
             messages.Add(new GeoProcessorMessage(2, text));
             return new COMException(text);
         }
-
-        /// <summary>Splits a catalog path into its workspace folder and the dataset name.</summary>
-        internal static bool SplitCatalogPath(string path, out string workspace, out string name)
-        {
-            workspace = null;
-            name = null;
-            if (string.IsNullOrEmpty(path)) return false;
-            string full = Path.GetFullPath(path).TrimEnd('/', '\\');
-            string dir = full;
-            while (!string.IsNullOrEmpty(dir) && !FileStore.IsWorkspacePath(dir))
-            {
-                if (name == null) name = Path.GetFileName(dir);
-                dir = Path.GetDirectoryName(dir);
-            }
-            workspace = dir;
-            return !string.IsNullOrEmpty(dir) && name != null;
-        }
     }
-
-    public class GeoprocessorClass : Geoprocessor { }
 }
 
 namespace ESRI.ArcGIS.DataManagementTools
@@ -234,8 +193,6 @@ namespace ESRI.ArcGIS.DataManagementTools
     /// <summary>Creates a file geodatabase folder (out_folder_path/out_name.gdb).</summary>
     public class CreateFileGDB : IGPProcess, ISystemToolRun
     {
-        public CreateFileGDB() { }
-
         public CreateFileGDB(object out_folder_path, object out_name)
         {
             this.out_folder_path = out_folder_path;
@@ -248,9 +205,6 @@ namespace ESRI.ArcGIS.DataManagementTools
         public object out_file_gdb { get; set; }
 
         public string ToolName { get { return "CreateFileGDB_management"; } }
-        public string Alias { get { return "management"; } }
-        public string ToolboxName { get { return "Data Management Tools.tbx"; } }
-        public string ToolboxDirectory { get { return string.Empty; } }
         public object[] ParameterInfo { get { return new[] { out_folder_path, out_name, out_version, out_file_gdb }; } }
 
         object ISystemToolRun.Run(Geoprocessor gp, List<GeoProcessorMessage> messages)
@@ -279,8 +233,6 @@ namespace ESRI.ArcGIS.DataManagementTools
     /// <summary>Creates an empty feature class (OBJECTID and SHAPE) in a workspace of the file store.</summary>
     public class CreateFeatureclass : IGPProcess, ISystemToolRun
     {
-        public CreateFeatureclass() { }
-
         public CreateFeatureclass(object out_path, object out_name)
         {
             this.out_path = out_path;
@@ -299,9 +251,6 @@ namespace ESRI.ArcGIS.DataManagementTools
         public object out_feature_class { get; set; }
 
         public string ToolName { get { return "CreateFeatureclass_management"; } }
-        public string Alias { get { return "management"; } }
-        public string ToolboxName { get { return "Data Management Tools.tbx"; } }
-        public string ToolboxDirectory { get { return string.Empty; } }
 
         public object[] ParameterInfo
         {
@@ -393,13 +342,6 @@ namespace ESRI.ArcGIS.DataManagementTools
     {
         public AddField() { }
 
-        public AddField(object in_table, object field_name, object field_type)
-        {
-            this.in_table = in_table;
-            this.field_name = field_name;
-            this.field_type = field_type;
-        }
-
         public object in_table { get; set; }
         public object field_name { get; set; }
         /// <summary>TEXT, FLOAT, DOUBLE, SHORT, LONG, DATE, BLOB, RASTER, GUID.</summary>
@@ -414,9 +356,6 @@ namespace ESRI.ArcGIS.DataManagementTools
         public object out_table { get; set; }
 
         public string ToolName { get { return "AddField_management"; } }
-        public string Alias { get { return "management"; } }
-        public string ToolboxName { get { return "Data Management Tools.tbx"; } }
-        public string ToolboxDirectory { get { return string.Empty; } }
 
         public object[] ParameterInfo
         {

@@ -9,9 +9,6 @@ namespace ESRI.ArcGIS.esriSystem
         object get_Element(int index);
         IndexedView<object> Element { get; }
         void Add(object unk);
-        void Insert(int index, object unk);
-        void Remove(int index);
-        void RemoveAll();
     }
 
     public class Array : IArray
@@ -22,28 +19,19 @@ namespace ESRI.ArcGIS.esriSystem
 
         public object get_Element(int index) { return Items[index]; }
 
-        public IndexedView<object> Element { get { return new IndexedView<object>(get_Element, (i, v) => Items[i] = v); } }
+        public IndexedView<object> Element { get { return new IndexedView<object>(get_Element); } }
 
         public void Add(object unk) { Items.Add(unk); }
-
-        public void Insert(int index, object unk) { Items.Insert(index, unk); }
-
-        public void Remove(int index) { Items.RemoveAt(index); }
-
-        public void RemoveAll() { Items.Clear(); }
     }
 
     public class ArrayClass : Array { }
 
     public interface IName
     {
-        string NameString { get; set; }
-        object Open();
     }
 
     public interface IUID
     {
-        object Value { get; set; }
     }
 
     public class UID : IUID
@@ -56,17 +44,15 @@ namespace ESRI.ArcGIS.esriSystem
     public interface ITrackCancel
     {
         bool Continue();
-        void Cancel();
-        void Reset();
     }
 
     public interface IStepProgressor
     {
-        int MinRange { get; set; }
-        int MaxRange { get; set; }
-        int StepValue { get; set; }
-        int Position { get; set; }
-        string Message { get; set; }
+        int MinRange { set; }
+        int MaxRange { set; }
+        int StepValue { set; }
+        int Position { set; }
+        string Message { set; }
         void Step();
         void Show();
         void Hide();
