@@ -133,7 +133,7 @@ namespace ESRI.ArcGIS.Geoprocessing
                 }
                 try
                 {
-                    message = ValidateOne(parameter, definition ?? parameter, values, checkInputs);
+                    message = ValidateOne(parameter, definition ?? parameter, values);
                 }
                 catch (Exception e)
                 {
@@ -146,7 +146,7 @@ namespace ESRI.ArcGIS.Geoprocessing
             return messages;
         }
 
-        private IGPMessage ValidateOne(IGPParameter parameter, IGPParameter definition, IArray values, bool checkInputs)
+        private static IGPMessage ValidateOne(IGPParameter parameter, IGPParameter definition, IArray values)
         {
             IGPValue value = parameter.Value;
             esriGPParameterType type = definition.ParameterType;
