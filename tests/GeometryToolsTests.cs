@@ -136,10 +136,10 @@ namespace GEOToolkit.Tests
         public void PointAngleRotateTakesTheNearestSegmentsAngleOrNull()
         {
             using var s = new Sample();
-            Ok("PointAngleRotate", s.Path_("angle_points"), "ANGLE", "#", "20", s.Path_("roads"));
-            // on Main Street; 12 m from Main Street but 8 m from North Road; Bend Lane up, then down; far (its 15 cleared)
+            Ok("PointAngleRotate", s.Path_("angle_points"), "ANGLE", "OBJECTID > 1", "20", s.Path_("roads"));
+            // left out (on Main Street, stays null); 12 m from Main Street but 8 m from North Road; Bend Lane up, then down; far (its 15 cleared)
             var angles = Rows(s, "angle_points").Select(r => Val(r, "ANGLE") == null ? (double?)null : Math.Round(Num(r, "ANGLE"), 3));
-            Assert.Equal(new double?[] { 0, 90, 45, -26.565, null }, angles);
+            Assert.Equal(new double?[] { null, 90, 45, -26.565, null }, angles);
         }
 
         [Fact]

@@ -421,7 +421,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                             }
                             else
                             {
-                                message.AddWarning("\t Source feature {0} has null in dublicate ID field and will not be procesed.");
+                                message.AddWarning(string.Format("\t Source feature {0} has null in dublicate ID field and will not be procesed.", inFeature.OID));
                                 fine2copy = false;
                             }
                         }

@@ -220,9 +220,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
                 while (gpValue != null)
                 {
-                    // This overwrites pointQueryFilter. It is harmless only because the cursor for
-                    // the point query is opened later, from the filter built just above.
-                    GpUtilities.DecodeFeatureLayer(gpValue, out lineFeatureClass, out pointQueryFilter);
+                    GpUtilities.DecodeFeatureLayer(gpValue, out lineFeatureClass, out IQueryFilter lineQueryFilter);
                     lineFCollection.Add(lineFeatureClass);
                     gpValue = GpUtilities.UnpackGPValue(enumGPLinevalue.Next());
                 }

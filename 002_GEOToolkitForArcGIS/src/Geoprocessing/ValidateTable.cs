@@ -72,7 +72,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 Param1.Name = "out_table";
                 Param1.ParameterType = esriGPParameterType.esriGPParameterTypeDerived;
                 Param1.Schema = Schema1;
-                Param1.AddDependency("WorkLayer");
+                Param1.AddDependency("WorkTable");
                 parameters.Add(Param1);
 
                 return parameters;
