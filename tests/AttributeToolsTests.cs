@@ -48,8 +48,8 @@ namespace GEOToolkit.Tests
             return run.Output;
         }
 
-        /// <summary>Runs the tool twice (the second run must save nothing), checks, then runs it with a field the layer lacks.</summary>
-        private static void RunTwiceThenMissingField(Action check, int fieldArg, string error, params string[] args)
+        /// <summary>Runs the tool twice (the second run must save nothing), then checks.</summary>
+        private static void RunTwice(Action check, params string[] args)
         {
             var first = Sample.Run(args);
             Assert.True(first.Code == 0, first.Output);
@@ -57,11 +57,6 @@ namespace GEOToolkit.Tests
             Assert.Equal(0, again.Code);
             Assert.Contains("saved 0 records", again.Output);
             check();
-            var missing = (string[])args.Clone();
-            missing[fieldArg] = "NO_SUCH_FIELD";
-            var broken = Sample.Run(missing);
-            Assert.Equal(1, broken.Code);
-            Assert.Contains("ERROR: " + error, broken.Output);
         }
 
         [Fact]
@@ -69,8 +64,7 @@ namespace GEOToolkit.Tests
         {
             using var s = new Sample();
             // P-002 lies 30% in R and 70% in C; P-004 only 20% in I; P-005 and P-006 in no zone
-            RunTwiceThenMissingField(() => Assert.Equal(new object[] { "R", "C", "C", null, null, null }, Values(s, "parcels", "ZONE_CODE")),
-                2, "Cannot find Calculate field in Calculate Layer",
+            RunTwice(() => Assert.Equal(new object[] { "R", "C", "C", null, null, null }, Values(s, "parcels", "ZONE_CODE")),
                 "AddSpatRelatedData", s.Path_("parcels"), "ZONE_CODE", "#", s.Path_("zones"), "ZONE_CODE", "50");
         }
 
@@ -93,8 +87,7 @@ namespace GEOToolkit.Tests
         public void AddSpatRelDataReverseGivesEachQueriedZoneToTheParcelsItOverlaps()
         {
             using var s = new Sample();
-            RunTwiceThenMissingField(() => Assert.Equal(new object[] { null, "C", "C", "I", "R", null }, Values(s, "parcels", "REV_ZONE")),
-                2, "Cannot find Calculate field in Calculate Layer",
+            RunTwice(() => Assert.Equal(new object[] { null, "C", "C", "I", "R", null }, Values(s, "parcels", "REV_ZONE")),
                 "AddSpatRelDataReverseClass", s.Path_("parcels"), "REV_ZONE", "#", s.Path_("zones"), "ZONE_CODE", "ZONE_CODE <> 'R'");
         }
 
@@ -113,8 +106,7 @@ namespace GEOToolkit.Tests
         public void AddAtribRelDataTakesTheRelatedRowOrClears()
         {
             using var s = new Sample();
-            RunTwiceThenMissingField(() => Assert.Equal(new object[] { "J. Berzins", "Riga City", "Ozols Ltd", null, "A. Kalnina", null }, Values(s, "parcels", "OWNER_NAME")),
-                6, "Cannot find Join field in Source Table",
+            RunTwice(() => Assert.Equal(new object[] { "J. Berzins", "Riga City", "Ozols Ltd", null, "A. Kalnina", null }, Values(s, "parcels", "OWNER_NAME")),
                 "AddAtribRelDataClass", s.Path_("parcels"), "PARCEL_ID", "OWNER_NAME", "#", s.Path_("owners"), "PARCEL_ID", "OWNER");
         }
 
@@ -133,12 +125,11 @@ namespace GEOToolkit.Tests
         {
             using var s = new Sample();
             // P-005 is 50 m from zone I, P-006 far from all (its old C is cleared); P-002 and P-004 touch two zones each
-            RunTwiceThenMissingField(() =>
+            RunTwice(() =>
                 {
                     object[] near = Values(s, "parcels", "NEAR_ZONE");
                     Assert.Equal(new object[] { "R", "C", "I", null }, new[] { near[0], near[2], near[4], near[5] });
                 },
-                2, "Cannot find Calculate field in Calculate Layer",
                 "AddNearestRelDataClass", s.Path_("parcels"), "NEAR_ZONE", "#", s.Path_("zones"), "ZONE_CODE", "100");
             // out of reach (40 m) both fields are cleared; in reach (100 m) both are set; only the selected P-005
             RunSelected(0, new[] { 5 }, "AddNearestRelDataClass", s.Path_("parcels"), "NEAR_ZONE", "#", s.Path_("zones"),
@@ -179,8 +170,7 @@ namespace GEOToolkit.Tests
         {
             using var s = new Sample();
             // R: P-001 + P-002 (23% of R); C: P-002 + P-003; I: P-004 covers only 9%
-            RunTwiceThenMissingField(() => Assert.Equal(new object[] { 2.0, 2.5, null }, Values(s, "zones", "SUM_HA")),
-                2, "Cannot find Calculate field in Calculate Layer",
+            RunTwice(() => Assert.Equal(new object[] { 2.0, 2.5, null }, Values(s, "zones", "SUM_HA")),
                 "GeoSummarize", s.Path_("zones"), "SUM_HA", "#", s.Path_("parcels"), "AREA_HA", "20");
             // only the selected C, where P-002 (41%) now falls under 50%
             RunSelected(0, new[] { 2 }, "GeoSummarize", s.Path_("zones"), "SUM_HA", "OBJECTID = 1", s.Path_("parcels"), "AREA_HA", "50");

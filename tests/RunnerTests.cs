@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using ESRI.ArcGIS.Geodatabase;
 using ESRI.ArcGIS.Geoprocessing;
@@ -45,11 +46,21 @@ namespace GEOToolkit.Tests
         }
 
         [Fact]
-        public void RequiredValueLeftOutFailsValidation()
+        public void RequiredValueLeftOutOrMisspelledFailsValidation()
         {
             var run = Sample.Run("SplitLineByPoint", "#", "#", "#", "#", "5");
             Assert.Equal(1, run.Code);
             Assert.Contains("ERROR", run.Output);
+
+            using (var sample = new Sample())
+            {
+                string parcels = File.ReadAllText(sample.Path_("parcels") + ".xml");
+                var misspelled = Sample.Run("AddAtribRelDataClass", sample.Path_("parcels"), "PARCEL_ID", "OWNER_NAME", "#",
+                    sample.Path_("owners"), "PARCELID", "OWNER");
+                Assert.Equal(1, misspelled.Code);
+                Assert.Contains("ERROR: ERROR 000728: Field PARCELID does not exist within table", misspelled.Output);
+                Assert.Equal(parcels, File.ReadAllText(sample.Path_("parcels") + ".xml"));
+            }
         }
 
         [Theory]

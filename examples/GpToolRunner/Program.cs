@@ -71,7 +71,17 @@ namespace GpToolRunner
             }
 
             IGPEnvironmentManager envMgr = new GPEnvironmentManagerClass();
-            IGPMessages validation = function.Validate(parameters, true, envMgr);
+            IGPMessages validation;
+            try
+            {
+                validation = function.Validate(parameters, true, envMgr);
+            }
+            catch (Exception ex)
+            {
+                // Like a host: what a tool throws is shown as an error and ends the run.
+                output.WriteLine("ERROR: " + ex.Message);
+                return 1;
+            }
             bool failed = false;
             for (int i = 0; i < parameters.Count; i++)
             {
@@ -88,10 +98,19 @@ namespace GpToolRunner
 
             beforeExecute?.Invoke(parameters);
             IGPMessages messages = new GPMessagesClass();
-            function.Execute(parameters, new TrackCancelClass(), envMgr, messages);
+            Exception thrown = null;
+            try
+            {
+                function.Execute(parameters, new TrackCancelClass(), envMgr, messages);
+            }
+            catch (Exception ex)
+            {
+                thrown = ex;
+            }
             for (int i = 0; i < messages.Messages.Count; i++)
                 failed |= Print(output, (IGPMessage)messages.Messages.get_Element(i));
-            return failed ? 1 : 0;
+            if (thrown != null) output.WriteLine("ERROR: " + thrown.Message);
+            return failed || thrown != null ? 1 : 0;
         }
 
         /// <summary>

@@ -112,8 +112,9 @@ namespace ESRI.ArcGIS.Geoprocessing
         /// <summary>
         /// What the host checks before a tool's UpdateMessages, giving one message per parameter (in order):
         /// a required input (or required, non-derived output) that is enabled but has no value is an error
-        /// (000735). A derived output that depends on an input takes over that input's value. Parameters
-        /// without a problem get an empty message.
+        /// (000735); an input layer, table or field that does not exist is an error (000732, 000728). A derived
+        /// output that depends on an input takes over that input's value. Parameters without a problem get an
+        /// empty message.
         /// </summary>
         public IGPMessages InternalValidate(IArray paramInfo, IArray paramValues, bool updateValues, bool checkInputs, IGPEnvironmentManager envMgr)
         {
@@ -157,6 +158,38 @@ namespace ESRI.ArcGIS.Geoprocessing
             else if ((value == null || value.IsEmpty()) && type == esriGPParameterType.esriGPParameterTypeRequired && parameter.Enabled)
             {
                 return GPText.Error(string.Format("ERROR 000735: {0}: Value is required", parameter.DisplayName));
+            }
+            else if (value != null && parameter.Enabled && parameter.Direction == esriGPParameterDirection.esriGPParameterDirectionInput)
+            {
+                return CheckExists(parameter, value, values);
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// An input layer or table (alone or in a multivalue) must open as a dataset of its kind (000732); a field must
+        /// be in the dataset of the parameter it depends on (000728). Empty values are not checked.
+        /// </summary>
+        private static IGPMessage CheckExists(IGPParameter parameter, IGPValue value, IArray values)
+        {
+            IGPMultiValue multi = value as IGPMultiValue;
+            for (int m = 0; m < (multi == null ? 1 : multi.Count); m++)
+            {
+                IGPValue member = multi == null ? value : multi.get_Value(m);
+                if (member == null || member.IsEmpty()) continue;
+                if (member is GPFeatureLayer || member is GPTableView)
+                {
+                    IDataset dataset = OpenDataset(member);
+                    if (member is GPFeatureLayer ? !(dataset is IFeatureClass) : !(dataset is ITable))
+                        return GPText.Error(string.Format("ERROR 000732: {0}: Dataset {1} does not exist or is not supported", parameter.DisplayName, member.GetAsText()));
+                }
+                else if (member is IField)
+                {
+                    IGPParameter dependency = FirstDependency(parameter, values);
+                    IClass table = dependency == null ? null : OpenDataset(dependency.Value) as IClass;
+                    if (table != null && table.FindField(member.GetAsText()) < 0)
+                        return GPText.Error(string.Format("ERROR 000728: Field {0} does not exist within table", member.GetAsText()));
+                }
             }
             return null;
         }
