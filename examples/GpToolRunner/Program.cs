@@ -98,19 +98,18 @@ namespace GpToolRunner
 
             beforeExecute?.Invoke(parameters);
             IGPMessages messages = new GPMessagesClass();
-            Exception thrown = null;
             try
             {
                 function.Execute(parameters, new TrackCancelClass(), envMgr, messages);
             }
             catch (Exception ex)
             {
-                thrown = ex;
+                // What the tool throws follows the messages it added, as an error.
+                messages.AddError(0, ex.Message);
             }
             for (int i = 0; i < messages.Messages.Count; i++)
                 failed |= Print(output, (IGPMessage)messages.Messages.get_Element(i));
-            if (thrown != null) output.WriteLine("ERROR: " + thrown.Message);
-            return failed || thrown != null ? 1 : 0;
+            return failed ? 1 : 0;
         }
 
         /// <summary>
