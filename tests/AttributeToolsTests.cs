@@ -7,6 +7,8 @@ using ESRI.ArcGIS.Geodatabase;
 using ESRI.ArcGIS.Geometry;
 using ESRI.ArcGIS.Geoprocessing;
 using GEOToolkitForArcGIS;
+using GEOToolkitForArcGIS.ConfigAndTemplates.SupportClasses;
+using GEOToolkitForArcGIS.Geoprocessing;
 using Xunit;
 
 namespace GEOToolkit.Tests
@@ -158,9 +160,26 @@ namespace GEOToolkit.Tests
             Assert.Equal(1, over.Code);
             Assert.Contains("ERROR: To many features selected. Select maximums of 2 feature!", over.Output);
             Assert.Equal(6, Values(s, "parcels_archive", "NAME").Length);
+            // a duplicate ID field of type date is refused, and its run leaves no edit session open for the next
+            s.Table("parcels_archive").AddField(new FieldClass { Name = "ARCHIVED", Type = esriFieldType.esriFieldTypeDate });
+            var shipped = GpToolsUtil.AppenderHelperConfig.AppenderScenarios;
+            GpToolsUtil.AppenderHelperConfig.AppenderScenarios = new[] { new ConfAppenderHelperScenario { ScenarioName = "ByDate", ScenarioAlias = "ByDate",
+                SourceLayerBrowseName = "parcels", RezultLayerBrowseName = "parcels_archive", CheckDublicates = true,
+                DublicateFieldPairs = new ConfFieldPairs("PARCEL_ID", "ARCHIVED"), FieldPairs = new[] { new ConfFieldPairs("NAME", "NAME") } } };
+            try
+            {
+                var date = Sample.Run("AppenderHelper", s.Path_("parcels"));
+                Assert.Equal(1, date.Code);
+                Assert.Contains("ERROR: Unsuported dublicate field type", date.Output);
+            }
+            finally
+            {
+                GpToolsUtil.AppenderHelperConfig.AppenderScenarios = shipped;
+            }
             // a selection of two zones is within the limit
             RunSelected(0, new[] { 1, 3 }, "AppenderHelper", s.Path_("zones"));
             Assert.Equal(new object[] { "Residential", "Industrial" }, Values(s, "parcels_archive", "NAME").Skip(6));
+            Assert.Contains("<NAME>Industrial</NAME>", System.IO.File.ReadAllText(s.Path_("parcels_archive") + ".xml"));
             // a layer without a scenario
             Assert.Contains("ERROR: No Configuration found for this Layer", Sample.Run("AppenderHelper", s.Path_("parcels_archive")).Output);
         }

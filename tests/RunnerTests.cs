@@ -2,7 +2,10 @@ using System.IO;
 using System.Linq;
 using ESRI.ArcGIS.Geodatabase;
 using ESRI.ArcGIS.Geoprocessing;
+using AreaCalculator.Entity;
 using GEOToolkitForArcGIS;
+using GEOToolkitForArcGIS.ConfigAndTemplates.SupportClasses;
+using GEOToolkitForArcGIS.Geoprocessing;
 using Xunit;
 
 namespace GEOToolkit.Tests
@@ -76,6 +79,34 @@ namespace GEOToolkit.Tests
                 Assert.Equal(1, offered.CodeCount);
                 Assert.Equal(scenario, offered.get_Value(0).GetAsText());
                 Assert.Contains("Configuration = " + scenario, run.Output);
+
+                // another scenario for the layer, listed first: the user chooses the layer's own one, the host
+                // validates again, and the choice stays
+                var appender = GpToolsUtil.AppenderHelperConfig.AppenderScenarios;
+                var area = GpToolsUtil.AreaCalculatorConfig.ConfAreaCalculatorScenarios;
+                GpToolsUtil.AppenderHelperConfig.AppenderScenarios = new[] { new ConfAppenderHelperScenario { ScenarioName = "Other", ScenarioAlias = "Other", SourceLayerBrowseName = layer } }.Concat(appender).ToArray();
+                GpToolsUtil.AreaCalculatorConfig.ConfAreaCalculatorScenarios = new[] { new ConfAreaCalculatorScenario { ScenarioName = "Other", ScenarioAlias = "Other", WorkLayerBrowseName = layer } }.Concat(area).ToArray();
+                try
+                {
+                    string chosen = null;
+                    var again = Sample.Run(parameters =>
+                    {
+                        var conf = (IGPParameterEdit3)parameters.get_Element(1);
+                        conf.Value = new GPStringClass { Value = scenario };
+                        conf.Altered = true;
+                        conf.HasBeenValidated = false;
+                        GlobalTools.GetGpFactory.GetFunction(tool).Validate(parameters, true, new GPEnvironmentManagerClass());
+                        chosen = ((IGPParameter)conf).Value.GetAsText();
+                    }, tool, sample.Path_(layer));
+                    Assert.Contains("Configuration = Other", again.Output);
+                    Assert.Equal(scenario, chosen);
+                    Assert.True(again.Code == 0, again.Output);
+                }
+                finally
+                {
+                    GpToolsUtil.AppenderHelperConfig.AppenderScenarios = appender;
+                    GpToolsUtil.AreaCalculatorConfig.ConfAreaCalculatorScenarios = area;
+                }
 
                 var none = Sample.Run(tool, sample.Path_("tracks"));
                 Assert.Equal(1, none.Code);

@@ -225,7 +225,7 @@ namespace AreaCalculator.Model
             {
                 comRelease.ManageLifetime(DisolvedGeometry);
                 comRelease.ManageLifetime(CuttedGeometry);
-                comRelease.ManageLifetime(DisolvedGeometry);
+                comRelease.ManageLifetime(DiferenceGeometry);
 
             }
             
@@ -233,7 +233,7 @@ namespace AreaCalculator.Model
 
             DisolvedGeometry = null;
             CuttedGeometry = null;
-            DisolvedGeometry = null;
+            DiferenceGeometry = null;
 
         }
     }

@@ -92,10 +92,12 @@ namespace GEOToolkitForArcGIS.Geoprocessing
         {
             List<GEOToolkitForArcGIS.ConfigAndTemplates.SupportClasses.ConfAppenderHelperScenario> aTryList = null;
             IGPParameter paramL = (IGPParameter)paramvalues.get_Element(0);
-            // Scenarios are reloaded only when the layer has changed. If the layer is unchanged,
-            // aTryList stays null and the else branch resets the configuration.
+            // Scenarios are reloaded only when the layer has changed since the last validation; a
+            // layer validated already returns early and keeps the chosen configuration. If the layer
+            // is unaltered, aTryList stays null and the else branch resets the configuration.
             if (paramL != null && paramL.Altered)
             {
+                if (paramL.HasBeenValidated) return;
                 IFeatureClass refFClass;
                 IQueryFilter refFilter;
                 GpUtilities.DecodeFeatureLayer(paramL.Value, out refFClass, out refFilter);
@@ -180,7 +182,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 GeoprocessingHelpers.ParamEnum parameters = new GeoprocessingHelpers.ParamEnum(paramvalues);
                 inValue = GpUtilities.UnpackGPValue(parameters.EnumeratorCurrent);
                 GpUtilities.DecodeFeatureLayer(inValue, out inFClass, out inFilter);
-                workspaceEdit = (IWorkspaceEdit)((IDataset)inFClass).Workspace;
+                workspaceEdit = (IWorkspaceEdit)((IDataset)inFClass)?.Workspace;
 
 
                 // Only layer inputs can carry a selection. A selection is used only when it holds
@@ -357,6 +359,9 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                         case esriFieldType.esriFieldTypeXML:
                         //unsupported type for dublicate field
                             message.AddError(2, "Unsuported dublicate field type");
+                            GeoprocessingHelpers.GpSupportTools.GpEditStopEditing(ref workspaceEdit, ref EditInfo, calculated);
+                            ComReleaser.ReleaseCOMObject(refCursor);
+                            ComReleaser.ReleaseCOMObject(enumIds);
                             return;
 
                         case esriFieldType.esriFieldTypeString:

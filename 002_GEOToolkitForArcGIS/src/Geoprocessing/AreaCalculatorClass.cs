@@ -100,14 +100,16 @@ namespace GEOToolkitForArcGIS.Geoprocessing
         public override void UpdateParameters(IArray paramvalues,
                                     IGPEnvironmentManager envMgr)
         {
-            // This stays null unless the layer parameter changed during this refresh, so an
-            // unaltered layer falls through to the disabled "Not selected" branch.
+            // This stays null unless the layer parameter changed since the last validation, so an
+            // unaltered layer falls through to the disabled "Not selected" branch; a layer validated
+            // already returns early and keeps the configuration the user chose.
             List<AreaCalculator.Entity.ConfAreaCalculatorScenario> scenarios = null;
 
             // update configuration field
             IGPParameter paramLayer = (IGPParameter)paramvalues.get_Element(0);
             if (paramLayer != null && paramLayer.Altered)
             {
+                if (paramLayer.HasBeenValidated) return;
                 IFeatureClass feature;
                 IQueryFilter filter;
                 GpUtilities.DecodeFeatureLayer(paramLayer.Value, out feature, out filter);
@@ -204,9 +206,9 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 gpvalue = this.GpUtilities.UnpackGPValue(ParamVal.EnumeratorCurrent);
 
                 this.GpUtilities.DecodeFeatureLayer(gpvalue, out feature, out filter);
-                // The workspace is cast to IWorkspaceEdit before the null check below, so the null
-                // feature class case is reached only if DecodeFeatureLayer and this cast succeed.
-                work = (IWorkspaceEdit)((IDataset)feature).Workspace;
+                // The workspace is cast to IWorkspaceEdit before the null check below; a null
+                // feature class leaves it null, so that check reports the missing layer.
+                work = (IWorkspaceEdit)((IDataset)feature)?.Workspace;
 
                 // Only a layer value carries a selection. Other inputs are always processed in
                 // full through the query filter.

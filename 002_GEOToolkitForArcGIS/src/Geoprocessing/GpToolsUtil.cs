@@ -27,10 +27,9 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 {
                     if (appenderHelperConfig != null) return appenderHelperConfig;
                     var serializer = new XmlSerializer(typeof(ConfAppenderHelper));
-                    FileStream fs = new System.IO.FileStream(LocalConfigFilePath("ConfAppenderHelper"), System.IO.FileMode.Open, System.IO.FileAccess.Read);
+                    using FileStream fs = new System.IO.FileStream(LocalConfigFilePath("ConfAppenderHelper"), System.IO.FileMode.Open, System.IO.FileAccess.Read);
                     var retval = (ConfAppenderHelper)serializer.Deserialize(fs);
-                    // The stream is closed only when deserialization succeeds; an exception leaves
-                    // it to be finalized.
+                    // The using declaration closes the stream also when deserialization throws.
                     fs.Close();
                     appenderHelperConfig = retval;
                     return appenderHelperConfig;
@@ -42,7 +41,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 {
                     if (areaCalculatorConfig != null) return areaCalculatorConfig;
                     var serializer = new XmlSerializer(typeof(ConfAreaCalculator));
-                    FileStream fs = new System.IO.FileStream(LocalConfigFilePath("ConfAreaCalculator"), System.IO.FileMode.Open, System.IO.FileAccess.Read);
+                    using FileStream fs = new System.IO.FileStream(LocalConfigFilePath("ConfAreaCalculator"), System.IO.FileMode.Open, System.IO.FileAccess.Read);
                     var retval = (ConfAreaCalculator)serializer.Deserialize(fs);
                     fs.Close();
                     areaCalculatorConfig = retval;

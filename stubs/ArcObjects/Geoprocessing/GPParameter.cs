@@ -29,6 +29,8 @@ namespace ESRI.ArcGIS.Geoprocessing
         esriGPParameterType ParameterType { get; }
         bool Enabled { get; }
         bool Altered { get; }
+        /// <summary>Whether the value is unchanged since the host last validated it.</summary>
+        bool HasBeenValidated { get; }
         IGPDomain Domain { get; }
         IGPSchema Schema { get; }
         /// <summary>Names of the parameters this one depends on, as an array of strings.</summary>
