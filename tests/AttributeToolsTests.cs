@@ -81,6 +81,11 @@ namespace GEOToolkit.Tests
             var empty = Sample.Run("AddSpatRelatedData", s.Path_("parcels"), "ZONE_CODE", "#", s.Path_("zones"), "ZONE_CODE", "50", "true", "#", "NAME");
             Assert.Equal(1, empty.Code);
             Assert.Contains("ERROR: Cannot find Calculate field #2 in Calculate Layer", empty.Output);
+            // a pair null on both sides (ZONE_NAME and SUM_HA of R and C) still lets the other pair be copied
+            RunTwice(() => Assert.Equal(new object[] { "R", "C", "C", null, null, null }, Values(s, "parcels", "ZONE_CODE")),
+                "AddSpatRelatedData", s.Path_("parcels"), "ZONE_NAME", "#", s.Path_("zones"), "SUM_HA", "50", "true", "ZONE_CODE", "ZONE_CODE");
+            RunTwice(() => Assert.Equal(new object[] { "R", "C", "C", null, null, null }, Values(s, "parcels", "REV_ZONE")),
+                "AddSpatRelatedData", s.Path_("parcels"), "REV_ZONE", "#", s.Path_("zones"), "ZONE_CODE", "50", "true", "ZONE_NAME", "SUM_HA");
         }
 
         [Fact]
@@ -108,16 +113,32 @@ namespace GEOToolkit.Tests
             using var s = new Sample();
             RunTwice(() => Assert.Equal(new object[] { "J. Berzins", "Riga City", "Ozols Ltd", null, "A. Kalnina", null }, Values(s, "parcels", "OWNER_NAME")),
                 "AddAtribRelDataClass", s.Path_("parcels"), "PARCEL_ID", "OWNER_NAME", "#", s.Path_("owners"), "PARCEL_ID", "OWNER");
+            // a numeric source join field makes every lookup fail: a warning each, and no value is cleared
+            var failed = Sample.Run("AddAtribRelDataClass", s.Path_("parcels"), "PARCEL_ID", "OWNER_NAME", "#", s.Path_("owners"), "OBJECTID", "OWNER");
+            Assert.True(failed.Code == 0, failed.Output);
+            Assert.Contains("WARNING: Problem vith record 1 processing", failed.Output);
+            Assert.Equal(new object[] { "J. Berzins", "Riga City", "Ozols Ltd", null, "A. Kalnina", null }, Values(s, "parcels", "OWNER_NAME"));
         }
 
         [Fact]
         public void AddAtribRelDataUsesTheSelectionAndTheSecondPair()
         {
             using var s = new Sample();
+            // an empty second field ends in the tool's own error before P-004 (no owner row) is cleared
+            var empty = Sample.Run("AddAtribRelDataClass", s.Path_("parcels"), "PARCEL_ID", "OWNER_NAME", "OBJECTID = 4",
+                s.Path_("owners"), "PARCEL_ID", "OWNER", "true", "OWNER_TYPE", "#");
+            Assert.Equal(1, empty.Code);
+            Assert.Contains("ERROR: Cannot find Source field #2 in Source Table", empty.Output);
+            Assert.Equal("Old owner", Values(s, "parcels", "OWNER_NAME")[3]);
             RunSelected(0, new[] { 2, 4 }, "AddAtribRelDataClass", s.Path_("parcels"), "PARCEL_ID", "OWNER_NAME", "OBJECTID = 1",
                 s.Path_("owners"), "PARCEL_ID", "OWNER", "true", "OWNER_TYPE", "OWNER_TYPE");
             Assert.Equal(new object[] { null, "Riga City", null, null, null, null }, Values(s, "parcels", "OWNER_NAME"));
             Assert.Equal(new object[] { null, "Municipality", null, null, null, null }, Values(s, "parcels", "OWNER_TYPE"));
+            // P-003's permit has no PERMIT_NO: a pair null on both sides still lets the other pair be copied
+            RunTwice(() => Assert.Equal(new object[] { "P-001", "P-002", "P-003", "P-004", null, null }, Values(s, "parcels", "OWNER_NAME")),
+                "AddAtribRelDataClass", s.Path_("parcels"), "PARCEL_ID", "OWNER_TYPE", "#", s.Path_("permits"), "PARCEL_ID", "PERMIT_NO", "true", "OWNER_NAME", "PARCEL_ID");
+            RunTwice(() => Assert.Equal(new object[] { "P-001", "P-002", "P-003", "P-004", null, null }, Values(s, "parcels", "ZONE_NAME")),
+                "AddAtribRelDataClass", s.Path_("parcels"), "PARCEL_ID", "ZONE_NAME", "#", s.Path_("permits"), "PARCEL_ID", "PARCEL_ID", "true", "REV_ZONE", "PERMIT_NO");
         }
 
         [Fact]
@@ -138,6 +159,10 @@ namespace GEOToolkit.Tests
             RunSelected(0, new[] { 5 }, "AddNearestRelDataClass", s.Path_("parcels"), "NEAR_ZONE", "#", s.Path_("zones"),
                 "ZONE_CODE", "100", "true", "ZONE_NAME", "NAME");
             Assert.Equal(new object[] { null, null, null, null, "Industrial", null }, Values(s, "parcels", "ZONE_NAME"));
+            // P-001: ZONE_NAME and SUM_HA of R both null, the second pair is still copied
+            Assert.True(Sample.Run("AddNearestRelDataClass", s.Path_("parcels"), "ZONE_NAME", "OBJECTID = 1", s.Path_("zones"),
+                "SUM_HA", "100", "true", "REV_ZONE", "ZONE_CODE").Code == 0);
+            Assert.Equal("R", Values(s, "parcels", "REV_ZONE")[0]);
         }
 
         [Fact]

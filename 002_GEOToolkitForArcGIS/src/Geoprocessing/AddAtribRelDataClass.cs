@@ -313,6 +313,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
             IRow pRow = null;
             bool using_second_field;
             bool selection_used = false;
+            bool lookup_failed;
 
             IWorkspaceEdit ipWorkspaceEdit = null;
             string pFieldName;
@@ -330,9 +331,6 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 GEOToolkitHelperTools.GeoprocessingHelpers.ParamEnum enumer = new GEOToolkitHelperTools.GeoprocessingHelpers.ParamEnum(paramvalues);
                 inputLayerValue = ((IGPUtilities)GpUtilities).UnpackGPValue(enumer.EnumeratorCurrent);
                 ((IGPUtilities)GpUtilities).DecodeFeatureLayer(inputLayerValue, out inputClass, out workLayerQueryFilter);
-                // The edit session is opened on the workspace of the feature class being
-                // calculated.
-                ipWorkspaceEdit = (IWorkspaceEdit)((IDataset)inputClass).Workspace;
 
                 // Only a feature layer has a selection; a feature class passed in directly always
                 // goes through the query.
@@ -358,20 +356,25 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     message.AddError(2, "Cannot find Calculate Layer...");
                     return;
                 }
+                // The edit session is opened on the workspace of the feature class being
+                // calculated.
+                ipWorkspaceEdit = (IWorkspaceEdit)((IDataset)inputClass).Workspace;
 
                 // загоняем значения из окон в переменные
                 pFieldName = ((IField)enumer.NextParameter.Value).Name;
                 JoinFieldCalcLayerI = inputClass.FindField(pFieldName);
-                // Reports the error and goes on; the field index stays negative.
+                // Stops before editing starts, as the other errors do.
                 if (JoinFieldCalcLayerI < 0)
                 {
                     message.AddError(2, "Cannot find Join field in Calculate Layer...");
+                    return;
                 }
                 pFieldName = ((IField)enumer.NextParameter.Value).Name;
                 ResultFieldCalcLayerI = inputClass.FindField(pFieldName);
                 if (ResultFieldCalcLayerI < 0)
                 {
                     message.AddError(2, "Cannot find Calculate field in Calculate Layer...");
+                    return;
                 }
                                 
 
@@ -424,6 +427,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 if (JoinFieldJoinLayerI < 0)
                 {
                     message.AddError(2, "Cannot find Join field in Source Table ...");
+                    return;
                 }
                 
                 pFieldName = ((IField)enumer.NextParameter.Value).Name;
@@ -431,6 +435,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 if (ResultJoinFieldI < 0)
                 {
                     message.AddError(2, "Cannot find Source field in Source Layer ...");
+                    return;
                 }
 
                 
@@ -446,6 +451,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     if (ResultFieldCalcLayerI2 < 0)
                     {
                         message.AddError(2, "Cannot find Calculate field #2 in Calculate Layer ...");
+                        return;
                     }
 
                     pFieldName = ((IField)enumer.NextParameter.Value).Name;
@@ -453,6 +459,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     if (ResultFieldJoinLayerI < 0)
                     {
                         message.AddError(2, "Cannot find Source field #2 in Source Table ...");
+                        return;
                     }
                     
                 }
@@ -520,9 +527,10 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                         if (!(pFeature.Shape.IsEmpty))
                         {
 
-                            // Reset on every feature so a failed lookup is treated as no match and
-                            // a row from the previous feature is never reused.
+                            // Reset on every feature so a row from the previous feature is never
+                            // reused.
                             pRow = null;
+                            lookup_failed = false;
                             try
                             {
                                 // вызов функции получения связанных атрибутов
@@ -531,9 +539,9 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                             catch (Exception ex)
                             {
                                 // A lookup failure on one feature only adds a warning; the feature
-                                // then goes through the no-match branch and its fields are
-                                // cleared.
+                                // skips the no-match branch, so its fields are left as they are.
                                 message.AddWarning(string.Format("Problem vith record {0} processing: \r\n{1}", pFeature.OID, ex));
+                                lookup_failed = true;
                             }
                             
                             
@@ -542,15 +550,13 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                                 if (using_second_field)
                                 {
                                     // запись в исходном доступна и связана         
-                                    if ((!Convert.IsDBNull(pFeature.get_Value(ResultFieldCalcLayerI))) | (!Convert.IsDBNull(pRow.get_Value(ResultJoinFieldI))))
+                                    // The feature is skipped only if all four values are null.
+                                    if ((!Convert.IsDBNull(pFeature.get_Value(ResultFieldCalcLayerI))) | (!Convert.IsDBNull(pRow.get_Value(ResultJoinFieldI))) | (!Convert.IsDBNull(pFeature.get_Value(ResultFieldCalcLayerI2))) | (!Convert.IsDBNull(pRow.get_Value(ResultFieldJoinLayerI))))  // если нет аттрибутов для записи, то не трогаем
                                     {
-                                        // Second pair checked the same way; the feature is written
-                                        // only if at least one value in each pair is not null.
-                                        if ((!Convert.IsDBNull(pFeature.get_Value(ResultFieldCalcLayerI2))) | (!Convert.IsDBNull(pRow.get_Value(ResultFieldJoinLayerI))))  // если нет аттрибутов для записи, то не трогаем
-                                        {
-                                            // Any null on either side means the two sides differ,
-                                            // so both fields are copied without a text comparison.
-                                            if ((Convert.IsDBNull(pRow.get_Value(ResultFieldJoinLayerI))) | (Convert.IsDBNull(pRow.get_Value(ResultJoinFieldI))) | (Convert.IsDBNull(pFeature.get_Value(ResultFieldCalcLayerI))) | (Convert.IsDBNull(pFeature.get_Value(ResultFieldCalcLayerI2))))
+                                            // A null on one side of a pair means the two sides differ,
+                                            // so both fields are copied without a text comparison; a
+                                            // pair null on both sides compares as equal text.
+                                            if ((Convert.IsDBNull(pRow.get_Value(ResultFieldJoinLayerI)) != Convert.IsDBNull(pFeature.get_Value(ResultFieldCalcLayerI2))) | (Convert.IsDBNull(pRow.get_Value(ResultJoinFieldI)) != Convert.IsDBNull(pFeature.get_Value(ResultFieldCalcLayerI))))
                                             {
                                                 GEOToolkitHelperTools.GeoprocessingHelpers.GpComonTool.Updatefield (ref pRow, ref pFeature, ResultJoinFieldI, ResultFieldCalcLayerI, ref message);
                                                 GEOToolkitHelperTools.GeoprocessingHelpers.GpComonTool.Updatefield (ref pRow, ref pFeature, ResultFieldJoinLayerI, ResultFieldCalcLayerI2, ref message);
@@ -570,7 +576,6 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                                                 pFeature.Store();
                                                 rec_counter++;
                                             }
-                                        }
                                     }
                                  }  // using_second_field
                                 else
@@ -595,7 +600,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                                     }
                                 }
                             }
-                            else
+                            else if (!lookup_failed)
                             // если в таблице нет значения - далее действия для обеих ветвей одни и те же
                             {
                                 // No matching row was found: the result fields are cleared to
@@ -673,6 +678,12 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     if (pRow != null)
                     {
                         ComReleaser.ReleaseCOMObject(pRow);
+                        pRow = null;
+                    }
+
+                    if (pStepPro != null)
+                    {
+                        pStepPro.Step();
                     }
                 }
 

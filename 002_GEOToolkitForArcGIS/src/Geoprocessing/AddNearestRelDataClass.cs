@@ -313,8 +313,6 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 // the tool's Query parameter.
                 GpUtilities.DecodeFeatureLayer(gpvalue, out workLayerFC, out workLayerquery);
 
-                workspace = (IWorkspaceEdit)((IDataset)workLayerFC).Workspace;
-
                 // Only a layer value can carry a selection; a plain feature class goes straight to
                 // the query path.
                 if (gpvalue.DataType.Name == "GPFeatureLayer")
@@ -336,12 +334,15 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     return;
                 }
 
+                workspace = (IWorkspaceEdit)((IDataset)workLayerFC).Workspace;
+
                 // result field
                 fldName = ((IField)paraE.NextParameter.Value).Name;
                 workLayerCopyIndex = workLayerFC.FindField(fldName);
                 if (workLayerCopyIndex < 0)
                 {
                     message.AddError(2, "Cannot find Calculate field in Calculate Layer...");
+                    return;
                 }
 
                 // The where clause used for the cursor and the count comes only from the Query
@@ -393,6 +394,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 if (joinLayerCopyIndex < 0)
                 {
                     message.AddError(2, "Cannot find Source field in Source Layer ...");
+                    return;
                 }
 
                 // The distance value is read before TwoFields because it comes first in the
@@ -409,6 +411,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     if (workLayerCopyIndex2 < 0)
                     {
                         message.AddError(2, "Cannot find Calculate field #2 in Calculate Layer ...");
+                        return;
                     }
 
                     fldName = ((IField)paraE.NextParameter.Value).Name;
@@ -416,6 +419,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     if (joinLayerCopyIndex2 < 0)
                     {
                         message.AddError(2, "Cannot find Source field #2 in Source Layer ...");
+                        return;
                     }
                 }
 
@@ -490,28 +494,23 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                             // find join find
                             if (nearestJoinLayerfeature != null)
                             {
-                                // Two-field rule per pair: if both the target and source values
-                                // are null, nothing is written. If any of the four values is null,
-                                // both pairs are copied unconditionally. Otherwise both are copied
-                                // only when at least one pair differs. For example, target (5,
-                                // "A") and source (5, "B") differ in the second pair, so both
-                                // fields are rewritten and stored once.
+                                // Two-field rule: if the target and source values are null in
+                                // both pairs, nothing is written. If a pair is null on one side
+                                // only, both pairs are copied unconditionally. Otherwise both are
+                                // copied only when at least one pair differs (a pair null on both
+                                // sides is equal). For example, target (5, "A") and source (5,
+                                // "B") differ in the second pair, so both fields are rewritten and
+                                // stored once.
                                 if (twoFields == true)
                                 {
                                     if (!(Convert.IsDBNull(workLayerfeature.get_Value(workLayerCopyIndex)) &&
-                                        Convert.IsDBNull(nearestJoinLayerfeature.get_Value(joinLayerCopyIndex))))
-                                    {
-                                        // If the second pair is null on both sides, the whole
-                                        // feature is left untouched, even when the first pair
-                                        // differs.
-                                        if (!(Convert.IsDBNull(workLayerfeature.get_Value(workLayerCopyIndex2)) &&
+                                        Convert.IsDBNull(nearestJoinLayerfeature.get_Value(joinLayerCopyIndex)) &&
+                                        Convert.IsDBNull(workLayerfeature.get_Value(workLayerCopyIndex2)) &&
                                         Convert.IsDBNull(nearestJoinLayerfeature.get_Value(joinLayerCopyIndex2))))
-                                        {
+                                    {
 
-                                            if (!(Convert.IsDBNull(workLayerfeature.get_Value(workLayerCopyIndex2)) ||
-                                                Convert.IsDBNull(workLayerfeature.get_Value(workLayerCopyIndex)) ||
-                                                Convert.IsDBNull(nearestJoinLayerfeature.get_Value(joinLayerCopyIndex)) ||
-                                                Convert.IsDBNull(nearestJoinLayerfeature.get_Value(joinLayerCopyIndex2))))
+                                            if (!(Convert.IsDBNull(workLayerfeature.get_Value(workLayerCopyIndex2)) != Convert.IsDBNull(nearestJoinLayerfeature.get_Value(joinLayerCopyIndex2)) ||
+                                                Convert.IsDBNull(workLayerfeature.get_Value(workLayerCopyIndex)) != Convert.IsDBNull(nearestJoinLayerfeature.get_Value(joinLayerCopyIndex))))
                                             {
                                                 // Equals compares the boxed values, so a source
                                                 // Integer 5 and a target Double 5.0 count as
@@ -533,7 +532,6 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                                                 workLayerfeature.Store();
                                                 changed++;
                                             }
-                                        }
 
                                     }
                                 }
@@ -631,7 +629,13 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     // been stored.
                     GpSupportTools.GpEditRestartEditing(ref workspace, ref editInfo, changed);
                     if (nearestJoinLayerfeature != null)
+                    {
                         ComReleaser.ReleaseCOMObject(nearestJoinLayerfeature);
+                        nearestJoinLayerfeature = null;
+                    }
+
+                    if (progressor != null)
+                        progressor.Step();
                 }
 
                 // The loop exits quietly on cancel, so the state is checked again here to tell the

@@ -316,8 +316,6 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 // Get the Calculate Layer
                 gpvalue = GpUtilities.UnpackGPValue(ParamValue.EnumeratorCurrent);
                 GpUtilities.DecodeFeatureLayer(gpvalue, out filterFeatureClass, out filterquery);
-                // get the workspace for editing
-                workspaceEdit = (IWorkspaceEdit)((IDataset)filterFeatureClass).Workspace;
                 // check if we use Layer Selection
                 if (gpvalue.DataType.Name == "GPFeatureLayer")
                 {
@@ -346,13 +344,15 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     message.AddError(2, "Cannot find Calculate Layer...");
                     return;
                 }                
+                // get the workspace for editing
+                workspaceEdit = (IWorkspaceEdit)((IDataset)filterFeatureClass).Workspace;
                 fieldname = ((IField)ParamValue.NextParameter.Value).Name;
                 
                 
                 // Find Field in Calculate Layer
                  targetFieldPosition = filterFeatureClass.FindField(fieldname);
                 if (targetFieldPosition < 0) 
-                    { message.AddError(2, "Cannot find Calculate field in Calculate Layer...");} 
+                    { message.AddError(2, "Cannot find Calculate field in Calculate Layer..."); return; } 
                     
 
                 
@@ -398,7 +398,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 // Find Field in Source Layer
                 sourceFieldPosition = joinFeatureClass.FindField(fieldname);
                 if (sourceFieldPosition < 0)
-                { message.AddError(2, "Cannot find Source field in Source Layer ..."); } 
+                { message.AddError(2, "Cannot find Source field in Source Layer ..."); return; } 
 
                 // Get Coverage %
 
@@ -410,13 +410,13 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     fieldname = ((IField)ParamValue.NextParameter.Value).Name;
                     targetFieldPosition2 = filterFeatureClass.FindField(fieldname);
                     if (targetFieldPosition2 < 0)
-                    { message.AddError(2, "Cannot find Calculate field #2 in Calculate Layer ..."); } 
+                    { message.AddError(2, "Cannot find Calculate field #2 in Calculate Layer ..."); return; } 
 
                     fieldname = ((IField)ParamValue.NextParameter.Value).Name;
                     // Find Field in Source Layer
                     joinFieldPosition2 = joinFeatureClass.FindField(fieldname);
                     if (joinFieldPosition2 < 0)
-                    { message.AddError(2, "Cannot find Source field #2 in Source Layer ..."); } 
+                    { message.AddError(2, "Cannot find Source field #2 in Source Layer ..."); return; } 
                 }
 
                 if (prog != null)
@@ -480,17 +480,16 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                             {
                                     if (TwoFieldFlag)
                                     {
-                                            // If both the target and the source value are null
-                                            // there is nothing to change, so the record is
-                                            // skipped.
-                                            if (!(Convert.IsDBNull(filterFeature.get_Value(targetFieldPosition)) & Convert.IsDBNull(joinFeature.get_Value(sourceFieldPosition))))
+                                            // If the target and the source value are null in
+                                            // both pairs there is nothing to change, so the
+                                            // record is skipped.
+                                            if (!(Convert.IsDBNull(filterFeature.get_Value(targetFieldPosition)) & Convert.IsDBNull(joinFeature.get_Value(sourceFieldPosition)) & Convert.IsDBNull(filterFeature.get_Value(targetFieldPosition2)) & Convert.IsDBNull(joinFeature.get_Value(joinFieldPosition2))))
                                             {
-                                                if (!(Convert.IsDBNull(filterFeature.get_Value(targetFieldPosition2)) & Convert.IsDBNull(joinFeature.get_Value(joinFieldPosition2))))
-                                                {
-                                                    // When all four values are non-null they are
-                                                    // compared before writing. If any one is null, the
-                                                    // else branch writes both pairs without comparing.
-                                                    if (!(Convert.IsDBNull(filterFeature.get_Value(targetFieldPosition2)) | Convert.IsDBNull(filterFeature.get_Value(targetFieldPosition)) | Convert.IsDBNull(joinFeature.get_Value(sourceFieldPosition)) | Convert.IsDBNull(joinFeature.get_Value(joinFieldPosition2))))
+                                                    // When no pair has a null on one side only, the
+                                                    // values are compared before writing (a pair null
+                                                    // on both sides is equal). Otherwise the else
+                                                    // branch writes both pairs without comparing.
+                                                    if (!((Convert.IsDBNull(filterFeature.get_Value(targetFieldPosition2)) != Convert.IsDBNull(joinFeature.get_Value(joinFieldPosition2))) | (Convert.IsDBNull(filterFeature.get_Value(targetFieldPosition)) != Convert.IsDBNull(joinFeature.get_Value(sourceFieldPosition)))))
                                                     { 
                                                         // The record is stored when at least one pair
                                                         // differs. Equals compares boxed values, so a value
@@ -512,7 +511,6 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                                                             filterFeature.Store();
                                                             ChangeCnt = ChangeCnt + 1;
                                                         }
-                                                }
                                             }
                                         
                                         
@@ -611,7 +609,8 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     // The running change count is passed to the edit helper after every record,
                     // together with the step computed from the total.
                     GpSupportTools.GpEditRestartEditing(ref workspaceEdit, ref editinfo, ChangeCnt);
-                    if (joinFeature != null) { ComReleaser.ReleaseCOMObject(joinFeature); }
+                    if (joinFeature != null) { ComReleaser.ReleaseCOMObject(joinFeature); joinFeature = null; }
+                    if (prog != null) { prog.Step(); }
                 }
 
                 // Re-checking the cancel state after the loop separates a cancelled run from a
