@@ -175,6 +175,15 @@ namespace GEOToolkit.Tests
             // only the selected C, where P-002 (41%) now falls under 50%
             RunSelected(0, new[] { 2 }, "GeoSummarize", s.Path_("zones"), "SUM_HA", "OBJECTID = 1", s.Path_("parcels"), "AREA_HA", "50");
             Assert.Equal(new object[] { 2.0, 1.5, null }, Values(s, "zones", "SUM_HA"));
+            // definition queries on the layers: C is hidden and keeps 1.5; P-001 is hidden, so R sums only P-002
+            var run = Sample.Run(parameters =>
+            {
+                var utilities = new GPUtilitiesClass();
+                ((FeatureLayerClass)utilities.DecodeLayer(((IGPParameter)parameters.get_Element(0)).Value)).DefinitionExpression = "ZONE_CODE <> 'C'";
+                ((FeatureLayerClass)utilities.DecodeLayer(((IGPParameter)parameters.get_Element(3)).Value)).DefinitionExpression = "PARCEL_ID <> 'P-001'";
+            }, "GeoSummarize", s.Path_("zones"), "SUM_HA", "#", s.Path_("parcels"), "AREA_HA", "20");
+            Assert.True(run.Code == 0, run.Output);
+            Assert.Equal(new object[] { 1.0, 1.5, null }, Values(s, "zones", "SUM_HA"));
         }
 
         [Fact]

@@ -140,6 +140,15 @@ namespace GEOToolkit.Tests
             // left out (on Main Street, stays null); 12 m from Main Street but 8 m from North Road; Bend Lane up, then down; far (its 15 cleared)
             var angles = Rows(s, "angle_points").Select(r => Val(r, "ANGLE") == null ? (double?)null : Math.Round(Num(r, "ANGLE"), 3));
             Assert.Equal(new double?[] { null, 90, 45, -26.565, null }, angles);
+
+            // the layer's definition query hides the far point, so its 15 stays
+            using var s2 = new Sample();
+            var run = Sample.Run(parameters => ((ESRI.ArcGIS.Carto.FeatureLayerClass)new ESRI.ArcGIS.Geoprocessing.GPUtilitiesClass().DecodeLayer(
+                ((ESRI.ArcGIS.Geoprocessing.IGPParameter)parameters.get_Element(0)).Value)).DefinitionExpression = "OBJECTID <> 5",
+                "PointAngleRotate", s2.Path_("angle_points"), "ANGLE", "OBJECTID > 1", "20", s2.Path_("roads"));
+            Assert.True(run.Code == 0, run.Output);
+            angles = Rows(s2, "angle_points").Select(r => Val(r, "ANGLE") == null ? (double?)null : Math.Round(Num(r, "ANGLE"), 3));
+            Assert.Equal(new double?[] { null, 90, 45, -26.565, 15 }, angles);
         }
 
         [Fact]

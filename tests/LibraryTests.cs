@@ -76,12 +76,13 @@ namespace GEOToolkit.Tests
         }
 
         [Fact]
-        public void InstallerLogsAndSwallowsRegistrationErrors()
+        public void InstallerLogsRegistrationErrorsAndFailsTheInstall()
         {
-            // Mono has no COM registration (RegistrationServices throws NotImplementedException): both steps log it.
+            // Mono has no COM registration (RegistrationServices throws NotImplementedException): both steps log it,
+            // and the install fails with it.
             string log = Path.Combine(Path.GetTempPath(), "GEOToolkitForArcGISInstallerError.Log");
             var installer = new GEOToolkitForArcGIS.Installer();
-            installer.Install(new Hashtable());
+            Assert.Throws<NotImplementedException>(() => installer.Install(new Hashtable()));
             Assert.StartsWith("Install ", File.ReadAllText(log));
             installer.Uninstall(new Hashtable());
             Assert.StartsWith("Uninstall ", File.ReadAllText(log));

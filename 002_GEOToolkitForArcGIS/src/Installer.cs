@@ -45,19 +45,21 @@ namespace GEOToolkitForArcGIS
 				using (var logStreamReader = new System.IO.StreamWriter(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "GEOToolkitForArcGISInstaller.Log")))
 				{
 					logStreamReader.WriteLine(string.Format("{0} {1}", exe, issExe));
-					// The exit code is not checked, so a failed registration still lets the
-					// install finish.
-					ExecuteCommand(exe, issExe, 10000);
+					// A nonzero exit code means the registration failed, so the install fails too.
+					int exitCode = ExecuteCommand(exe, issExe, 10000);
+					if (exitCode != 0)
+						throw new InstallException(string.Format("ESRIRegAsm exited with code {0}", exitCode));
 				}
 			}
             catch (Exception ex)
             {
-				// Errors are logged and swallowed, so the installer never reports failure.
+				// Errors are logged, then passed on, so the installer reports the failure.
 				using (var logStreamReader = new System.IO.StreamWriter(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "GEOToolkitForArcGISInstallerError.Log")))
 				{
 					logStreamReader.WriteLine(string.Format("Install {0}", DateTime.Now));
 					logStreamReader.WriteLine(ex.ToString());
 				}
+				throw;
 			}
 		}
 
@@ -96,13 +98,14 @@ namespace GEOToolkitForArcGIS
 			ProcessInfo.CreateNoWindow = true;
 			ProcessInfo.UseShellExecute = false;
 
-			Process process = Process.Start(ProcessInfo);
-			// Waits up to timeout milliseconds; if the process is still running, reading ExitCode
-			// throws.
-			process.WaitForExit(timeout);
-			int exitCode = process.ExitCode;
-			process.Close();
-			return exitCode;
+			// Disposed also when reading ExitCode throws.
+			using (Process process = Process.Start(ProcessInfo))
+			{
+				// Waits up to timeout milliseconds; if the process is still running, reading ExitCode
+				// throws.
+				process.WaitForExit(timeout);
+				return process.ExitCode;
+			}
 		}
 
 		public string ArcGisInstallFolder(out string product)

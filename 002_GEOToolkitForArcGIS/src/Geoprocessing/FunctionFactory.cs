@@ -18,8 +18,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
   {
     #region Member variables
     /// <summary>
-    /// Kept as a field, so an unknown name returns whatever function the last successful call
-    /// created, or null before any call.
+    /// The function the last call created; null after a call with an unknown name.
     /// </summary>
     private IGPFunction gpFunction;
     #endregion
@@ -103,8 +102,11 @@ namespace GEOToolkitForArcGIS.Geoprocessing
         case "AddNearestRelDataClass":
           gpFunction = new AddNearestRelDataClass();
           break;
+        // An unknown name returns null, not the previous instance.
+        default:
+          gpFunction = null;
+          break;
       }
-      // An unmatched name does not reset the field, so the previous instance is returned again.
       return gpFunction;
     }
 

@@ -204,6 +204,10 @@ namespace GEOToolkitForArcGIS.Geoprocessing {
         // of the reads must match ParameterInfo.
         gpLayerValue = GpUtilities.UnpackGPValue(gpParam.EnumeratorCurrent);
         GpUtilities.DecodeFeatureLayer(gpLayerValue, out geoFinded, out geoFindedFilter);
+        if (geoFinded == null) {
+          message.AddError(2, "Cannot find Calculate Layer...");
+          return;
+        }
         workspace = (IWorkspaceEdit)((IDataset)geoFinded).Workspace;
         // Only a layer value can carry a selection; a plain dataset path has none and always falls
         // back to the query filter.
@@ -217,12 +221,6 @@ namespace GEOToolkitForArcGIS.Geoprocessing {
             message.AddMessage("   ... Selection found in Layer. Selection will be used.");
           }
         }
-        // This check comes after the workspace cast, so a null class fails in that cast first and
-        // is reported by the catch block instead.
-        if (geoFinded == null) {
-          message.AddError(2, "Cannot find Calculate Layer...");
-          return;
-        }
         ////Find Field Input
         FieldName = ((IField)gpParam.NextParameter.Value).Name;
         geoFeedId = geoFinded.FindField(FieldName);
@@ -231,8 +229,10 @@ namespace GEOToolkitForArcGIS.Geoprocessing {
           message.AddError(2, "Cannot find Calculate field in Calculate Layer...");
         }
         ////Query filter Input
+        // The query parameter narrows the layer's own definition query; it does not replace it.
+        string layerQuery = geoFindedFilter?.WhereClause, toolQuery = gpParam.NextParameter.Value.GetAsText();
         geoFindedFilter = new QueryFilterClass();
-        geoFindedFilter.WhereClause = gpParam.NextParameter.Value.GetAsText();
+        geoFindedFilter.WhereClause = string.IsNullOrEmpty(layerQuery) ? toolQuery : string.IsNullOrEmpty(toolQuery) ? layerQuery : $"({layerQuery}) AND ({toolQuery})";
         int totalFeats;
         if (hasSelection) {
           totalFeats = pFSelection.SelectionSet.Count;
@@ -308,7 +308,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing {
           r_value = 0;
           // Overlaps with a share below minPerc are excluded. On failure no value is written and
           // only a warning is logged, so the field keeps its old value.
-          intersectIds = GeometryTools.FindAllIntersectIds(ref geoFindedFeature, ref SourceFC, minPerc, ref rezult, null, 1e16);
+          intersectIds = GeometryTools.FindAllIntersectIds(ref geoFindedFeature, ref SourceFC, minPerc, ref rezult, SourceFilter?.WhereClause, 1e16);
           if (rezult == null || rezult.Sucess) {
             if (intersectIds != null && intersectIds.Length != 0) {
               foreach (int intersectId in intersectIds) {
@@ -355,6 +355,9 @@ namespace GEOToolkitForArcGIS.Geoprocessing {
 
           // set step
           GpSupportTools.GpEditRestartEditing(ref workspace, ref editInfo, decCount);
+          if (pProgressor != null) {
+            pProgressor.Step();
+          }
         }
         // A cancel still ends through GpEditStopEditing, so the edits made before the cancel are
         // kept.

@@ -77,9 +77,9 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 using (var comReleaser = new ComReleaser())
                 {
                     IMapDocument dox = new MapDocumentClass();
+                    comReleaser.ManageLifetime(dox);
                     // An empty string is passed as the document password.
                     dox.Open(value.GetAsText(), String.Empty);
-                    comReleaser.ManageLifetime(dox);
 
                     Validate(dox, message);
 

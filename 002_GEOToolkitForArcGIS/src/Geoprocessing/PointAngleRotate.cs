@@ -185,9 +185,11 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     return;
                 }
 
-                // Point query filter
+                // Point query filter; it narrows the layer's own definition query instead of
+                // replacing it.
+                string layerQuery = pointQueryFilter?.WhereClause, toolQuery = parEnum.NextParameter.Value.GetAsText();
                 pointQueryFilter = new QueryFilterClass();
-                pointQueryFilter.WhereClause = parEnum.NextParameter.Value.GetAsText();
+                pointQueryFilter.WhereClause = string.IsNullOrEmpty(layerQuery) ? toolQuery : string.IsNullOrEmpty(toolQuery) ? layerQuery : string.Format("({0}) AND ({1})", layerQuery, toolQuery);
 
                 // The number of records only sets the progress range and the edit commit step.
                 // When a selection is used, the query is ignored.
@@ -342,10 +344,11 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     // Reatuart edit and write edit info
                     GpSupportTools.GpEditRestartEditing(ref workspaceEdit, ref editInfo, intUpdateCount);
 
-                    // nearestLine keeps the geometry from the last point that found lines. When a
-                    // later point finds none, this can release that same geometry again.
+                    // Cleared after release, so a later point that finds no lines does not
+                    // release the same geometry again.
                     if (nearestLine != null)
                         ComReleaser.ReleaseCOMObject(nearestLine);
+                    nearestLine = null;
 
                     if (stepProgressor != null)
                         stepProgressor.Step();
