@@ -107,6 +107,11 @@ namespace GEOToolkit.Tests
             // zone R (selected, its query ignored) overlaps P-001 and P-002
             Assert.Equal(new object[] { "R", "R", null, null, "R", null }, Values(s, "parcels", "REV_ZONE"));
             Assert.Equal(new object[] { "Residential", "Residential", null, null, "Residential", null }, Values(s, "parcels", "ZONE_NAME"));
+            // a pair null on both sides (OWNER_TYPE of P-002, P-003 and SUM_HA of C) still lets the other pair be copied
+            RunTwice(() => Assert.Equal(new object[] { "R", "C", "C", null, "R", null }, Values(s, "parcels", "REV_ZONE")),
+                "AddSpatRelDataReverseClass", s.Path_("parcels"), "OWNER_TYPE", "#", s.Path_("zones"), "SUM_HA", "ZONE_CODE = 'C'", "0", "true", "REV_ZONE", "ZONE_CODE");
+            RunTwice(() => Assert.Equal(new object[] { "Residential", "Commercial", "Commercial", null, "Residential", null }, Values(s, "parcels", "ZONE_NAME")),
+                "AddSpatRelDataReverseClass", s.Path_("parcels"), "ZONE_NAME", "#", s.Path_("zones"), "NAME", "ZONE_CODE = 'C'", "0", "true", "OWNER_TYPE", "SUM_HA");
         }
 
         [Fact]

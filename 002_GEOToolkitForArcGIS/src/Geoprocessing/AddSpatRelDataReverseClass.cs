@@ -257,10 +257,12 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 workspaceEdit = (IWorkspaceEdit)((IDataset)calcFc).Workspace;
                 calcLayerResultsFieldName = ((IField)paramEnum.NextParameter.Value).Name;
                 gotFieldPosition = calcFc.FindField(calcLayerResultsFieldName);
-                // A missing field only adds an error and processing goes on, so a later Value
-                // lookup with a negative index will throw and be reported by the catch block.
+                // A missing field stops the run before editing starts, as the other errors do.
                 if (gotFieldPosition < 0)
+                {
                     message.AddError(2, "Cannot find Calculate field in Calculate Layer...");
+                    return;
+                }
                 spatialFilter = new SpatialFilterClass();
                 spatialFilter.SpatialRel = esriSpatialRelEnum.esriSpatialRelIntersects;
                 spatialFilter.WhereClause = paramEnum.NextParameter.Value.GetAsText();
@@ -291,7 +293,10 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 calcLayerResultsFieldName = ((IField)paramEnum.NextParameter.Value).Name;
                 sourceFieldPosition = sourceFc.FindField(calcLayerResultsFieldName);
                 if (sourceFieldPosition < 0)
+                {
                     message.AddError(2, "Cannot find Source field in Source Layer ...");
+                    return;
+                }
 
                 // The filter returned by DecodeFeatureLayer is replaced, so only the Source Layer
                 // Query text filters the source features.
@@ -329,12 +334,18 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     calcLayerResultsFieldName = ((IField)paramEnum.NextParameter.Value).Name;
                     gotFieldPositionFld2 = calcFc.FindField(calcLayerResultsFieldName);
                     if (gotFieldPositionFld2 < 0)
+                    {
                         message.AddError(2, "Cannot find Calculate field #2 in Calculate Layer ...");
+                        return;
+                    }
 
                     calcLayerResultsFieldName = ((IField)paramEnum.NextParameter.Value).Name;
                     sourceFieldPositionFld2 = sourceFc.FindField(calcLayerResultsFieldName);
                     if (sourceFieldPositionFld2 < 0)
+                    {
                         message.AddError(2, "Cannot find Source field #2 in Source Layer ...");
+                        return;
+                    }
                 }
                 pStepPro?.Show();
 
@@ -391,18 +402,17 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                             {
                                 if (useTwoFields)
                                 {
-                                    // A pair where both sides are null is skipped, so a null
-                                    // source value never overwrites a null target; any other
-                                    // combination falls through to the null or difference checks
-                                    // below.
-                                    if (!(Convert.IsDBNull(sourceFeature.Value[gotFieldPosition]) & Convert.IsDBNull(gotFeature.Value[sourceFieldPosition])))
-                                        if (!(Convert.IsDBNull(sourceFeature.Value[gotFieldPositionFld2]) & Convert.IsDBNull(gotFeature.Value[sourceFieldPositionFld2])))
+                                    // The target is skipped only when both pairs are null on
+                                    // both sides; any other combination falls through to the
+                                    // null or difference checks below.
+                                    if (!(Convert.IsDBNull(sourceFeature.Value[gotFieldPosition]) & Convert.IsDBNull(gotFeature.Value[sourceFieldPosition]) & Convert.IsDBNull(sourceFeature.Value[gotFieldPositionFld2]) & Convert.IsDBNull(gotFeature.Value[sourceFieldPositionFld2])))
                                         {
-                                            // If any of the four values is null the texts cannot
+                                            // If a pair is null on one side only the texts cannot
                                             // be compared, so the target is written
-                                            // unconditionally; only when all four are present is
-                                            // the write limited to pairs whose text differs.
-                                            if (!(Convert.IsDBNull(sourceFeature.Value[gotFieldPositionFld2]) | Convert.IsDBNull(sourceFeature.Value[gotFieldPosition]) | Convert.IsDBNull(gotFeature.Value[sourceFieldPosition]) | Convert.IsDBNull(gotFeature.Value[sourceFieldPositionFld2])))
+                                            // unconditionally; otherwise the write is limited to
+                                            // pairs whose text differs (a pair null on both sides
+                                            // compares as equal).
+                                            if (!((Convert.IsDBNull(sourceFeature.Value[gotFieldPositionFld2]) != Convert.IsDBNull(gotFeature.Value[sourceFieldPositionFld2])) | (Convert.IsDBNull(sourceFeature.Value[gotFieldPosition]) != Convert.IsDBNull(gotFeature.Value[sourceFieldPosition]))))
                                             {
                                                 // Values are compared by their ToString text, so a
                                                 // number and a string with the same text count as
@@ -469,6 +479,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     }
                     else
                         gotFeature = gotFeaturesCur.NextFeature();
+                    pStepPro?.Step();
                 }
                 // Continue is asked again only to tell a cancelled run from a finished one; the
                 // edits made so far are still saved by the stop call that follows.
