@@ -184,6 +184,9 @@ namespace GEOToolkit.Tests
                 Assert.Equal(2, Val(GpComonTool.GetRelData(t, t.FindField("KEY"), "A", m), "NUM"));
                 Assert.Contains("more than one instance of A", LastText(m));
                 Assert.Equal("A", Val(GpComonTool.GetRelData(t, t.FindField("NUM"), 3), "KEY"));
+                // A null numeric search value finds the row whose join value is null.
+                Put(t.CreateRow(), "KEY", "B");
+                Assert.Equal("B", Val(GpComonTool.GetRelData(t, t.FindField("NUM"), DBNull.Value), "KEY"));
 
                 Assert.Equal(3, Val(GpComonTool.GetOneObject(t, "NUM > 2"), "NUM"));
                 Assert.Null(GpComonTool.GetOneObject(t, "KEY = 'none'"));
@@ -214,6 +217,8 @@ namespace GEOToolkit.Tests
 
                 Assert.Equal("Dos", GpComonTool.DecodeDomain((IObject)Put(t.CreateRow(), "KIND", 2, "CODE", 2), code));
                 Assert.Equal("Two", GpComonTool.DecodeDomain((IObject)Put(t.CreateRow(), "KIND", 1, "CODE", 2), code));
+                // No subtype value: the field's own domain decodes.
+                Assert.Equal("Two", GpComonTool.DecodeDomain((IObject)Put(t.CreateRow(), "CODE", 2), code));
 
                 string error;
                 Assert.True(((IValidate)Put(t.CreateRow(), "KIND", 2, "CODE", 1, "REQ", "x")).Validate(out error));
@@ -260,8 +265,26 @@ namespace GEOToolkit.Tests
                 FieldHelper.StringToFields("Lot2;7", to, ';', m, 1, 3);
                 Assert.Equal("Lot2", Val(to, "NAME"));
                 Assert.Equal("7", Val(to, "OTHER"));
+                // An empty first value keeps its place.
+                IRow blank = Put(src.CreateRow(), "EXTRA", 5);
+                FieldHelper.StringToFields(FieldHelper.FieldsToString(blank, ';', 1, 3), to, ';', m, 1, 3);
+                Assert.Equal("", Val(to, "NAME"));
+                Assert.Equal("5", Val(to, "OTHER"));
                 Assert.Equal("OBJECTID,NAME,AREA,OTHER", FieldHelper.FieldNamesToString((IObjectClass)dst, ","));
             }
+        }
+
+        [Fact]
+        public void ParamEnum_stops_after_the_last_parameter_in_a_MoveNext_loop()
+        {
+            var parameters = new ESRI.ArcGIS.esriSystem.ArrayClass();
+            foreach (var name in new[] { "a", "b", "c" }) parameters.Add(new ESRI.ArcGIS.Geoprocessing.GPParameterClass { Name = name });
+            var names = new List<string>();
+            using (var e = new ParamEnum(parameters))
+            {
+                while (e.MoveNext() && names.Count < 5) names.Add(((ESRI.ArcGIS.Geoprocessing.IGPParameter)e.Current)?.Name);
+            }
+            Assert.Equal(new[] { "a", "b", "c" }, names);
         }
 
         [Fact]
@@ -277,6 +300,8 @@ namespace GEOToolkit.Tests
 
                 // The largest overlap (b: 70 of 100) that passes the percentage.
                 Assert.Equal(b, GeometryTools.FindFeatureInterect(Square(5, 0, 10), 0, parcels, 60, m).OID);
+                // A point matches the polygon it lies in.
+                Assert.Equal(a, GeometryTools.FindFeatureInterect(Pt(2, 2), 0, parcels, 0, m).OID);
                 Assert.Null(GeometryTools.FindFeatureInterect(Square(5, 0, 10), 0, parcels, 80, m));
 
                 FunctionRezultInfo r = null;
@@ -302,6 +327,13 @@ namespace GEOToolkit.Tests
                 Assert.Equal(Y0, at.Y, 6);
                 Assert.Null(GeometryTools.FindFeatureNearest(source, roads, 3, m, "", out at));
                 Assert.Null(at);
+
+                // A point on a road matches it; a multipoint is measured from its nearest point.
+                Assert.Equal("a", Val(GeometryTools.FindFeatureInterect(Pt(50, 0), 0, roads, 0, m), "NAME"));
+                var multi = Add((IFeatureClass)gdb.Table("mpts", esriGeometryType.esriGeometryMultipoint), Shape(new MultipointClass(), 80, 40, 50, 8));
+                Assert.Equal("b", Val(GeometryTools.FindFeatureNearest(multi, roads, 10, m, "", out at), "NAME"));
+                Assert.Equal(X0 + 50, at.X, 6);
+                Assert.Equal(Y0 + 14, at.Y, 6);
             }
         }
 

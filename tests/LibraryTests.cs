@@ -120,6 +120,7 @@ namespace GEOToolkit.Tests
             Assert.Null(new DbValueHelper<string>(DBNull.Value).Value);
             Assert.Equal(7, new DbValueHelper<int>(7).Value);
             Assert.Equal("x", new DbValueHelper<string>("x").ToString());
+            Assert.Equal("", new DbValueHelper<string>(DBNull.Value).ToString());
             Assert.Throws<InvalidCastException>(() => new DbValueHelper<int>((short)7).Value);
         }
 

@@ -853,10 +853,16 @@ namespace GEOToolkitHelperTools.GeometryHelpers
                 }
                 IGeometry reslut;
                 esriGeometryDimension returnDimension;
-                // A 1-dimension input forces a line result even when the other input is a polygon,
-                // and only two polygons give an area result. When neither is a line or a polygon,
-                // the dimension of geometry2 is used.
-                if (geometry1.Dimension == esriGeometryDimension.esriGeometry1Dimension ||
+                // The result has the lower dimension of the two: a point input gives a point
+                // result, a 1-dimension input a line result even when the other input is a polygon,
+                // and only two polygons give an area result. Otherwise the dimension of geometry2
+                // is used.
+                if (geometry1.Dimension == esriGeometryDimension.esriGeometry0Dimension ||
+                    geometry2.Dimension == esriGeometryDimension.esriGeometry0Dimension)
+                {
+                    returnDimension = esriGeometryDimension.esriGeometry0Dimension;
+                }
+                else if (geometry1.Dimension == esriGeometryDimension.esriGeometry1Dimension ||
                     geometry2.Dimension == esriGeometryDimension.esriGeometry1Dimension)
                 {
                     returnDimension = esriGeometryDimension.esriGeometry1Dimension;
@@ -969,14 +975,17 @@ namespace GEOToolkitHelperTools.GeometryHelpers
                     for (int i = 0; i < tempGeom.GeometryCount; i++)
                     {
                         IGeometry geom = tempGeom.Geometry[i];
-                        IPointCollection pntColl = (IPointCollection)geom;
-                        for (int j = 0; j < pntColl.PointCount; j++)
+                        // The parts of a multipoint are single points, without a point
+                        // collection: such a part is its own only vertex.
+                        IPointCollection pntColl = geom as IPointCollection;
+                        for (int j = 0; j < (pntColl == null ? 1 : pntColl.PointCount); j++)
                         {
-                            double temp_distance = proximity.ReturnDistance(pntColl.Point[j]);
+                            IPoint vertex = pntColl == null ? (IPoint)geom : pntColl.Point[j];
+                            double temp_distance = proximity.ReturnDistance(vertex);
                             if (minimum_distance > temp_distance)
                             {
                                 minimum_distance = temp_distance;
-                                nearestPoint = pntColl.Point[j];
+                                nearestPoint = vertex;
                             }
                         }
                     }
@@ -1222,7 +1231,8 @@ namespace GEOToolkitHelperTools.GeometryHelpers
                 switch (layerBufferedGeometries[0].GeometryType)
                 {
                     case esriGeometryType.esriGeometryPoint:
-                        topoOperator = (ITopologicalOperator)new PointClass();
+                        // Several distinct points only fit in a multipoint.
+                        topoOperator = (ITopologicalOperator)new MultipointClass();
                         topoOperator.ConstructUnion(geometryEnumAttribute);
                         outputGeometry = (IGeometry)topoOperator;
                         break;

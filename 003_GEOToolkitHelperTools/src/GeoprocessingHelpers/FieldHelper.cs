@@ -43,15 +43,17 @@ namespace GEOToolkitHelperTools.GeoprocessingHelpers
         public static string FieldsToString(IRow sourceRow, char delimiter, params int[] idxInts)
         {
             string tmpO = string.Empty;
+            bool first = true;
             foreach (int item in idxInts)
             {
-                // The delimiter is added only once the text is non-empty, so empty leading values
-                // are dropped without a separator. For example, values null, "A", "B" with ';'
-                // give "A;B", not ";A;B", and this does not round-trip through StringToFields.
-                if (tmpO != string.Empty)
+                // The delimiter goes before every value but the first, also after an empty one, so
+                // each value keeps its position. For example, values null, "A", "B" with ';' give
+                // ";A;B", which round-trips through StringToFields.
+                if (!first)
                 {
                     tmpO += delimiter.ToString();
                 }
+                first = false;
                 tmpO += Convert.IsDBNull( sourceRow.get_Value(item))? string.Empty: Convert.ToString(sourceRow.get_Value(item));
 
             }

@@ -180,7 +180,7 @@ namespace GEOToolkitHelperTools.GeoprocessingHelpers
         /// <summary>
         /// Finds one row whose join field equals searchVal. Text, GUID and GlobalID values are
         /// quoted with single quotes doubled, so O'Brien becomes 'O''Brien'. Other values are
-        /// inserted as their string form.
+        /// inserted as their string form, and a null one is looked for with IS NULL.
         /// </summary>
         public static IObject GetRelData(ITable sourceTable, int joinFieldIndex, object searchVal, IGPMessages message = null)
         {
@@ -192,9 +192,9 @@ namespace GEOToolkitHelperTools.GeoprocessingHelpers
             }
             else
             {
-                // A null or empty searchVal gives "NAME = ", which is invalid SQL, and the query
-                // fails.
-                whereDC = joinField.Name + " = " + searchVal;
+                // A null or empty searchVal has no number to compare with: it looks for a null
+                // join value instead of leaving "NAME = " behind.
+                whereDC = joinField.Name + (string.IsNullOrEmpty(Convert.ToString(searchVal)) ? " IS NULL" : " = " + searchVal);
             }
 
 
@@ -304,7 +304,8 @@ namespace GEOToolkitHelperTools.GeoprocessingHelpers
             ISubtypes subtypes;
             // This throws NullReferenceException if obj.Class does not implement ISubtypes.
             subtypes = obj.Class as ISubtypes;
-            if (subtypes.HasSubtype == true)
+            // An object whose subtype value is null belongs to no subtype: the field's domain applies.
+            if (subtypes.HasSubtype == true && !Convert.IsDBNull(obj.get_Value(subtypes.SubtypeFieldIndex)))
             {
                 // Check for a domain on the subtype.
                 dom = subtypes.get_Domain(Convert.ToInt32(obj.get_Value(subtypes.SubtypeFieldIndex)), obj.Fields.get_Field(idxField).Name);

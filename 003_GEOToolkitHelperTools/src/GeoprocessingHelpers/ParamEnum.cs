@@ -12,7 +12,8 @@ namespace GEOToolkitHelperTools.GeoprocessingHelpers
     public class ParamEnum: IEnumerator<IGPParameter>
     {
         private readonly IArray paramvalues;
-        private int index;
+        // -1 until the first read or MoveNext: a fresh enumerator stands before element 0.
+        private int index = -1;
 
         /// <summary>
         /// Construct a new Parameter enumerator.
@@ -35,8 +36,8 @@ namespace GEOToolkitHelperTools.GeoprocessingHelpers
         {
             get
             {
-                // Advances before reading, so the first call returns the element at index 1, not
-                // 0, unless index was moved back first.
+                // Advances before reading: on a fresh enumerator the first call returns element
+                // 0, after a read of EnumeratorCurrent it returns the element that follows.
                 MoveNext();
                 return EnumeratorCurrent;
             }
@@ -49,8 +50,9 @@ namespace GEOToolkitHelperTools.GeoprocessingHelpers
         {
             get 
             {
-                // Returns null when index is past the end of the array, which is the only sign
-                // that enumeration is finished.
+                // Read before any MoveNext, as the tools' first read does, it settles on element
+                // 0. Returns null when index is past the end of the array.
+                if (index < 0) index = 0;
                 if (Parameters.Count > index)
                 {
                     return Parameters.get_Element(index) as IGPParameter;
@@ -70,14 +72,12 @@ namespace GEOToolkitHelperTools.GeoprocessingHelpers
         /// Moves to the next available parameter enumeration.
         /// </summary>
         /// <returns>
-        /// <para>Always true.</para>
+        /// <para>False once it has moved past the last parameter.</para>
         /// </returns>
         public bool MoveNext()
         {
-            // Never returns false, so foreach never stops on its own; callers must stop when
-            // EnumeratorCurrent is null.
             index++;
-            return true;
+            return Parameters.Count > index;
         }
 
         /// <summary>
@@ -85,9 +85,9 @@ namespace GEOToolkitHelperTools.GeoprocessingHelpers
         /// </summary>
         public void EnumeratorReset()
         {
-            // After reset, EnumeratorCurrent returns element 0, while a following MoveNext goes to
-            // element 1.
-            index = 0;
+            // After reset the enumerator is fresh again: a read of EnumeratorCurrent or a MoveNext
+            // lands on element 0.
+            index = -1;
         }
 
         void IEnumerator.Reset()

@@ -37,6 +37,8 @@ namespace GEOToolkitHelperTools.OtherHelpers
         /// <param name="disposing"></param>
         protected virtual void Dispose(bool disposing)
         {
+            // A second Dispose finds the list already dropped: there is nothing left to release.
+            if (objectArray == null) return;
             // The counter is used to make sure that all finale code has ben executed.
             int aListCount = objectArray.Count;
 

@@ -36,9 +36,8 @@ namespace GEOToolkitHelperTools.OtherHelpers
         }
         public override string ToString()
         {
-            // For a reference T holding DBNull, Value is null and this throws
-            // NullReferenceException.
-            return Value.ToString();
+            // For a reference T holding DBNull, Value is null, which gives an empty string.
+            return Convert.ToString(Value);
         }
 
     }

@@ -13,9 +13,11 @@ namespace GEOToolkitHelperTools.OtherHelpers
         {
             try
             {
-                RegistryKey rg = Registry.CurrentUser.OpenSubKey(path);
-                bool res = rg != null ? true : false;
-                return res;
+                using (RegistryKey rg = Registry.CurrentUser.OpenSubKey(path))
+                {
+                    bool res = rg != null ? true : false;
+                    return res;
+                }
             }
             catch
             {
@@ -27,16 +29,17 @@ namespace GEOToolkitHelperTools.OtherHelpers
         {
             try
             {
-                RegistryKey rg = Registry.CurrentUser.OpenSubKey(path);
-
-                // A missing key or value throws NullReferenceException here, which the catch turns
-                // into defaultValue, as it does an empty stored string.
-                string resValue = rg.GetValue(key).ToString();
-                if (string.IsNullOrEmpty(resValue))
+                using (RegistryKey rg = Registry.CurrentUser.OpenSubKey(path))
                 {
-                    return defaultValue;
+                    // A missing key or value throws NullReferenceException here, which the catch
+                    // turns into defaultValue, as it does an empty stored string.
+                    string resValue = rg.GetValue(key).ToString();
+                    if (string.IsNullOrEmpty(resValue))
+                    {
+                        return defaultValue;
+                    }
+                    return resValue;
                 }
-                return resValue;
             }
             catch (Exception)
             {
@@ -50,11 +53,12 @@ namespace GEOToolkitHelperTools.OtherHelpers
             try
             {
                 // CreateSubKey makes every missing key along the path; the returned handle is
-                // discarded and the key is reopened writable on the next line.
-                Registry.CurrentUser.CreateSubKey(path);
-                RegistryKey rg = Registry.CurrentUser.OpenSubKey(path, true);
-
-                rg.SetValue(key, value);
+                // closed and the key is reopened writable on the next line.
+                Registry.CurrentUser.CreateSubKey(path).Close();
+                using (RegistryKey rg = Registry.CurrentUser.OpenSubKey(path, true))
+                {
+                    rg.SetValue(key, value);
+                }
                 return true;
             }
             catch (Exception)
