@@ -184,9 +184,9 @@ namespace GEOToolkit.Tests
                 Assert.Equal(2, Val(GpComonTool.GetRelData(t, t.FindField("KEY"), "A", m), "NUM"));
                 Assert.Contains("more than one instance of A", LastText(m));
                 Assert.Equal("A", Val(GpComonTool.GetRelData(t, t.FindField("NUM"), 3), "KEY"));
-                // A null numeric search value finds the row whose join value is null.
+                // A null numeric search value finds no row, not even one whose join value is null.
                 Put(t.CreateRow(), "KEY", "B");
-                Assert.Equal("B", Val(GpComonTool.GetRelData(t, t.FindField("NUM"), DBNull.Value), "KEY"));
+                Assert.Null(GpComonTool.GetRelData(t, t.FindField("NUM"), DBNull.Value));
 
                 Assert.Equal(3, Val(GpComonTool.GetOneObject(t, "NUM > 2"), "NUM"));
                 Assert.Null(GpComonTool.GetOneObject(t, "KEY = 'none'"));

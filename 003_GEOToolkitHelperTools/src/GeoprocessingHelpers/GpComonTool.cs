@@ -180,7 +180,7 @@ namespace GEOToolkitHelperTools.GeoprocessingHelpers
         /// <summary>
         /// Finds one row whose join field equals searchVal. Text, GUID and GlobalID values are
         /// quoted with single quotes doubled, so O'Brien becomes 'O''Brien'. Other values are
-        /// inserted as their string form, and a null one is looked for with IS NULL.
+        /// inserted as their string form; a null or empty one finds no row.
         /// </summary>
         public static IObject GetRelData(ITable sourceTable, int joinFieldIndex, object searchVal, IGPMessages message = null)
         {
@@ -192,9 +192,9 @@ namespace GEOToolkitHelperTools.GeoprocessingHelpers
             }
             else
             {
-                // A null or empty searchVal has no number to compare with: it looks for a null
-                // join value instead of leaving "NAME = " behind.
-                whereDC = joinField.Name + (string.IsNullOrEmpty(Convert.ToString(searchVal)) ? " IS NULL" : " = " + searchVal);
+                // A null or empty searchVal has no number to look for, so no row relates to it.
+                if (string.IsNullOrEmpty(Convert.ToString(searchVal))) return null;
+                whereDC = joinField.Name + " = " + searchVal;
             }
 
 
