@@ -3,9 +3,13 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using AreaCalculator.Entity;
+using ESRI.ArcGIS.Carto;
+using ESRI.ArcGIS.esriSystem;
 using ESRI.ArcGIS.Geodatabase;
 using ESRI.ArcGIS.Geometry;
+using ESRI.ArcGIS.Geoprocessing;
 using GallaDex.Interfaces;
 using GEOToolkitForArcGIS.Geoprocessing;
 using Xunit;
@@ -39,9 +43,20 @@ namespace GEOToolkit.Tests
 
         private static (int Code, string Output) Ok(params string[] args)
         {
-            var run = Sample.Run(args);
+            return Ok(null, args);
+        }
+
+        private static (int Code, string Output) Ok(Action<IArray> beforeExecute, params string[] args)
+        {
+            var run = Sample.Run(beforeExecute, args);
             Assert.True(run.Code == 0, run.Output);
             return run;
+        }
+
+        /// <summary>The feature layer of parameter index, as the tool decodes it (to select or query in it).</summary>
+        private static FeatureLayerClass Layer(IArray parameters, int index)
+        {
+            return (FeatureLayerClass)new GPUtilitiesClass().DecodeLayer(((IGPParameter)parameters.get_Element(index)).Value);
         }
 
         private static readonly string[] AreaFields = { "MAIN_HA", "LOCAL_HA", "LANE_HA", "PRIO2_HA", "PRIO1_HA", "COVERED_HA", "FREE_HA" };
@@ -130,6 +145,21 @@ namespace GEOToolkit.Tests
                 Assert.Equal(lengths, parts[id].Select(r => Math.Round(((IPolyline)Shape(r)).Length, 6)).OrderBy(l => l));
                 Assert.All(parts[id], r => Assert.Equal((name, width), ((string)Val(r, "NAME"), Num(r, "WIDTH"))));
             }
+
+            // the same roads and points in WGS 84 degrees, 1 m = 0.00001 degrees: every coordinate rounds to 24 or 57
+            using var deg = new Sample();
+            foreach (var name in new[] { "roads", "split_points" })
+            {
+                string xml = File.ReadAllText(deg.Path_(name) + ".xml").Replace("msprop:WKID=\"3059\"", "msprop:WKID=\"4326\"");
+                xml = Regex.Replace(xml, @"(\d{6}) (\d{6})", m => FormattableString.Invariant(
+                    $"{24 + (int.Parse(m.Groups[1].Value) - 500000) / 1e5} {57 + (int.Parse(m.Groups[2].Value) - 300000) / 1e5}"));
+                File.WriteAllText(deg.Path_(name) + ".xml", xml);
+            }
+            Ok("SplitLineByPoint", deg.Path_("roads"), "WIDTH IS NOT NULL", deg.Path_("split_points"), "#", "0.0001");
+            parts = Rows(deg, "roads").GroupBy(r => Convert.ToInt32(Val(r, "ROAD_ID"))).ToDictionary(g => g.Key, g => g.ToList());
+            Assert.Equal(new[] { 2, 1, 1, 2, 1 }, Enumerable.Range(1, 5).Select(id => parts[id].Count));
+            Assert.Equal(new[] { 0.0015, 0.0025 }, parts[1].Select(r => Math.Round(((IPolyline)Shape(r)).Length, 9)).OrderBy(l => l));
+            Assert.Equal(new[] { 0.001, 0.004 }, parts[4].Select(r => Math.Round(((IPolyline)Shape(r)).Length, 9)).OrderBy(l => l));
         }
 
         [Fact]
@@ -153,11 +183,17 @@ namespace GEOToolkit.Tests
             int roadsClass = ((IObjectClass)s.Table("roads")).ObjectClassID;
             var turns = Rows(s, "turns");
             Assert.Equal(2, turns.Count);
-            // Main Street into North Road at their shared end, then back
-            Assert.Equal(new object[] { 1, roadsClass, 398.0, 2, roadsClass, 2.0, "Y" }, Edges(turns[0]));
-            Assert.Equal(new object[] { 2, roadsClass, 3.0, 1, roadsClass, 397.0, "N" }, Edges(turns[1]));
+            // Main Street into North Road at their shared end, then back; positions 0..1 along the 400 m roads
+            Assert.Equal(new object[] { 1, roadsClass, 0.995, 2, roadsClass, 0.005, "Y" }, Edges(turns[0]));
+            Assert.Equal(new object[] { 2, roadsClass, 0.0075, 1, roadsClass, 0.9925, "N" }, Edges(turns[1]));
             Assert.Equal("LINESTRING (500398 300500, 500400 300500, 500400 300502)", NtsBridge.ToWkt(Shape(turns[0])));
             Assert.Equal("LINESTRING (500400 300503, 500400 300500, 500397 300500)", NtsBridge.ToWkt(Shape(turns[1])));
+
+            // the point layer's definition query leaves point 2 out: only the first turn
+            using var q = new Sample();
+            Ok(parameters => Layer(parameters, 1).DefinitionExpression = "OBJECTID <> 2",
+                "PointsToNaTurns", q.Path_("turns"), q.Path_("turn_points"), "TO_ID", "FROM_ID", q.Path_("roads"), "ROAD_ID", "50");
+            Assert.Equal(new[] { "LINESTRING (500398 300500, 500400 300500, 500400 300502)" }, Rows(q, "turns").Select(t => NtsBridge.ToWkt(Shape(t))));
         }
 
         private static object[] Edges(IRow turn)
@@ -170,19 +206,30 @@ namespace GEOToolkit.Tests
         {
             using var s = new Sample();
             // track 1: SEQ 1-3 segment A, 4-6 B (and SEQ 7 left out by the query); track 2: SEQ 1-5 10 m apart, then 6-7 160 m on
-            var run = Ok("LineFromPoints", s.Path_("track_points"), "SPEED < 90", "TRACK_ID", "SEGMENT", "SEQ",
-                "SPEED Max MAX_SPEED;SPEED Avg AVG_SPEED;SPEED Sum SUM_SPEED;SEQ Min FIRST_SEQ;SEQ # LAST_SEQ", s.Path_("tracks"), "4", "100");
+            string[] args = { "LineFromPoints", s.Path_("track_points"), "SPEED < 90", "TRACK_ID", "SEGMENT", "SEQ",
+                "SPEED Max MAX_SPEED;SPEED Avg AVG_SPEED;SPEED Sum SUM_SPEED;SEQ Min FIRST_SEQ;SEQ # LAST_SEQ", s.Path_("tracks"), "4", "100" };
+            var run = Ok(args);
             Assert.Contains("6 Added absent fields", run.Output);
-            var lines = Rows(s, "tracks").Select(r => new object[] { Val(r, "TRACK_ID"), Val(r, "SEGMENT"), ((IPointCollection)Shape(r)).PointCount,
+            Func<Sample, IEnumerable<object[]>> lines = t => Rows(t, "tracks").Select(r => new object[] { Val(r, "TRACK_ID"), Val(r, "SEGMENT"), ((IPointCollection)Shape(r)).PointCount,
                 ((IPointCollection)Shape(r)).get_Point(0).X - 500000, Val(r, "MAX_SPEED"), Val(r, "AVG_SPEED"), Val(r, "SUM_SPEED"), Val(r, "FIRST_SEQ"), Val(r, "LAST_SEQ") });
+            var track2 = new[]
+            {
+                new object[] { 2, "A", 4, 500.0, 8.0, 6.5, 26.0, 1, 4 },     // four points at most
+                new object[] { 2, "A", 2, 530.0, 9.0, 9.0, 9.0, 5, 5 },      // shares SEQ 4's point
+                new object[] { 2, "A", 2, 700.0, 11.0, 10.5, 21.0, 6, 7 },   // a new line after the 160 m gap
+            };
             Assert.Equal(new[]
             {
                 new object[] { 1, "A", 3, 0.0, 30.0, 20.0, 60.0, 1, 3 },
                 new object[] { 1, "B", 4, 20.0, 60.0, 50.0, 150.0, 4, 6 },   // shares SEQ 3's point
-                new object[] { 2, "A", 4, 500.0, 8.0, 6.5, 26.0, 1, 4 },     // four points at most
-                new object[] { 2, "A", 2, 530.0, 9.0, 9.0, 9.0, 5, 5 },      // shares SEQ 4's point
-                new object[] { 2, "A", 2, 700.0, 11.0, 10.5, 21.0, 6, 7 },   // a new line after the 160 m gap
-            }, lines);
+            }.Concat(track2), lines(s));
+
+            // track 2 selected (OIDs 8-14 hold SEQ 7, 3, 1, 5, 2, 6, 4): the same lines, sorted by SEQ
+            using var selected = new Sample();
+            args[1] = selected.Path_("track_points");
+            args[7] = selected.Path_("tracks");
+            Ok(parameters => { foreach (int oid in Enumerable.Range(8, 7)) Layer(parameters, 0).SelectionSet.Add(oid); }, args);
+            Assert.Equal(track2, lines(selected));
         }
     }
 }

@@ -615,8 +615,8 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
         /// <summary>
         /// Execute and UpdateParameters read parameters by position. Index 5 is the summary table
-        /// and index 6 is read for the result schema, so reordering this list changes what they
-        /// read.
+        /// and index 9, the derived output, gets the result schema, so reordering this list changes
+        /// what they read.
         /// </summary>
         public override IArray ParameterInfo
         {
@@ -866,9 +866,11 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                                 PointsToLineHelper createHelper = new PointsToLineHelper();
                                 createHelper.SourceTable = inFeatureClass;
                                 GeoprocessingHelpers.ParamEnum paramEnum = new GeoprocessingHelpers.ParamEnum(paramvalues);
+                                // Steps over the query, as Execute does, to stand right before the identify fields.
+                                paramEnum.MoveNext();
 
                                 IFields resultFC = DecodeRezultSchema(paramEnum, paramvalues, inFeatureClass, createHelper);
-                                IGPParameter3 resultParam = (IGPParameter3)paramvalues.get_Element(6); 
+                                IGPParameter3 resultParam = (IGPParameter3)paramvalues.get_Element(9); 
                                 IGPFeatureSchema resultSchema = (IGPFeatureSchema)resultParam.Schema;
                                 resultSchema.AdditionalFields = resultFC;
                                 
@@ -1160,7 +1162,9 @@ namespace GEOToolkitForArcGIS.Geoprocessing
             {Message = message, RecStep = 500};
 
             editInfo.CalcRecStep(numRecords);
-            GeoprocessingHelpers.GpSupportTools.GpEditStartEditing(ref workspaceEdit, ref inFeatureClass, ref editInfo);
+            // The lines are created in the output layer, so its workspace is the one edited.
+            workspaceEdit = (IWorkspaceEdit)((IDataset)resultFC).Workspace;
+            GeoprocessingHelpers.GpSupportTools.GpEditStartEditing(ref workspaceEdit, ref resultFC, ref editInfo);
 
             IFeatureCursor inFCursor = null;
             IFeature pFeature = null;
@@ -1181,8 +1185,11 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 tableSort.set_Ascending(x, true);
             
 
-            tableSort.QueryFilter = inQFilter;
+            // With a selection, the selected rows are sorted and the query is ignored, as in numRecords.
+            tableSort.QueryFilter = hasInputSelection ? null : inQFilter;
             tableSort.Table = (ITable)inFeatureClass;
+            if (hasInputSelection)
+                tableSort.SelectionSet = mySelectionSet;
             tableSort.Sort(trackcancel);
 
             if (tableSort.Rows != null)
@@ -1191,11 +1198,11 @@ namespace GEOToolkitForArcGIS.Geoprocessing
             }
 
 
-            // With a selection, rows are read in the ID order of the selection set through
+            // With a selection, rows are read in the sorted ID order of the selection set through
             // GetFeature. The sorted cursor is used only when there is no selection.
             if (hasInputSelection)
             {
-                enumIDs = mySelectionSet.IDs;
+                enumIDs = tableSort.IDs;
                 int oid = enumIDs.Next();
                 pFeature = (oid != -1) ? inFeatureClass.GetFeature(oid) : null;
             }
@@ -1212,7 +1219,19 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 using (GEOToolkitHelperTools.OtherHelpers.ComReleaser comReleaser = new GEOToolkitHelperTools.OtherHelpers.ComReleaser())
                 {
                     comReleaser.ManageLifetime(pFeature);
-                    createHelper.ProcessRow(pFeature, ref iF, ref rg, message);
+                    try
+                    {
+                        createHelper.ProcessRow(pFeature, ref iF, ref rg, message);
+                    }
+                    catch
+                    {
+                        // A row that fails (for example Avg on a text field) still releases the
+                        // cursor and closes the edit session before the error goes to the host.
+                        if (inFCursor != null)
+                            ComReleaser.ReleaseCOMObject(inFCursor);
+                        GeoprocessingHelpers.GpSupportTools.GpEditStopEditing(ref workspaceEdit, ref editInfo, iF);
+                        throw;
+                    }
                     if (hasInputSelection)
                     {
                         int oid = enumIDs.Next();
@@ -1224,9 +1243,12 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     }
                     
                     GeoprocessingHelpers.GpSupportTools.GpEditRestartEditing(ref workspaceEdit, ref editInfo, iF);
+                    if (progressor != null)
+                        progressor.Step();
                     if (trackcancel != null && !trackcancel.Continue())
                     {
-                        message.AddWarning("Proccess was stopped due to user cancelling it ...");
+                        // The warning is added once, after the loop.
+                        break;
                     }
 
                 }

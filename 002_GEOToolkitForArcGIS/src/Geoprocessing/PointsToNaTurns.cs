@@ -326,7 +326,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     message.AddError(2, "Cannot find SID field ...");
 
                 gpValue = GpUtilities.UnpackGPValue(ParDev.NextParameter);
-                GpUtilities.DecodeFeatureLayer(gpValue, out fCls3, out coloration);
+                GpUtilities.DecodeFeatureLayer(gpValue, out fCls3, out IQueryFilter roadQueryFilter);
                 if (fCls3 == null)
                 {
                     message.AddError(2, "Cannot find Turn Roads Feature Layer ...");
@@ -380,8 +380,11 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
                 #region Turns copy
 
-                // Points where either ID is null are filtered out here and never reach the loop.
+                // Points where either ID is null, or that the point layer's definition query leaves
+                // out, are filtered out here and never reach the loop.
                 var qFilter = new QueryFilterClass {WhereClause = string.Format(@"NOT {0} is null and not {1} is null", eidn, bidn)};
+                if (!string.IsNullOrEmpty(coloration?.WhereClause))
+                    qFilter.WhereClause = string.Format("({0}) and {1}", coloration.WhereClause, qFilter.WhereClause);
                 // The cursor is recycling, so feature1 is reused on each call. It is released
                 // through the ComReleaser inside every iteration.
                 fCurNA = fCls2.Search(qFilter, true);
@@ -455,7 +458,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                                 var ipos = 0.0;
                                 var flgAr = false;
 
-                                ((IPolycurve) feature2.Shape).QueryPointAndDistance(esriSegmentExtension.esriExtendTangents, ipnt, false, null, ref edgeAfterPoint,
+                                ((IPolycurve) feature2.Shape).QueryPointAndDistance(esriSegmentExtension.esriExtendTangents, ipnt, true, null, ref edgeAfterPoint,
                                                                                     ref ipos, ref flgAr);
 
                                 // The start road's from and to ends are both projected onto the
@@ -485,7 +488,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                                 ipnt = (IPoint) GeometryTools.MyMegaNearest(feature1.Shape, feature3.Shape, gpeom, out distToEdge2);
 
                                 pc.AddPoint(ipnt);
-                                ((IPolycurve) feature3.Shape).QueryPointAndDistance(esriSegmentExtension.esriExtendTangents, ipnt, false, null, ref edgeBeforePoint,
+                                ((IPolycurve) feature3.Shape).QueryPointAndDistance(esriSegmentExtension.esriExtendTangents, ipnt, true, null, ref edgeBeforePoint,
                                                                                     ref ipos, ref flgAr);
 
                                 // The whole polyline is built before this test. A distance exactly
@@ -538,6 +541,8 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     // The next point is fetched before the edit restart check below, and the
                     // restart check runs once per point.
                     feature1 = fCurNA.NextFeature();
+                    if (stepPro != null)
+                        stepPro.Step();
 
                     #region wsEdit Refresh
 

@@ -120,6 +120,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
             IWorkspaceEdit ewSrc = null;
             GpEditInfo gpEditHelper = null;
             int editedCount = 0;
+            IFeatureCursor lineCursor = null;
             try
             {
                 // Parameters are read strictly in order: line layer, line where clause, point
@@ -131,9 +132,8 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 IFeatureClass srcLayer;
                 IQueryFilter qf;
                 GpUtilities.DecodeFeatureLayer(inputVal, out srcLayer, out qf);
-                // This cast runs before the null check below, so a null layer fails here and is
-                // reported by the outer catch.
-                ewSrc = (IWorkspaceEdit)((IDataset)srcLayer).Workspace;
+                // A layer that could not be opened is reported by the null check below.
+                ewSrc = (IWorkspaceEdit)((IDataset)srcLayer)?.Workspace;
                 if (srcLayer == null)
                 {
                     message.AddError(2, "Couldn't open calculate layer...");
@@ -205,7 +205,6 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     loStepProgressor.Show();
                 }
 
-                IFeatureCursor lineCursor = null;
                 IFeature lineObject;
                 IEnumIDs enumIDs = null;
                 int gdbID;
@@ -258,11 +257,11 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                                         var snapPoliline = (IPolyline)snapObject.ShapeCopy;
                                         // A point at the start or end of the line must not split it.
                                         var fromPointIsStop = 
-                                        Math.Round((double)snapPoliline.FromPoint.X, 0) == Math.Round((double)inPoint.X, 0) &&
-                                        Math.Round((double)snapPoliline.FromPoint.Y, 0) == Math.Round((double)inPoint.Y, 0);
+                                        snapPoliline.FromPoint.X == inPoint.X &&
+                                        snapPoliline.FromPoint.Y == inPoint.Y;
                                         var toPointIsStop = 
-                                        Math.Round((double)snapPoliline.ToPoint.X, 0) == Math.Round((double)inPoint.X, 0) &&
-                                        Math.Round((double)snapPoliline.ToPoint.Y, 0) == Math.Round((double)inPoint.Y, 0);
+                                        snapPoliline.ToPoint.X == inPoint.X &&
+                                        snapPoliline.ToPoint.Y == inPoint.Y;
                                         if (!(fromPointIsStop || toPointIsStop))
                                         {
                                             featureEdit.Split(inPoint);
@@ -300,6 +299,8 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
                     //Edit session  restart every x record
                     GpSupportTools.GpEditRestartEditing(ref ewSrc, ref gpEditHelper, editedCount);
+                    if (loStepProgressor != null)
+                        loStepProgressor.Step();
 
                     if (snapObject != null)
                     {
@@ -340,6 +341,9 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     }
                 }
             }
+            // Outside the try, so the cursor is released on both success and error.
+            if (lineCursor != null)
+                ComReleaser.ReleaseCOMObject(lineCursor);
         }
         #endregion
     }

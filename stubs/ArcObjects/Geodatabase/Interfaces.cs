@@ -178,7 +178,9 @@ namespace ESRI.ArcGIS.Geodatabase
         void set_Ascending(string field, bool value);
         IQueryFilter QueryFilter { set; }
         ITable Table { set; }
+        ISelectionSet SelectionSet { set; }
         void Sort(ITrackCancel trackCancel);
         ICursor Rows { get; }
+        IEnumIDs IDs { get; }
     }
 }

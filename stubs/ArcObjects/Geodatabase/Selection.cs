@@ -39,7 +39,7 @@ namespace ESRI.ArcGIS.Geodatabase
         }
     }
 
-    /// <summary>Sorts the rows of a table that a query filter selects, by DataView.Sort.</summary>
+    /// <summary>Sorts the rows of a table (or of a selection set of it) that a query filter selects, by DataView.Sort.</summary>
     public class TableSort : ITableSort
     {
         private readonly Dictionary<string, bool> ascending = new Dictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
@@ -60,6 +60,9 @@ namespace ESRI.ArcGIS.Geodatabase
 
         public ITable Table { get; set; }
 
+        /// <summary>When set, only its rows are sorted.</summary>
+        public ISelectionSet SelectionSet { get; set; }
+
         public void Sort(ITrackCancel trackCancel)
         {
             var store = Table as StoreTable;
@@ -72,12 +75,25 @@ namespace ESRI.ArcGIS.Geodatabase
             var sort = string.Join(", ", keys.Select(k => "[" + k + "] " + (get_Ascending(k) ? "ASC" : "DESC"))
                 .Concat(new[] { "[" + store.OIDFieldName + "] ASC" }));
             sorted = store.QueryOids(QueryFilter, sort);
+            if (SelectionSet != null)
+            {
+                var selected = new HashSet<int>();
+                IEnumIDs ids = SelectionSet.IDs;
+                for (int id = ids.Next(); id != -1; id = ids.Next()) selected.Add(id);
+                sorted = sorted.Where(selected.Contains).ToList();
+            }
         }
 
         /// <summary>A cursor over the sorted rows (also a feature cursor for a feature class); null before Sort.</summary>
         public ICursor Rows
         {
             get { return sorted == null ? null : new StoreCursor((StoreTable)Table, sorted); }
+        }
+
+        /// <summary>The ObjectIDs of the sorted rows in their order; null before Sort.</summary>
+        public IEnumIDs IDs
+        {
+            get { return sorted == null ? null : new EnumIDs(sorted); }
         }
     }
 
