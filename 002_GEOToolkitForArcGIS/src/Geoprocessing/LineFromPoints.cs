@@ -866,7 +866,9 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                                 PointsToLineHelper createHelper = new PointsToLineHelper();
                                 createHelper.SourceTable = inFeatureClass;
                                 GeoprocessingHelpers.ParamEnum paramEnum = new GeoprocessingHelpers.ParamEnum(paramvalues);
-                                // Steps over the query, as Execute does, to stand right before the identify fields.
+                                // Steps over the layer and the query, as Execute reads them, to stand right
+                                // before the identify fields.
+                                paramEnum.MoveNext();
                                 paramEnum.MoveNext();
 
                                 IFields resultFC = DecodeRezultSchema(paramEnum, paramvalues, inFeatureClass, createHelper);
