@@ -146,6 +146,12 @@ namespace GEOToolkit.Tests
                 Assert.All(parts[id], r => Assert.Equal((name, width), ((string)Val(r, "NAME"), Num(r, "WIDTH"))));
             }
 
+            // definition queries hide Mill Lane and the point near Main Street: nothing is split
+            using var q = new Sample();
+            Ok(parameters => { Layer(parameters, 0).DefinitionExpression = "ROAD_ID <> 4"; Layer(parameters, 2).DefinitionExpression = "OBJECTID <> 1"; },
+                "SplitLineByPoint", q.Path_("roads"), "WIDTH IS NOT NULL", q.Path_("split_points"), "#", "10");
+            Assert.Equal(5, Rows(q, "roads").Count);
+
             // the same roads and points in WGS 84 degrees, 1 m = 0.00001 degrees: every coordinate rounds to 24 or 57
             using var deg = new Sample();
             foreach (var name in new[] { "roads", "split_points" })
@@ -239,6 +245,13 @@ namespace GEOToolkit.Tests
             args[7] = selected.Path_("tracks");
             Ok(parameters => { foreach (int oid in Enumerable.Range(8, 7)) Layer(parameters, 0).SelectionSet.Add(oid); }, args);
             Assert.Equal(track2, lines(selected));
+
+            // the layer's definition query leaves track 1 out
+            using var queried = new Sample();
+            args[1] = queried.Path_("track_points");
+            args[7] = queried.Path_("tracks");
+            Ok(parameters => Layer(parameters, 0).DefinitionExpression = "TRACK_ID = 2", args);
+            Assert.Equal(track2, lines(queried));
         }
     }
 }

@@ -1096,9 +1096,10 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
                 createHelper.SourceTable = inFeatureClass;
 
-                // step 2 queryfifter
+                // step 2 queryfifter; it narrows the layer's own definition query
+                string layerQuery = inQFilter?.WhereClause, toolQuery = paramEnum.NextParameter.Value.GetAsText();
                 inQFilter = new QueryFilterClass();
-                inQFilter.WhereClause = paramEnum.NextParameter.Value.GetAsText();
+                inQFilter.WhereClause = string.IsNullOrEmpty(layerQuery) ? toolQuery : string.IsNullOrEmpty(toolQuery) ? layerQuery : string.Format("({0}) AND ({1})", layerQuery, toolQuery);
                 int numRecords = (hasInputSelection ? featureSelection.SelectionSet.Count : inFeatureClass.FeatureCount(inQFilter));
                 // workspace edit
                 IWorkspaceEdit workspaceEdit = (IWorkspaceEdit)((IDataset)inFeatureClass).Workspace;

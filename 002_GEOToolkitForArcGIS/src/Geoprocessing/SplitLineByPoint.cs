@@ -140,9 +140,10 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     return;
                 }
                 // Only the where clause of this filter is used; it is handed to the
-                // nearest-feature search as text.
+                // nearest-feature search as text. It narrows the layer's own definition query.
+                string layerQuery = qf?.WhereClause, toolQuery = paramEnum.NextParameter.Value.GetAsText();
                 var queryFilterSource = new QueryFilterClass();
-                queryFilterSource.WhereClause = paramEnum.NextParameter.Value.GetAsText();
+                queryFilterSource.WhereClause = string.IsNullOrEmpty(layerQuery) ? toolQuery : string.IsNullOrEmpty(toolQuery) ? layerQuery : string.Format("({0}) AND ({1})", layerQuery, toolQuery);
 
                 //Featureclass point source
                 inputVal = GpUtilities.UnpackGPValue(paramEnum.NextParameter);
@@ -170,8 +171,10 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     message.AddError(2, "Couldn't open split layer...");
                     return;
                 }
+                layerQuery = qf?.WhereClause;
+                toolQuery = paramEnum.NextParameter.Value.GetAsText();
                 var queryFilterSplit = new QueryFilterClass();
-                queryFilterSplit.WhereClause = paramEnum.NextParameter.Value.GetAsText();
+                queryFilterSplit.WhereClause = string.IsNullOrEmpty(layerQuery) ? toolQuery : string.IsNullOrEmpty(toolQuery) ? layerQuery : string.Format("({0}) AND ({1})", layerQuery, toolQuery);
 
                 // The count sizes both the progress bar and the edit restart step, so it must
                 // count the same records the loop visits.
