@@ -50,6 +50,28 @@ namespace GEOToolkit.Tests
             return run.Output;
         }
 
+        /// <summary>
+        /// Runs a tool the runner's way, but first gives the layer or table of each parameter its definition
+        /// query, as a user would in a map; returns the messages.
+        /// </summary>
+        private static string RunDefined((int Param, string Query)[] definitions, params string[] args)
+        {
+            var run = Sample.Run(parameters =>
+            {
+                var utilities = new GPUtilitiesClass();
+                foreach (var definition in definitions)
+                {
+                    IGPValue value = ((IGPParameter)parameters.get_Element(definition.Param)).Value;
+                    if (value.DataType.Name == "GPTableView")
+                        ((StandaloneTableClass)utilities.DecodeStandaloneTable(value)).DefinitionExpression = definition.Query;
+                    else
+                        ((FeatureLayerClass)utilities.DecodeLayer(value)).DefinitionExpression = definition.Query;
+                }
+            }, args);
+            Assert.True(run.Code == 0, run.Output);
+            return run.Output;
+        }
+
         /// <summary>Runs the tool twice (the second run must save nothing), then checks.</summary>
         private static void RunTwice(Action check, params string[] args)
         {
@@ -68,6 +90,10 @@ namespace GEOToolkit.Tests
             // P-002 lies 30% in R and 70% in C; P-004 only 20% in I; P-005 and P-006 in no zone
             RunTwice(() => Assert.Equal(new object[] { "R", "C", "C", null, null, null }, Values(s, "parcels", "ZONE_CODE")),
                 "AddSpatRelatedData", s.Path_("parcels"), "ZONE_CODE", "#", s.Path_("zones"), "ZONE_CODE", "50");
+            // the layer's definition query hides P-001, so its X stays
+            using var s2 = new Sample();
+            RunDefined(new[] { (0, "PARCEL_ID <> 'P-001'") }, "AddSpatRelatedData", s2.Path_("parcels"), "ZONE_CODE", "#", s2.Path_("zones"), "ZONE_CODE", "50");
+            Assert.Equal(new object[] { "X", "C", "C", null, null, null }, Values(s2, "parcels", "ZONE_CODE"));
         }
 
         [Fact]
@@ -96,6 +122,11 @@ namespace GEOToolkit.Tests
             using var s = new Sample();
             RunTwice(() => Assert.Equal(new object[] { null, "C", "C", "I", "R", null }, Values(s, "parcels", "REV_ZONE")),
                 "AddSpatRelDataReverseClass", s.Path_("parcels"), "REV_ZONE", "#", s.Path_("zones"), "ZONE_CODE", "ZONE_CODE <> 'R'");
+            // definition queries hide P-003 and zone I, so only C is given, and only to P-002
+            using var s2 = new Sample();
+            RunDefined(new[] { (0, "PARCEL_ID <> 'P-003'"), (3, "ZONE_CODE <> 'I'") },
+                "AddSpatRelDataReverseClass", s2.Path_("parcels"), "REV_ZONE", "#", s2.Path_("zones"), "ZONE_CODE", "ZONE_CODE <> 'R'");
+            Assert.Equal(new object[] { null, "C", null, null, "R", null }, Values(s2, "parcels", "REV_ZONE"));
         }
 
         [Fact]
@@ -125,6 +156,10 @@ namespace GEOToolkit.Tests
             Assert.True(failed.Code == 0, failed.Output);
             Assert.Contains("WARNING: Problem vith record 1 processing", failed.Output);
             Assert.Equal(new object[] { "J. Berzins", "Riga City", "Ozols Ltd", null, "A. Kalnina", null }, Values(s, "parcels", "OWNER_NAME"));
+            // the layer's definition query hides P-004, so its old owner is not cleared
+            using var s2 = new Sample();
+            RunDefined(new[] { (0, "PARCEL_ID <> 'P-004'") }, "AddAtribRelDataClass", s2.Path_("parcels"), "PARCEL_ID", "OWNER_NAME", "#", s2.Path_("owners"), "PARCEL_ID", "OWNER");
+            Assert.Equal(new object[] { "J. Berzins", "Riga City", "Ozols Ltd", "Old owner", "A. Kalnina", null }, Values(s2, "parcels", "OWNER_NAME"));
         }
 
         [Fact]
@@ -170,6 +205,12 @@ namespace GEOToolkit.Tests
             Assert.True(Sample.Run("AddNearestRelDataClass", s.Path_("parcels"), "ZONE_NAME", "OBJECTID = 1", s.Path_("zones"),
                 "SUM_HA", "100", "true", "REV_ZONE", "ZONE_CODE").Code == 0);
             Assert.Equal("R", Values(s, "parcels", "REV_ZONE")[0]);
+            // definition queries hide P-006 (its C stays) and zone I (P-005 has no zone in reach)
+            using var s2 = new Sample();
+            RunDefined(new[] { (0, "PARCEL_ID <> 'P-006'"), (3, "ZONE_CODE <> 'I'") },
+                "AddNearestRelDataClass", s2.Path_("parcels"), "NEAR_ZONE", "#", s2.Path_("zones"), "ZONE_CODE", "100");
+            object[] defined = Values(s2, "parcels", "NEAR_ZONE");
+            Assert.Equal(new object[] { "R", "C", "C", null, "C" }, new[] { defined[0], defined[2], defined[3], defined[4], defined[5] });
         }
 
         [Fact]
@@ -252,6 +293,10 @@ namespace GEOToolkit.Tests
             string selected = RunSelected(0, new[] { 1, 3 }, "ValidateTable", s.Path_("permits"), "OBJECTID = 2");
             Assert.Contains("OID: [3]", selected);
             Assert.DoesNotContain("OID: [2]", selected);
+            // the table view's definition query hides OID 2
+            string defined = RunDefined(new[] { (0, "OBJECTID <> 2") }, "ValidateTable", s.Path_("permits"));
+            Assert.Contains("OID: [3]", defined);
+            Assert.DoesNotContain("OID: [2]", defined);
         }
     }
 }

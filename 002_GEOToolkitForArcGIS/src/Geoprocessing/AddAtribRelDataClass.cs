@@ -378,10 +378,11 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 }
                                 
 
-                // Replaces the filter returned by DecodeFeatureLayer, so only the where clause
-                // from parameter 3 limits the search. An empty clause selects every feature.
+                // The where clause from parameter 3 narrows the layer's own definition query
+                // returned by DecodeFeatureLayer. Both empty selects every feature.
+                string layerQuery = workLayerQueryFilter?.WhereClause, toolQuery = enumer.NextParameter.Value.GetAsText();
                 workLayerQueryFilter = new QueryFilterClass();
-                workLayerQueryFilter.WhereClause = enumer.NextParameter.Value.GetAsText();
+                workLayerQueryFilter.WhereClause = string.IsNullOrEmpty(layerQuery) ? toolQuery : string.IsNullOrEmpty(toolQuery) ? layerQuery : string.Format("({0}) AND ({1})", layerQuery, toolQuery);
 
                 int totalfeaturecount;
                 // A non-empty selection on the layer takes precedence over the query, and the

@@ -309,7 +309,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 // Layers
                 gpvalue = GpUtilities.UnpackGPValue(paraE.EnumeratorCurrent);
 
-                // The layer's own query filter is returned here but is replaced further down by
+                // The layer's own query filter is returned here and is narrowed further down by
                 // the tool's Query parameter.
                 GpUtilities.DecodeFeatureLayer(gpvalue, out workLayerFC, out workLayerquery);
 
@@ -345,11 +345,12 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     return;
                 }
 
-                // The where clause used for the cursor and the count comes only from the Query
-                // parameter. An empty clause selects every feature.
+                // The where clause used for the cursor and the count is the Query parameter
+                // narrowing the layer's own definition query. Both empty selects every feature.
+                string layerQuery = workLayerquery?.WhereClause, toolQuery = paraE.NextParameter.Value.GetAsText();
                 workLayerquery = new QueryFilterClass();
                 // query
-                workLayerquery.WhereClause = paraE.NextParameter.Value.GetAsText();
+                workLayerquery.WhereClause = string.IsNullOrEmpty(layerQuery) ? toolQuery : string.IsNullOrEmpty(toolQuery) ? layerQuery : string.Format("({0}) AND ({1})", layerQuery, toolQuery);
 
                 if (qSelectionLayer == true)
                 {
@@ -379,8 +380,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 // Joins
                 gpvalue = GpUtilities.UnpackGPValue(paraE.NextParameter);
 
-                // Only the source feature class is used. Its layer query is not passed to the
-                // nearest search.
+                // The source layer's query is passed to the nearest search below.
                 GpUtilities.DecodeFeatureLayer(gpvalue, out joinLayerFC, out joinLayerquery);
 
                 if (joinLayerFC == null)
@@ -483,7 +483,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                             try
                             {
                                 nearestJoinLayerfeature = GeometryTools.FindFeatureNearest(workLayerfeature,
-                                    joinLayerFC, maxDist, message, null, out nearpoint);
+                                    joinLayerFC, maxDist, message, joinLayerquery?.WhereClause, out nearpoint);
                             }
                             catch (Exception e2)
                             {

@@ -357,10 +357,10 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
                 
                 // Query 
+                string layerQuery = filterquery?.WhereClause, toolQuery = ParamValue.NextParameter.Value.GetAsText();
                 filterquery = new QueryFilterClass();
-                // The where clause always comes from parameter 2, replacing the query decoded from
-                // the layer.
-                filterquery.WhereClause = ParamValue.NextParameter.Value.GetAsText();
+                // The where clause from parameter 2 narrows the query decoded from the layer.
+                filterquery.WhereClause = string.IsNullOrEmpty(layerQuery) ? toolQuery : string.IsNullOrEmpty(toolQuery) ? layerQuery : string.Format("({0}) AND ({1})", layerQuery, toolQuery);
                 // Get The Number of Records
                 int TotalCount;
                 // The progressor maximum must match the set actually walked. For example, with 40

@@ -265,7 +265,9 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 }
                 spatialFilter = new SpatialFilterClass();
                 spatialFilter.SpatialRel = esriSpatialRelEnum.esriSpatialRelIntersects;
-                spatialFilter.WhereClause = paramEnum.NextParameter.Value.GetAsText();
+                // The Calculate Layer query narrows the layer's own definition query.
+                string layerQuery = calcFilter?.WhereClause, toolQuery = paramEnum.NextParameter.Value.GetAsText();
+                spatialFilter.WhereClause = string.IsNullOrEmpty(layerQuery) ? toolQuery : string.IsNullOrEmpty(toolQuery) ? layerQuery : string.Format("({0}) AND ({1})", layerQuery, toolQuery);
                 // gpDJoinValue is reused here; from now on it holds the Source Layer, which the
                 // selection check below relies on.
                 gpDJoinValue = GpUtilities.UnpackGPValue(paramEnum.NextParameter);
@@ -298,10 +300,12 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     return;
                 }
 
-                // The filter returned by DecodeFeatureLayer is replaced, so only the Source Layer
-                // Query text filters the source features.
+                // The Source Layer Query text narrows the layer's definition query returned by
+                // DecodeFeatureLayer, and together they filter the source features.
+                layerQuery = sourceFilter?.WhereClause;
+                toolQuery = paramEnum.NextParameter.Value.GetAsText();
                 sourceFilter = new QueryFilterClass();
-                sourceFilter.WhereClause = paramEnum.NextParameter.Value.GetAsText();
+                sourceFilter.WhereClause = string.IsNullOrEmpty(layerQuery) ? toolQuery : string.IsNullOrEmpty(toolQuery) ? layerQuery : string.Format("({0}) AND ({1})", layerQuery, toolQuery);
 
                 int pFcontMax;
                 // With a selection the progress maximum is the selection size; otherwise it is the

@@ -136,12 +136,12 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                         return;
                     }
 
-                    // The filter from the table view is replaced by one built from the second
-                    // parameter, so the query parameter decides which rows are read when there is
-                    // no selection.
+                    // The second parameter narrows the table view's own definition query, and
+                    // together they decide which rows are read when there is no selection.
+                    string layerQuery = workTableQueryFilter?.WhereClause, toolQuery = pEnumVarViews.NextParameter.Value.GetAsText();
                     var workTableQueryFilter1 = new QueryFilterClass()
                     {
-                        WhereClause = pEnumVarViews.NextParameter.Value.GetAsText()
+                        WhereClause = string.IsNullOrEmpty(layerQuery) ? toolQuery : string.IsNullOrEmpty(toolQuery) ? layerQuery : string.Format("({0}) AND ({1})", layerQuery, toolQuery)
                     };
                     workTableQueryFilter = workTableQueryFilter1;
 

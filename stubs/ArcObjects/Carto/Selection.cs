@@ -17,11 +17,17 @@ namespace ESRI.ArcGIS.Carto
     {
     }
 
-    /// <summary>A table shown in a map without geometry: a table and a selection of its rows.</summary>
-    public class StandaloneTableClass : IStandaloneTable, ITableSelection
+    public interface ITableDefinition
+    {
+        string DefinitionExpression { get; }
+    }
+
+    /// <summary>A table shown in a map without geometry: a table seen through a definition query and a selection of its rows.</summary>
+    public class StandaloneTableClass : IStandaloneTable, ITableSelection, ITableDefinition
     {
         private ITable table;
         private string name = "";
+        private string definitionExpression = "";
         private ISelectionSet selectionSet;
 
         public string Name
@@ -38,6 +44,12 @@ namespace ESRI.ArcGIS.Carto
                 table = value;
                 selectionSet = value == null ? null : new SelectionSetClass(value);
             }
+        }
+
+        public string DefinitionExpression
+        {
+            get { return definitionExpression; }
+            set { definitionExpression = value ?? ""; }
         }
 
         public ISelectionSet SelectionSet

@@ -16,7 +16,7 @@ namespace ESRI.ArcGIS.Geoprocessing
         void DecodeFeatureLayer(IGPValue value, out IFeatureClass featureClass, out IQueryFilter queryFilter);
         /// <summary>The feature layer of a value: the same FeatureLayerClass each time for one value (so its selection stays).</summary>
         ILayer DecodeLayer(IGPValue value);
-        /// <summary>The table (or feature class as a table) a value names and a query filter; nulls when there is none.</summary>
+        /// <summary>The table (or feature class as a table) a value names and the view's query filter; nulls when there is none.</summary>
         void DecodeTableView(IGPValue value, out ITable table, out IQueryFilter queryFilter);
     }
 
@@ -64,7 +64,12 @@ namespace ESRI.ArcGIS.Geoprocessing
         public void DecodeTableView(IGPValue value, out ITable table, out IQueryFilter queryFilter)
         {
             table = OpenDataset(value) as ITable;
-            queryFilter = table == null ? null : new QueryFilterClass { WhereClause = string.Empty };
+            // the definition query of the table view (or layer) already decoded from this value
+            GPCatalogPathValue pathValue = value as GPCatalogPathValue;
+            object view = pathValue == null ? null : pathValue.DecodedTable ?? pathValue.DecodedLayer;
+            string definition = view is ITableDefinition ? ((ITableDefinition)view).DefinitionExpression
+                : view is IFeatureLayerDefinition ? ((IFeatureLayerDefinition)view).DefinitionExpression : string.Empty;
+            queryFilter = table == null ? null : new QueryFilterClass { WhereClause = definition };
         }
 
         /// <summary>The standalone table of a value: the same StandaloneTableClass each time for one value.</summary>
