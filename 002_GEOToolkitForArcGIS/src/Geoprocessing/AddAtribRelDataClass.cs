@@ -382,7 +382,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 // returned by DecodeFeatureLayer. Both empty selects every feature.
                 string layerQuery = workLayerQueryFilter?.WhereClause, toolQuery = enumer.NextParameter.Value.GetAsText();
                 workLayerQueryFilter = new QueryFilterClass();
-                workLayerQueryFilter.WhereClause = string.IsNullOrEmpty(layerQuery) ? toolQuery : string.IsNullOrEmpty(toolQuery) ? layerQuery : string.Format("({0}) AND ({1})", layerQuery, toolQuery);
+                workLayerQueryFilter.WhereClause = GEOToolkitHelperTools.GeoprocessingHelpers.GpComonTool.NarrowWhereClause(layerQuery, toolQuery);
 
                 int totalfeaturecount;
                 // A non-empty selection on the layer takes precedence over the query, and the

@@ -350,7 +350,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 string layerQuery = workLayerquery?.WhereClause, toolQuery = paraE.NextParameter.Value.GetAsText();
                 workLayerquery = new QueryFilterClass();
                 // query
-                workLayerquery.WhereClause = string.IsNullOrEmpty(layerQuery) ? toolQuery : string.IsNullOrEmpty(toolQuery) ? layerQuery : string.Format("({0}) AND ({1})", layerQuery, toolQuery);
+                workLayerquery.WhereClause = GpComonTool.NarrowWhereClause(layerQuery, toolQuery);
 
                 if (qSelectionLayer == true)
                 {

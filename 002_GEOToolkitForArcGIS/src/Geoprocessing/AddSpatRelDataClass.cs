@@ -360,7 +360,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 string layerQuery = filterquery?.WhereClause, toolQuery = ParamValue.NextParameter.Value.GetAsText();
                 filterquery = new QueryFilterClass();
                 // The where clause from parameter 2 narrows the query decoded from the layer.
-                filterquery.WhereClause = string.IsNullOrEmpty(layerQuery) ? toolQuery : string.IsNullOrEmpty(toolQuery) ? layerQuery : string.Format("({0}) AND ({1})", layerQuery, toolQuery);
+                filterquery.WhereClause = GpComonTool.NarrowWhereClause(layerQuery, toolQuery);
                 // Get The Number of Records
                 int TotalCount;
                 // The progressor maximum must match the set actually walked. For example, with 40

@@ -267,7 +267,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 spatialFilter.SpatialRel = esriSpatialRelEnum.esriSpatialRelIntersects;
                 // The Calculate Layer query narrows the layer's own definition query.
                 string layerQuery = calcFilter?.WhereClause, toolQuery = paramEnum.NextParameter.Value.GetAsText();
-                spatialFilter.WhereClause = string.IsNullOrEmpty(layerQuery) ? toolQuery : string.IsNullOrEmpty(toolQuery) ? layerQuery : string.Format("({0}) AND ({1})", layerQuery, toolQuery);
+                spatialFilter.WhereClause = GpComonTool.NarrowWhereClause(layerQuery, toolQuery);
                 // gpDJoinValue is reused here; from now on it holds the Source Layer, which the
                 // selection check below relies on.
                 gpDJoinValue = GpUtilities.UnpackGPValue(paramEnum.NextParameter);
@@ -305,7 +305,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 layerQuery = sourceFilter?.WhereClause;
                 toolQuery = paramEnum.NextParameter.Value.GetAsText();
                 sourceFilter = new QueryFilterClass();
-                sourceFilter.WhereClause = string.IsNullOrEmpty(layerQuery) ? toolQuery : string.IsNullOrEmpty(toolQuery) ? layerQuery : string.Format("({0}) AND ({1})", layerQuery, toolQuery);
+                sourceFilter.WhereClause = GpComonTool.NarrowWhereClause(layerQuery, toolQuery);
 
                 int pFcontMax;
                 // With a selection the progress maximum is the selection size; otherwise it is the

@@ -232,7 +232,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing {
         // The query parameter narrows the layer's own definition query; it does not replace it.
         string layerQuery = geoFindedFilter?.WhereClause, toolQuery = gpParam.NextParameter.Value.GetAsText();
         geoFindedFilter = new QueryFilterClass();
-        geoFindedFilter.WhereClause = string.IsNullOrEmpty(layerQuery) ? toolQuery : string.IsNullOrEmpty(toolQuery) ? layerQuery : $"({layerQuery}) AND ({toolQuery})";
+        geoFindedFilter.WhereClause = GpComonTool.NarrowWhereClause(layerQuery, toolQuery);
         int totalFeats;
         if (hasSelection) {
           totalFeats = pFSelection.SelectionSet.Count;

@@ -1099,10 +1099,10 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 // step 2 queryfifter; it narrows the layer's own definition query
                 string layerQuery = inQFilter?.WhereClause, toolQuery = paramEnum.NextParameter.Value.GetAsText();
                 inQFilter = new QueryFilterClass();
-                inQFilter.WhereClause = string.IsNullOrEmpty(layerQuery) ? toolQuery : string.IsNullOrEmpty(toolQuery) ? layerQuery : string.Format("({0}) AND ({1})", layerQuery, toolQuery);
+                inQFilter.WhereClause = GeoprocessingHelpers.GpComonTool.NarrowWhereClause(layerQuery, toolQuery);
                 int numRecords = (hasInputSelection ? featureSelection.SelectionSet.Count : inFeatureClass.FeatureCount(inQFilter));
-                // workspace edit
-                IWorkspaceEdit workspaceEdit = (IWorkspaceEdit)((IDataset)inFeatureClass).Workspace;
+                // workspace edit: the output layer's, set once that layer is known
+                IWorkspaceEdit workspaceEdit;
 
                 // progressor
                 IStepProgressor progressor = (trackcancel as IStepProgressor);

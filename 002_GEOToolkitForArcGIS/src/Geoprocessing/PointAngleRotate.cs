@@ -189,7 +189,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 // replacing it.
                 string layerQuery = pointQueryFilter?.WhereClause, toolQuery = parEnum.NextParameter.Value.GetAsText();
                 pointQueryFilter = new QueryFilterClass();
-                pointQueryFilter.WhereClause = string.IsNullOrEmpty(layerQuery) ? toolQuery : string.IsNullOrEmpty(toolQuery) ? layerQuery : string.Format("({0}) AND ({1})", layerQuery, toolQuery);
+                pointQueryFilter.WhereClause = GpComonTool.NarrowWhereClause(layerQuery, toolQuery);
 
                 // The number of records only sets the progress range and the edit commit step.
                 // When a selection is used, the query is ignored.

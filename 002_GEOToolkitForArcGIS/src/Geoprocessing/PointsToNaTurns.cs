@@ -383,8 +383,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 // Points where either ID is null, or that the point layer's definition query leaves
                 // out, are filtered out here and never reach the loop.
                 var qFilter = new QueryFilterClass {WhereClause = string.Format(@"NOT {0} is null and not {1} is null", eidn, bidn)};
-                if (!string.IsNullOrEmpty(coloration?.WhereClause))
-                    qFilter.WhereClause = string.Format("({0}) and {1}", coloration.WhereClause, qFilter.WhereClause);
+                qFilter.WhereClause = GpComonTool.NarrowWhereClause(coloration?.WhereClause, qFilter.WhereClause);
                 // The cursor is recycling, so feature1 is reused on each call. It is released
                 // through the ComReleaser inside every iteration.
                 fCurNA = fCls2.Search(qFilter, true);

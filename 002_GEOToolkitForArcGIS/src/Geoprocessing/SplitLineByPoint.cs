@@ -143,7 +143,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 // nearest-feature search as text. It narrows the layer's own definition query.
                 string layerQuery = qf?.WhereClause, toolQuery = paramEnum.NextParameter.Value.GetAsText();
                 var queryFilterSource = new QueryFilterClass();
-                queryFilterSource.WhereClause = string.IsNullOrEmpty(layerQuery) ? toolQuery : string.IsNullOrEmpty(toolQuery) ? layerQuery : string.Format("({0}) AND ({1})", layerQuery, toolQuery);
+                queryFilterSource.WhereClause = GpComonTool.NarrowWhereClause(layerQuery, toolQuery);
 
                 //Featureclass point source
                 inputVal = GpUtilities.UnpackGPValue(paramEnum.NextParameter);
@@ -174,7 +174,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 layerQuery = qf?.WhereClause;
                 toolQuery = paramEnum.NextParameter.Value.GetAsText();
                 var queryFilterSplit = new QueryFilterClass();
-                queryFilterSplit.WhereClause = string.IsNullOrEmpty(layerQuery) ? toolQuery : string.IsNullOrEmpty(toolQuery) ? layerQuery : string.Format("({0}) AND ({1})", layerQuery, toolQuery);
+                queryFilterSplit.WhereClause = GpComonTool.NarrowWhereClause(layerQuery, toolQuery);
 
                 // The count sizes both the progress bar and the edit restart step, so it must
                 // count the same records the loop visits.

@@ -141,7 +141,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     string layerQuery = workTableQueryFilter?.WhereClause, toolQuery = pEnumVarViews.NextParameter.Value.GetAsText();
                     var workTableQueryFilter1 = new QueryFilterClass()
                     {
-                        WhereClause = string.IsNullOrEmpty(layerQuery) ? toolQuery : string.IsNullOrEmpty(toolQuery) ? layerQuery : string.Format("({0}) AND ({1})", layerQuery, toolQuery)
+                        WhereClause = GpComonTool.NarrowWhereClause(layerQuery, toolQuery)
                     };
                     workTableQueryFilter = workTableQueryFilter1;
 

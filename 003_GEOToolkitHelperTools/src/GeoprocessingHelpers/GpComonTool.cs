@@ -178,6 +178,15 @@ namespace GEOToolkitHelperTools.GeoprocessingHelpers
         }
 
         /// <summary>
+        /// The where clause of a tool's query that narrows a layer's own definition query:
+        /// "(layerQuery) AND (toolQuery)", or the one of the two that is not empty.
+        /// </summary>
+        public static string NarrowWhereClause(string layerQuery, string toolQuery)
+        {
+            return string.IsNullOrEmpty(layerQuery) ? toolQuery : string.IsNullOrEmpty(toolQuery) ? layerQuery : string.Format("({0}) AND ({1})", layerQuery, toolQuery);
+        }
+
+        /// <summary>
         /// Finds one row whose join field equals searchVal. Text, GUID and GlobalID values are
         /// quoted with single quotes doubled, so O'Brien becomes 'O''Brien'. Other values are
         /// inserted as their string form; a null or empty one finds no row.
