@@ -37,7 +37,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 IArray pArrayParams = new ArrayClass();
 
                 // 0 Calculate Layer
-                IGPParameterEdit3 pParam = new GPParameterClass() as IGPParameterEdit3;
+                IGPParameterEdit3 pParam = new GPParameterClass();
                 pParam.DataType = new GPFeatureLayerTypeClass();
                 pParam.Value = new GPFeatureLayerClass();
                 pParam.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
@@ -49,7 +49,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
 
                 // 1 Calculate Layer join field
-                pParam = new GPParameterClass() as IGPParameterEdit3;
+                pParam = new GPParameterClass();
                 pParam.DataType = new FieldTypeClass();
                 pParam.Value = new FieldClass();
                 pParam.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
@@ -75,7 +75,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
 
                 // 2 Calculate field
-                pParam = new GPParameterClass() as IGPParameterEdit3;
+                pParam = new GPParameterClass();
                 pParam.DataType = new FieldTypeClass();
                 pParam.Value = new FieldClass();
                 pParam.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
@@ -100,7 +100,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
 
                 // 3 Query for Calculate Layer
-                pParam = new GPParameterClass() as IGPParameterEdit3;
+                pParam = new GPParameterClass();
                 pParam.DataType = new GPSQLExpressionTypeClass();
                 pParam.Value = new GPSQLExpressionClass();
                 pParam.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
@@ -116,7 +116,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
 
                 // 4 Source Table
-                pParam = new GPParameterClass() as IGPParameterEdit3;
+                pParam = new GPParameterClass();
                 pParam.DataType = new GPTableViewTypeClass();
                 pParam.Value = new GPTableViewClass();
                 pParam.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
@@ -127,7 +127,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
 
                 // 5 Source Table field
-                pParam = new GPParameterClass() as IGPParameterEdit3;
+                pParam = new GPParameterClass();
                 pParam.DataType = new FieldTypeClass();
                 pParam.Value = new FieldClass();
                 pParam.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
@@ -152,7 +152,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
 
                 // 6 Source Table Source field
-                pParam = new GPParameterClass() as IGPParameterEdit3;
+                pParam = new GPParameterClass();
                 pParam.DataType = new FieldTypeClass();
                 pParam.Value = new FieldClass();
                 pParam.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
@@ -176,7 +176,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 
 
                 // 7 Second field option
-                pParam = new GPParameterClass() as IGPParameterEdit3;
+                pParam = new GPParameterClass();
 
                 IGPBoolean pBool = new GPBooleanClass();
                 // Off by default, so parameters 8 and 9 start disabled to match.
@@ -193,7 +193,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
                 // 8 Calculate Layer Field #2
 
-                pParam = new GPParameterClass() as IGPParameterEdit3;
+                pParam = new GPParameterClass();
                 pParam.Category = "Second field";
                 pParam.DataType = new FieldTypeClass();
                 pParam.Value = new FieldClass();
@@ -219,7 +219,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
 
                 // 9 Source Table Field #2
-                pParam = new GPParameterClass() as IGPParameterEdit3;
+                pParam = new GPParameterClass();
                 pParam.Category = "Second field";
                 pParam.DataType = new FieldTypeClass();
                 pParam.Value = new FieldClass();
@@ -247,7 +247,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 
                 
             // 10 Output Feature class
-                IGPParameterEdit3 pDerivedOutputFeatureclass = new GPParameterClass() as IGPParameterEdit3;
+                IGPParameterEdit3 pDerivedOutputFeatureclass = new GPParameterClass();
                 pDerivedOutputFeatureclass.DataType = new GPFeatureLayerTypeClass();
                 pDerivedOutputFeatureclass.Value = new DEFeatureClassClass();
 
