@@ -306,8 +306,8 @@ namespace GEOToolkitForArcGIS.Geoprocessing
             IFeatureClass inputClass;
             ITable joinTable;
             IQueryFilter workLayerQueryFilter, pQueryFilter;
-            int JoinFieldCalcLayerI, ResultFieldCalcLayerI, ResultFieldCalcLayerI2 = 0, ResultFieldJoinLayerI = 0;
-            int JoinFieldJoinLayerI, ResultJoinFieldI;
+            int JoinFieldCalcLayerI, ResultFieldCalcLayerI, ResultFieldCalcLayerI2 = 0, ResultFieldJoinLayerI2 = 0;
+            int JoinFieldJoinLayerI, ResultFieldJoinLayerI;
             IFeatureCursor pCursor = null;
             IFeature pFeature;
             IRow pRow = null;
@@ -432,8 +432,8 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 }
                 
                 pFieldName = ((IField)enumer.NextParameter.Value).Name;
-                ResultJoinFieldI = joinTable.FindField(pFieldName);
-                if (ResultJoinFieldI < 0)
+                ResultFieldJoinLayerI = joinTable.FindField(pFieldName);
+                if (ResultFieldJoinLayerI < 0)
                 {
                     message.AddError(2, "Cannot find Source field in Source Layer ...");
                     return;
@@ -456,8 +456,8 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     }
 
                     pFieldName = ((IField)enumer.NextParameter.Value).Name;
-                    ResultFieldJoinLayerI = joinTable.FindField(pFieldName);
-                    if (ResultFieldJoinLayerI < 0)
+                    ResultFieldJoinLayerI2 = joinTable.FindField(pFieldName);
+                    if (ResultFieldJoinLayerI2 < 0)
                     {
                         message.AddError(2, "Cannot find Source field #2 in Source Table ...");
                         return;
@@ -552,15 +552,15 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                                 {
                                     // запись в исходном доступна и связана         
                                     // The feature is skipped only if all four values are null.
-                                    if ((!Convert.IsDBNull(pFeature.get_Value(ResultFieldCalcLayerI))) | (!Convert.IsDBNull(pRow.get_Value(ResultJoinFieldI))) | (!Convert.IsDBNull(pFeature.get_Value(ResultFieldCalcLayerI2))) | (!Convert.IsDBNull(pRow.get_Value(ResultFieldJoinLayerI))))  // если нет аттрибутов для записи, то не трогаем
+                                    if ((!Convert.IsDBNull(pFeature.get_Value(ResultFieldCalcLayerI))) | (!Convert.IsDBNull(pRow.get_Value(ResultFieldJoinLayerI))) | (!Convert.IsDBNull(pFeature.get_Value(ResultFieldCalcLayerI2))) | (!Convert.IsDBNull(pRow.get_Value(ResultFieldJoinLayerI2))))  // если нет аттрибутов для записи, то не трогаем
                                     {
                                             // A null on one side of a pair means the two sides differ,
                                             // so both fields are copied without a text comparison; a
                                             // pair null on both sides compares as equal text.
-                                            if ((Convert.IsDBNull(pRow.get_Value(ResultFieldJoinLayerI)) != Convert.IsDBNull(pFeature.get_Value(ResultFieldCalcLayerI2))) | (Convert.IsDBNull(pRow.get_Value(ResultJoinFieldI)) != Convert.IsDBNull(pFeature.get_Value(ResultFieldCalcLayerI))))
+                                            if ((Convert.IsDBNull(pRow.get_Value(ResultFieldJoinLayerI2)) != Convert.IsDBNull(pFeature.get_Value(ResultFieldCalcLayerI2))) | (Convert.IsDBNull(pRow.get_Value(ResultFieldJoinLayerI)) != Convert.IsDBNull(pFeature.get_Value(ResultFieldCalcLayerI))))
                                             {
-                                                GEOToolkitHelperTools.GeoprocessingHelpers.GpComonTool.Updatefield (ref pRow, ref pFeature, ResultJoinFieldI, ResultFieldCalcLayerI, ref message);
-                                                GEOToolkitHelperTools.GeoprocessingHelpers.GpComonTool.Updatefield (ref pRow, ref pFeature, ResultFieldJoinLayerI, ResultFieldCalcLayerI2, ref message);
+                                                GEOToolkitHelperTools.GeoprocessingHelpers.GpComonTool.Updatefield (ref pRow, ref pFeature, ResultFieldJoinLayerI, ResultFieldCalcLayerI, ref message);
+                                                GEOToolkitHelperTools.GeoprocessingHelpers.GpComonTool.Updatefield (ref pRow, ref pFeature, ResultFieldJoinLayerI2, ResultFieldCalcLayerI2, ref message);
 
                                                 // Store and the counter increment go together, so
                                                 // rec_counter counts only features actually written;
@@ -568,11 +568,11 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                                                 pFeature.Store();
                                                 rec_counter++;
                                             }
-                                            else if ((pFeature.get_Value(ResultFieldCalcLayerI).ToString() != pRow.get_Value(ResultJoinFieldI).ToString()) | (pFeature.get_Value(ResultFieldCalcLayerI2).ToString() != pRow.get_Value(ResultFieldJoinLayerI).ToString()))
+                                            else if ((pFeature.get_Value(ResultFieldCalcLayerI).ToString() != pRow.get_Value(ResultFieldJoinLayerI).ToString()) | (pFeature.get_Value(ResultFieldCalcLayerI2).ToString() != pRow.get_Value(ResultFieldJoinLayerI2).ToString()))
                                             {
 
-                                                GEOToolkitHelperTools.GeoprocessingHelpers.GpComonTool.Updatefield (ref pRow, ref pFeature, ResultJoinFieldI, ResultFieldCalcLayerI, ref message);
-                                                GEOToolkitHelperTools.GeoprocessingHelpers.GpComonTool.Updatefield (ref pRow, ref pFeature, ResultFieldJoinLayerI, ResultFieldCalcLayerI2, ref message);
+                                                GEOToolkitHelperTools.GeoprocessingHelpers.GpComonTool.Updatefield (ref pRow, ref pFeature, ResultFieldJoinLayerI, ResultFieldCalcLayerI, ref message);
+                                                GEOToolkitHelperTools.GeoprocessingHelpers.GpComonTool.Updatefield (ref pRow, ref pFeature, ResultFieldJoinLayerI2, ResultFieldCalcLayerI2, ref message);
 
                                                 pFeature.Store();
                                                 rec_counter++;
@@ -583,18 +583,18 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                                 {
 
                                     // если нет аттрибутов для записи, то не трогаем
-                                    if ((!Convert.IsDBNull(pFeature.get_Value(ResultFieldCalcLayerI))) | (!Convert.IsDBNull(pRow.get_Value(ResultJoinFieldI))))
+                                    if ((!Convert.IsDBNull(pFeature.get_Value(ResultFieldCalcLayerI))) | (!Convert.IsDBNull(pRow.get_Value(ResultFieldJoinLayerI))))
                                     {
                                         ///// нет значений в одном из источников
-                                        if ((Convert.IsDBNull(pFeature.get_Value(ResultFieldCalcLayerI))) | (Convert.IsDBNull(pRow.get_Value(ResultJoinFieldI)))) 
+                                        if ((Convert.IsDBNull(pFeature.get_Value(ResultFieldCalcLayerI))) | (Convert.IsDBNull(pRow.get_Value(ResultFieldJoinLayerI)))) 
                                         {
-                                            GEOToolkitHelperTools.GeoprocessingHelpers.GpComonTool.Updatefield (ref pRow, ref pFeature, ResultJoinFieldI, ResultFieldCalcLayerI, ref message);
+                                            GEOToolkitHelperTools.GeoprocessingHelpers.GpComonTool.Updatefield (ref pRow, ref pFeature, ResultFieldJoinLayerI, ResultFieldCalcLayerI, ref message);
                                             pFeature.Store();
                                             rec_counter++;
                                         }
-                                        else if (pFeature.get_Value(ResultFieldCalcLayerI).ToString() != pRow.get_Value(ResultJoinFieldI).ToString())
+                                        else if (pFeature.get_Value(ResultFieldCalcLayerI).ToString() != pRow.get_Value(ResultFieldJoinLayerI).ToString())
                                         {
-                                            GEOToolkitHelperTools.GeoprocessingHelpers.GpComonTool.Updatefield (ref pRow, ref pFeature, ResultJoinFieldI, ResultFieldCalcLayerI, ref message);
+                                            GEOToolkitHelperTools.GeoprocessingHelpers.GpComonTool.Updatefield (ref pRow, ref pFeature, ResultFieldJoinLayerI, ResultFieldCalcLayerI, ref message);
                                             pFeature.Store();
                                             rec_counter++;
                                         }
