@@ -725,9 +725,9 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     {
                         GEOToolkitHelperTools.GeoprocessingHelpers.GpSupportTools.GpEditStopEditing(ref ipWorkspaceEdit, ref edit_info, rec_counter);
                     }
-                    catch (Exception dd)
+                    catch (Exception ex2)
                     {
-                        message.AddWarning(string.Format("Edit session closing failed:\r\n{0}", dd));
+                        message.AddWarning(string.Format("Edit session closing failed:\r\n{0}", ex2));
                     }
                 }
 
