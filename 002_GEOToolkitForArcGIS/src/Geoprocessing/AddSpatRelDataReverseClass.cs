@@ -105,10 +105,10 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 }
                 {
                     IGPParameterEdit3 minArea = new GPParameterClass();
-                    IGPDouble gpInt = new GPDoubleClass();
-                    gpInt.Value = 0.0;
+                    IGPDouble gpDouble = new GPDoubleClass();
+                    gpDouble.Value = 0.0;
                     minArea.DataType = new GPDoubleType();
-                    minArea.Value = gpInt;
+                    minArea.Value = gpDouble;
                     minArea.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
                     minArea.DisplayName = "Min coverage %";
                     minArea.Name = "MinArea";
@@ -116,16 +116,16 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     parameterArray.Add(minArea);
                 }
                 {
-                    IGPParameterEdit3 gpTSolidUseAvrgElevField = new GPParameterClass();
+                    IGPParameterEdit3 twoFields = new GPParameterClass();
                     IGPBoolean gpBoolean = new GPBooleanClass();
                     gpBoolean.Value = false;
-                    gpTSolidUseAvrgElevField.DataType = new GPBooleanType();
-                    gpTSolidUseAvrgElevField.Value = gpBoolean;
-                    gpTSolidUseAvrgElevField.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
-                    gpTSolidUseAvrgElevField.DisplayName = "Two Fields";
-                    gpTSolidUseAvrgElevField.Name = "TwoFields";
-                    gpTSolidUseAvrgElevField.ParameterType = esriGPParameterType.esriGPParameterTypeOptional;
-                    parameterArray.Add(gpTSolidUseAvrgElevField);
+                    twoFields.DataType = new GPBooleanType();
+                    twoFields.Value = gpBoolean;
+                    twoFields.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
+                    twoFields.DisplayName = "Two Fields";
+                    twoFields.Name = "TwoFields";
+                    twoFields.ParameterType = esriGPParameterType.esriGPParameterTypeOptional;
+                    parameterArray.Add(twoFields);
                 }
                 {
                     IGPFieldDomain gpFieldName = new GPFieldDomain();
@@ -198,8 +198,8 @@ namespace GEOToolkitForArcGIS.Geoprocessing
         /// </summary>
         public override void UpdateParameters(IArray paramvalues, IGPEnvironmentManager envMgr)
         {
-            var tSolidUseAvrgElevF = (IGPParameter)paramvalues.get_Element(7);
-            if (((IGPBoolean)tSolidUseAvrgElevF.Value).Value)
+            var twoFields = (IGPParameter)paramvalues.get_Element(7);
+            if (((IGPBoolean)twoFields.Value).Value)
             {
                 ((IGPParameterEdit3)paramvalues.get_Element(8)).Enabled = true;
                 ((IGPParameterEdit3)paramvalues.get_Element(9)).Enabled = true;
