@@ -223,18 +223,18 @@ namespace GEOToolkitForArcGIS.Geoprocessing
             IQueryFilter sourceFilter;
             IQueryFilter calcFilter;
             ISpatialFilter spatialFilter;
-            int gotFieldPosition;
+            int calcFieldPosition;
             int sourceFieldPosition;
-            int gotFieldPositionFld2 = 0;
+            int calcFieldPositionFld2 = 0;
             int sourceFieldPositionFld2 = 0;
             IFeatureCursor gotFeaturesCur = null;
-            IFeature gotFeature;
+            IFeature sourceFeature;
             IWorkspaceEdit workspaceEdit = null;
             string calcLayerResultsFieldName;
             double minArea;
             bool useTwoFields;
             bool useSelActive = false;
-            IFeatureSelection calcFeatureSelection = null;
+            IFeatureSelection sourceFeatureSelection = null;
             ISelectionSet selectionSet = null;
             GpEditInfo gpEditInfo = null;
             IEnumIDs enumIds = null;
@@ -256,9 +256,9 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 // starts.
                 workspaceEdit = (IWorkspaceEdit)((IDataset)calcFc).Workspace;
                 calcLayerResultsFieldName = ((IField)paramEnum.NextParameter.Value).Name;
-                gotFieldPosition = calcFc.FindField(calcLayerResultsFieldName);
+                calcFieldPosition = calcFc.FindField(calcLayerResultsFieldName);
                 // A missing field stops the run before editing starts, as the other errors do.
-                if (gotFieldPosition < 0)
+                if (calcFieldPosition < 0)
                 {
                     message.AddError(2, "Cannot find Calculate field in Calculate Layer...");
                     return;
@@ -283,8 +283,8 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 // query and the loop walks only the selected source features.
                 if (gpDJoinValue.DataType.Name == "GPFeatureLayer")
                 {
-                    calcFeatureSelection = (IFeatureSelection)GpUtilities.DecodeLayer(gpDJoinValue);
-                    selectionSet = calcFeatureSelection.SelectionSet;
+                    sourceFeatureSelection = (IFeatureSelection)GpUtilities.DecodeLayer(gpDJoinValue);
+                    selectionSet = sourceFeatureSelection.SelectionSet;
                     if (selectionSet != null)
                         if (selectionSet.Count != 0)
                         {
@@ -311,7 +311,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 // With a selection the progress maximum is the selection size; otherwise it is the
                 // number of source features passing the query, matching what the loop will visit.
                 if (useSelActive)
-                    pFcontMax = calcFeatureSelection.SelectionSet.Count;
+                    pFcontMax = sourceFeatureSelection.SelectionSet.Count;
                 else
                     pFcontMax = sourceFc.FeatureCount(sourceFilter);
                 // A direct cast throws when trackcancel is not an IStepProgressor, so the null
@@ -336,8 +336,8 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 {
                     // Second Value
                     calcLayerResultsFieldName = ((IField)paramEnum.NextParameter.Value).Name;
-                    gotFieldPositionFld2 = calcFc.FindField(calcLayerResultsFieldName);
-                    if (gotFieldPositionFld2 < 0)
+                    calcFieldPositionFld2 = calcFc.FindField(calcLayerResultsFieldName);
+                    if (calcFieldPositionFld2 < 0)
                     {
                         message.AddError(2, "Cannot find Calculate field #2 in Calculate Layer ...");
                         return;
@@ -371,14 +371,14 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     j = enumIds.Next();
                     // Enumerated id -1 marks the end of the selection, giving a null feature and
                     // an empty loop.
-                    gotFeature = j != -1 ? sourceFc.GetFeature(j) : null;
+                    sourceFeature = j != -1 ? sourceFc.GetFeature(j) : null;
                 }
                 else
                 {
                     gotFeaturesCur = sourceFc.Search(sourceFilter, false);
-                    gotFeature = gotFeaturesCur.NextFeature();
+                    sourceFeature = gotFeaturesCur.NextFeature();
                 }
-                while (gotFeature != null)
+                while (sourceFeature != null)
                 {
                     // Cancel is checked once per source feature, so the current feature's
                     // intersecting targets are always finished before the loop stops.
@@ -390,51 +390,51 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     // The target layer query travels through spatialFilter.WhereClause; the
                     // spatial filter itself is only used as a holder for that text. minArea is the
                     // Min coverage % value, with 0 from the parameter default.
-                    var gotIds = GeometryTools.FindAllIntersectIds(ref gotFeature, ref calcFc, minArea, ref funcRez, spatialFilter.WhereClause, 100.0);
+                    var gotIds = GeometryTools.FindAllIntersectIds(ref sourceFeature, ref calcFc, minArea, ref funcRez, spatialFilter.WhereClause, 100.0);
 
                     if (!funcRez.Sucess)
-                        message.AddWarning($"Problem vith record {gotFeature.OID} processing: \r\n{funcRez.Message}");
+                        message.AddWarning($"Problem vith record {sourceFeature.OID} processing: \r\n{funcRez.Message}");
 
                     if (gotIds != null)
                     {
                         foreach (var selId in gotIds)
                         {
-                            // Despite its name this is a target feature from the Calculate Layer;
-                            // values flow from gotFeature, which is the source feature, into it.
-                            IFeature sourceFeature = calcFc.GetFeature(selId);
-                            if (sourceFeature != null)
+                            // A target feature from the Calculate Layer; values flow from
+                            // sourceFeature, the Source Layer feature, into it.
+                            IFeature calcFeature = calcFc.GetFeature(selId);
+                            if (calcFeature != null)
                             {
                                 if (useTwoFields)
                                 {
                                     // The target is skipped only when both pairs are null on
                                     // both sides; any other combination falls through to the
                                     // null or difference checks below.
-                                    if (!(Convert.IsDBNull(sourceFeature.Value[gotFieldPosition]) & Convert.IsDBNull(gotFeature.Value[sourceFieldPosition]) & Convert.IsDBNull(sourceFeature.Value[gotFieldPositionFld2]) & Convert.IsDBNull(gotFeature.Value[sourceFieldPositionFld2])))
+                                    if (!(Convert.IsDBNull(calcFeature.Value[calcFieldPosition]) & Convert.IsDBNull(sourceFeature.Value[sourceFieldPosition]) & Convert.IsDBNull(calcFeature.Value[calcFieldPositionFld2]) & Convert.IsDBNull(sourceFeature.Value[sourceFieldPositionFld2])))
                                         {
                                             // If a pair is null on one side only the texts cannot
                                             // be compared, so the target is written
                                             // unconditionally; otherwise the write is limited to
                                             // pairs whose text differs (a pair null on both sides
                                             // compares as equal).
-                                            if (!((Convert.IsDBNull(sourceFeature.Value[gotFieldPositionFld2]) != Convert.IsDBNull(gotFeature.Value[sourceFieldPositionFld2])) | (Convert.IsDBNull(sourceFeature.Value[gotFieldPosition]) != Convert.IsDBNull(gotFeature.Value[sourceFieldPosition]))))
+                                            if (!((Convert.IsDBNull(calcFeature.Value[calcFieldPositionFld2]) != Convert.IsDBNull(sourceFeature.Value[sourceFieldPositionFld2])) | (Convert.IsDBNull(calcFeature.Value[calcFieldPosition]) != Convert.IsDBNull(sourceFeature.Value[sourceFieldPosition]))))
                                             {
                                                 // Values are compared by their ToString text, so a
                                                 // number and a string with the same text count as
                                                 // equal and no write happens; either field differing
                                                 // causes both fields to be copied.
-                                                if (sourceFeature.Value[gotFieldPosition].ToString() != gotFeature.Value[sourceFieldPosition].ToString() | sourceFeature.Value[gotFieldPositionFld2].ToString() != gotFeature.Value[sourceFieldPositionFld2].ToString())
+                                                if (calcFeature.Value[calcFieldPosition].ToString() != sourceFeature.Value[sourceFieldPosition].ToString() | calcFeature.Value[calcFieldPositionFld2].ToString() != sourceFeature.Value[sourceFieldPositionFld2].ToString())
                                                 {
-                                                    GpComonTool.Updatefield(ref gotFeature, ref sourceFeature, sourceFieldPosition, gotFieldPosition, ref message);
-                                                    GpComonTool.Updatefield(ref gotFeature, ref sourceFeature, sourceFieldPositionFld2, gotFieldPositionFld2, ref message);
-                                                    sourceFeature.Store();
+                                                    GpComonTool.Updatefield(ref sourceFeature, ref calcFeature, sourceFieldPosition, calcFieldPosition, ref message);
+                                                    GpComonTool.Updatefield(ref sourceFeature, ref calcFeature, sourceFieldPositionFld2, calcFieldPositionFld2, ref message);
+                                                    calcFeature.Store();
                                                     recIsEdited++;
                                                 }
                                             }
                                             else
                                             {
-                                                GpComonTool.Updatefield(ref gotFeature, ref sourceFeature, sourceFieldPosition, gotFieldPosition, ref message);
-                                                GpComonTool.Updatefield(ref gotFeature, ref sourceFeature, sourceFieldPositionFld2, gotFieldPositionFld2, ref message);
-                                                sourceFeature.Store();
+                                                GpComonTool.Updatefield(ref sourceFeature, ref calcFeature, sourceFieldPosition, calcFieldPosition, ref message);
+                                                GpComonTool.Updatefield(ref sourceFeature, ref calcFeature, sourceFieldPositionFld2, calcFieldPositionFld2, ref message);
+                                                calcFeature.Store();
                                                 recIsEdited++;
                                             }
                                         }
@@ -445,23 +445,23 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                                     // alone; exactly one null goes to the unconditional write
                                     // below, because the text comparison needs both values
                                     // present.
-                                    if (!(Convert.IsDBNull(sourceFeature.Value[gotFieldPosition]) & Convert.IsDBNull(gotFeature.Value[sourceFieldPosition])))
-                                        if (!(Convert.IsDBNull(sourceFeature.Value[gotFieldPosition]) | Convert.IsDBNull(gotFeature.Value[sourceFieldPosition])))
+                                    if (!(Convert.IsDBNull(calcFeature.Value[calcFieldPosition]) & Convert.IsDBNull(sourceFeature.Value[sourceFieldPosition])))
+                                        if (!(Convert.IsDBNull(calcFeature.Value[calcFieldPosition]) | Convert.IsDBNull(sourceFeature.Value[sourceFieldPosition])))
                                         {
                                             // Only a differing value is written, which keeps
                                             // recIsEdited counting real changes; that count drives
                                             // when the edit session is restarted and saved.
-                                            if (sourceFeature.Value[gotFieldPosition].ToString() != gotFeature.Value[sourceFieldPosition].ToString())
+                                            if (calcFeature.Value[calcFieldPosition].ToString() != sourceFeature.Value[sourceFieldPosition].ToString())
                                             {
-                                                GpComonTool.Updatefield(ref gotFeature, ref sourceFeature, sourceFieldPosition, gotFieldPosition, ref message);
-                                                sourceFeature.Store();
+                                                GpComonTool.Updatefield(ref sourceFeature, ref calcFeature, sourceFieldPosition, calcFieldPosition, ref message);
+                                                calcFeature.Store();
                                                 recIsEdited++;
                                             }
                                         }
                                         else
                                         {
-                                            GpComonTool.Updatefield(ref gotFeature, ref sourceFeature, sourceFieldPosition, gotFieldPosition, ref message);
-                                            sourceFeature.Store();
+                                            GpComonTool.Updatefield(ref sourceFeature, ref calcFeature, sourceFieldPosition, calcFieldPosition, ref message);
+                                            calcFeature.Store();
                                             recIsEdited++;
                                         }
                                 }
@@ -474,15 +474,15 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     }
                     // Each source feature is released before the next is fetched so COM references
                     // do not pile up over a long run.
-                    if (gotFeature != null)
-                        ComReleaser.ReleaseCOMObject(gotFeature);
+                    if (sourceFeature != null)
+                        ComReleaser.ReleaseCOMObject(sourceFeature);
                     if (useSelActive)
                     {
                         j = enumIds.Next();
-                        gotFeature = j != -1 ? sourceFc.GetFeature(j) : null;
+                        sourceFeature = j != -1 ? sourceFc.GetFeature(j) : null;
                     }
                     else
-                        gotFeature = gotFeaturesCur.NextFeature();
+                        sourceFeature = gotFeaturesCur.NextFeature();
                     pStepPro?.Step();
                 }
                 // Continue is asked again only to tell a cancelled run from a finished one; the
