@@ -272,7 +272,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 // selection check below relies on.
                 gpDJoinValue = GpUtilities.UnpackGPValue(paramEnum.NextParameter);
                 GpUtilities.DecodeFeatureLayer(gpDJoinValue, out sourceFc, out sourceFilter);
-                if ((object)sourceFc == null)
+                if (sourceFc == null)
                 {
                     message.AddError(2, "Cannot find Source Layer...");
                     return;
