@@ -135,28 +135,28 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     gpFieldName.AddType(esriFieldType.esriFieldTypeInteger);
                     gpFieldName.AddType(esriFieldType.esriFieldTypeString);
                     gpFieldName.AddType(esriFieldType.esriFieldTypeOID);
-                    IGPParameterEdit3 workingLayerResultFieldName = new GPParameterClass();
-                    workingLayerResultFieldName.Category = "Second field";
-                    workingLayerResultFieldName.DataType = new FieldType();
-                    workingLayerResultFieldName.Value = new Field();
-                    workingLayerResultFieldName.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
-                    workingLayerResultFieldName.DisplayName = "Calculate Field #2";
-                    workingLayerResultFieldName.Name = "WorkLayerResultFieldName2";
-                    workingLayerResultFieldName.Domain = gpFieldName;
-                    workingLayerResultFieldName.AddDependency("WorkLayer");
+                    IGPParameterEdit3 workingLayerResultFieldName2 = new GPParameterClass();
+                    workingLayerResultFieldName2.Category = "Second field";
+                    workingLayerResultFieldName2.DataType = new FieldType();
+                    workingLayerResultFieldName2.Value = new Field();
+                    workingLayerResultFieldName2.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
+                    workingLayerResultFieldName2.DisplayName = "Calculate Field #2";
+                    workingLayerResultFieldName2.Name = "WorkLayerResultFieldName2";
+                    workingLayerResultFieldName2.Domain = gpFieldName;
+                    workingLayerResultFieldName2.AddDependency("WorkLayer");
                     // Disabled by default; UpdateParameters enables it when Two Fields is set.
-                    workingLayerResultFieldName.Enabled = false;
-                    workingLayerResultFieldName.ParameterType = esriGPParameterType.esriGPParameterTypeOptional;
-                    parameterArray.Add(workingLayerResultFieldName);
+                    workingLayerResultFieldName2.Enabled = false;
+                    workingLayerResultFieldName2.ParameterType = esriGPParameterType.esriGPParameterTypeOptional;
+                    parameterArray.Add(workingLayerResultFieldName2);
                 }
                 {
-                    IGPFieldDomain joinLayerCopyFieldName = new GPFieldDomain();
-                    joinLayerCopyFieldName.AddType(esriFieldType.esriFieldTypeDouble);
-                    joinLayerCopyFieldName.AddType(esriFieldType.esriFieldTypeSingle);
-                    joinLayerCopyFieldName.AddType(esriFieldType.esriFieldTypeSmallInteger);
-                    joinLayerCopyFieldName.AddType(esriFieldType.esriFieldTypeInteger);
-                    joinLayerCopyFieldName.AddType(esriFieldType.esriFieldTypeString);
-                    joinLayerCopyFieldName.AddType(esriFieldType.esriFieldTypeOID);
+                    IGPFieldDomain gpFieldName = new GPFieldDomain();
+                    gpFieldName.AddType(esriFieldType.esriFieldTypeDouble);
+                    gpFieldName.AddType(esriFieldType.esriFieldTypeSingle);
+                    gpFieldName.AddType(esriFieldType.esriFieldTypeSmallInteger);
+                    gpFieldName.AddType(esriFieldType.esriFieldTypeInteger);
+                    gpFieldName.AddType(esriFieldType.esriFieldTypeString);
+                    gpFieldName.AddType(esriFieldType.esriFieldTypeOID);
                     IGPParameterEdit3 joinLayerCopyFieldName2 = new GPParameterClass();
                     joinLayerCopyFieldName2.Category = "Second field";
                     joinLayerCopyFieldName2.DataType = new FieldType();
@@ -164,7 +164,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     joinLayerCopyFieldName2.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
                     joinLayerCopyFieldName2.DisplayName = "Source Field #2";
                     joinLayerCopyFieldName2.Name = "JoinLayerCopyFieldName2";
-                    joinLayerCopyFieldName2.Domain = joinLayerCopyFieldName;
+                    joinLayerCopyFieldName2.Domain = gpFieldName;
                     joinLayerCopyFieldName2.AddDependency("JoinLayer");
                     joinLayerCopyFieldName2.Enabled = false;
                     joinLayerCopyFieldName2.ParameterType = esriGPParameterType.esriGPParameterTypeOptional;
