@@ -238,7 +238,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
             ISelectionSet selectionSet = null;
             GpEditInfo gpEditInfo = null;
             IEnumIDs enumIds = null;
-            int j;
+            int oid;
             int recIsEdited = 0;
             try
             {
@@ -368,10 +368,10 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 if (useSelActive)
                 {
                     enumIds = selectionSet.IDs;
-                    j = enumIds.Next();
+                    oid = enumIds.Next();
                     // Enumerated id -1 marks the end of the selection, giving a null feature and
                     // an empty loop.
-                    sourceFeature = j != -1 ? sourceFc.GetFeature(j) : null;
+                    sourceFeature = oid != -1 ? sourceFc.GetFeature(oid) : null;
                 }
                 else
                 {
@@ -478,8 +478,8 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                         ComReleaser.ReleaseCOMObject(sourceFeature);
                     if (useSelActive)
                     {
-                        j = enumIds.Next();
-                        sourceFeature = j != -1 ? sourceFc.GetFeature(j) : null;
+                        oid = enumIds.Next();
+                        sourceFeature = oid != -1 ? sourceFc.GetFeature(oid) : null;
                     }
                     else
                         sourceFeature = gotFeaturesCur.NextFeature();
