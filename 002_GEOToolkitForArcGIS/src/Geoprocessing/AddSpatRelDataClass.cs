@@ -147,18 +147,18 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 /*
                  * 5
                  */
-                IGPParameterEdit3 paramWagPurity = new GPParameterClass();
+                IGPParameterEdit3 paramMinArea = new GPParameterClass();
                 // The default of 0 is passed on unchanged as the minimum overlap for the
                 // intersection search.
-                IGPDouble vwagPurity = new GPDoubleClass();
-                vwagPurity.Value = 0;
-                paramWagPurity.DataType = new GPDoubleType();
-                paramWagPurity.Value = vwagPurity;
-                paramWagPurity.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
-                paramWagPurity.DisplayName = "Min coverage %";
-                paramWagPurity.Name = "MinArea";
-                paramWagPurity.ParameterType = esriGPParameterType.esriGPParameterTypeOptional;
-                parameters.Add(paramWagPurity);
+                IGPDouble vMinArea = new GPDoubleClass();
+                vMinArea.Value = 0;
+                paramMinArea.DataType = new GPDoubleType();
+                paramMinArea.Value = vMinArea;
+                paramMinArea.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
+                paramMinArea.DisplayName = "Min coverage %";
+                paramMinArea.Name = "MinArea";
+                paramMinArea.ParameterType = esriGPParameterType.esriGPParameterTypeOptional;
+                parameters.Add(paramMinArea);
 
                 /*
                  * 6
@@ -295,7 +295,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
             IFeature joinFeature=null;
             IWorkspaceEdit workspaceEdit = null;
             string fieldname;
-            double wagPurity;
+            double minArea;
             bool TwoFieldFlag;
             bool selectionsetflag=false;
             IFeatureSelection selectedLayerSelection = null;
@@ -402,7 +402,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
                 // Get Coverage %
 
-                wagPurity = ((IGPDouble)ParamValue.NextParameter.Value).Value;
+                minArea = ((IGPDouble)ParamValue.NextParameter.Value).Value;
 
                 TwoFieldFlag = ((IGPBoolean)ParamValue.NextParameter.Value).Value;
                 if (TwoFieldFlag)
@@ -467,7 +467,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                             joinFeature = null;
                             try
                             {
-                                joinFeature = GeometryTools.FindFeatureInterect(ref filterFeature, ref joinFeatureClass, wagPurity, message);
+                                joinFeature = GeometryTools.FindFeatureInterect(ref filterFeature, ref joinFeatureClass, minArea, message);
                             }
                             catch (Exception ex)
                             {
