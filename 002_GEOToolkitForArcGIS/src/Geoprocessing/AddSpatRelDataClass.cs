@@ -311,10 +311,10 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 // Each NextParameter call advances by one, so the reads below must stay in the
                 // ParameterInfo order: layer, field, query, source layer, source field, coverage,
                 // flag, field #2, source field #2.
-                ParamEnum ParamValue = new ParamEnum(paramvalues);
+                ParamEnum paramEnum = new ParamEnum(paramvalues);
 
                 // Get the Calculate Layer
-                gpvalue = GpUtilities.UnpackGPValue(ParamValue.EnumeratorCurrent);
+                gpvalue = GpUtilities.UnpackGPValue(paramEnum.EnumeratorCurrent);
                 GpUtilities.DecodeFeatureLayer(gpvalue, out filterFeatureClass, out filterquery);
                 // check if we use Layer Selection
                 if (gpvalue.DataType.Name == "GPFeatureLayer")
@@ -346,7 +346,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 }                
                 // get the workspace for editing
                 workspaceEdit = (IWorkspaceEdit)((IDataset)filterFeatureClass).Workspace;
-                fieldname = ((IField)ParamValue.NextParameter.Value).Name;
+                fieldname = ((IField)paramEnum.NextParameter.Value).Name;
                 
                 
                 // Find Field in Calculate Layer
@@ -357,7 +357,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
                 
                 // Query 
-                string layerQuery = filterquery?.WhereClause, toolQuery = ParamValue.NextParameter.Value.GetAsText();
+                string layerQuery = filterquery?.WhereClause, toolQuery = paramEnum.NextParameter.Value.GetAsText();
                 filterquery = new QueryFilterClass();
                 // The where clause from parameter 2 narrows the query decoded from the layer.
                 filterquery.WhereClause = GpComonTool.NarrowWhereClause(layerQuery, toolQuery);
@@ -382,7 +382,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
 
                 // Get Join Layer
-                gpvalue = GpUtilities.UnpackGPValue(ParamValue.NextParameter);
+                gpvalue = GpUtilities.UnpackGPValue(paramEnum.NextParameter);
                 GpUtilities.DecodeFeatureLayer(gpvalue, out joinFeatureClass, out joinquery);
 
                 // Check the Value of Source Layer
@@ -393,7 +393,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 }
 
                 // JoinField ("Join Layer Field")
-                fieldname = ((IField)ParamValue.NextParameter.Value).Name;
+                fieldname = ((IField)paramEnum.NextParameter.Value).Name;
 
                 // Find Field in Source Layer
                 sourceFieldPosition = joinFeatureClass.FindField(fieldname);
@@ -402,17 +402,17 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
                 // Get Coverage %
 
-                minArea = ((IGPDouble)ParamValue.NextParameter.Value).Value;
+                minArea = ((IGPDouble)paramEnum.NextParameter.Value).Value;
 
-                TwoFieldFlag = ((IGPBoolean)ParamValue.NextParameter.Value).Value;
+                TwoFieldFlag = ((IGPBoolean)paramEnum.NextParameter.Value).Value;
                 if (TwoFieldFlag)
                 {
-                    fieldname = ((IField)ParamValue.NextParameter.Value).Name;
+                    fieldname = ((IField)paramEnum.NextParameter.Value).Name;
                     targetFieldPosition2 = filterFeatureClass.FindField(fieldname);
                     if (targetFieldPosition2 < 0)
                     { message.AddError(2, "Cannot find Calculate field #2 in Calculate Layer ..."); return; } 
 
-                    fieldname = ((IField)ParamValue.NextParameter.Value).Name;
+                    fieldname = ((IField)paramEnum.NextParameter.Value).Name;
                     // Find Field in Source Layer
                     joinFieldPosition2 = joinFeatureClass.FindField(fieldname);
                     if (joinFieldPosition2 < 0)
