@@ -209,7 +209,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 // the dependent layer's schema.
                 paramVar.Value = new ESRI.ArcGIS.Geodatabase.DEFeatureClassClass();
 
-                var featureSchemaEdit = new ESRI.ArcGIS.Geoprocessing.GPFeatureSchemaClass() as ESRI.ArcGIS.Geoprocessing.IGPFeatureSchema;
+                ESRI.ArcGIS.Geoprocessing.IGPFeatureSchema featureSchemaEdit = new ESRI.ArcGIS.Geoprocessing.GPFeatureSchemaClass();
 
                 var fsopt = (ESRI.ArcGIS.Geoprocessing.IGPSchema)featureSchemaEdit;
                 fsopt.CloneDependency = true;
