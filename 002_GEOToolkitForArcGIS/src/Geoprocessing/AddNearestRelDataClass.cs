@@ -209,17 +209,17 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 // the dependent layer's schema.
                 paramVar.Value = new ESRI.ArcGIS.Geodatabase.DEFeatureClassClass();
 
-                ESRI.ArcGIS.Geoprocessing.IGPFeatureSchema featureSchemaEdit = new ESRI.ArcGIS.Geoprocessing.GPFeatureSchemaClass();
+                ESRI.ArcGIS.Geoprocessing.IGPFeatureSchema featureSchema = new ESRI.ArcGIS.Geoprocessing.GPFeatureSchemaClass();
 
-                var fsopt = (ESRI.ArcGIS.Geoprocessing.IGPSchema)featureSchemaEdit;
-                fsopt.CloneDependency = true;
+                var schema = (ESRI.ArcGIS.Geoprocessing.IGPSchema)featureSchema;
+                schema.CloneDependency = true;
 
                 paramVar.Direction = ESRI.ArcGIS.Geoprocessing.esriGPParameterDirection.esriGPParameterDirectionOutput;
                 paramVar.DisplayName = "Output FeatureClass";
                 paramVar.Name = "OutFeatureclass";
                 paramVar.ParameterType = ESRI.ArcGIS.Geoprocessing.esriGPParameterType.esriGPParameterTypeDerived;
 
-                paramVar.Schema = fsopt;
+                paramVar.Schema = schema;
                 paramVar.AddDependency("WorkLayer");
 
                 parameters.Add(paramVar);
