@@ -226,8 +226,8 @@ namespace GEOToolkitForArcGIS.Geoprocessing
             // to restart and stop the edit session.
             var editReClean = 0;
             IFeatureCursor fCurNA = null;
-            IFeatureClass fCls1, fCls2, fCls3;
-            IFeature feature1, feature2, feature3, feature4;
+            IFeatureClass turnClass, pointClass, roadClass;
+            IFeature turnPoint, startRoad, endRoad, newTurn;
 
             try
             {
@@ -260,53 +260,53 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 // would make these reads take the wrong parameter.
                 var ParDev = new ParamEnum(paramvalues);
                 var gpValue = GpUtilities.UnpackGPValue(ParDev.EnumeratorCurrent);
-                GpUtilities.DecodeFeatureLayer(gpValue, out fCls1, out coloration);
-                if (fCls1 == null)
+                GpUtilities.DecodeFeatureLayer(gpValue, out turnClass, out coloration);
+                if (turnClass == null)
                 {
                     message.AddError(2, "Cannot find Turn Feature Layer ...");
                     return;
                 }
 
-                wsEdit = (IWorkspaceEdit) ((IDataset) fCls1).Workspace;
+                wsEdit = (IWorkspaceEdit) ((IDataset) turnClass).Workspace;
 
 
                 // This geometry definition of the turn layer is handed to every nearest-point
                 // call.
-                var gpeom = fCls1.Fields.Field[fCls1.FindField(fCls1.ShapeFieldName)].GeometryDef;
-                var iEdge1End = fCls1.FindField(edge1End);
+                var gpeom = turnClass.Fields.Field[turnClass.FindField(turnClass.ShapeFieldName)].GeometryDef;
+                var iEdge1End = turnClass.FindField(edge1End);
                 // A missing field only adds an error message here. Execution still goes on to the
                 // next checks and the main loop.
                 if (iEdge1End < 0)
                     message.AddError(2, "Cannot Find EDGE1END Fiel ...");
 
-                var iEdge1Fcid = fCls1.FindField(edge1Fcid);
+                var iEdge1Fcid = turnClass.FindField(edge1Fcid);
                 if (iEdge1Fcid < 0)
                     message.AddError(2, "Cannot find EDGE1FCID field ...");
 
-                var iEdge1Fid = fCls1.FindField(edge1Fid);
+                var iEdge1Fid = turnClass.FindField(edge1Fid);
                 if (iEdge1Fid < 0)
                     message.AddError(2, "Cannot find EDGE1FID field ...");
 
 
-                var iEdge2Fcid = fCls1.FindField(edge2Fcid);
+                var iEdge2Fcid = turnClass.FindField(edge2Fcid);
                 if (iEdge2Fcid < 0)
                     message.AddError(2, "Cannot find EDGE2FCID field ...");
 
-                var iEdge2Fid = fCls1.FindField(edge2Fid);
+                var iEdge2Fid = turnClass.FindField(edge2Fid);
                 if (iEdge2Fid < 0)
                     message.AddError(2, "Cannot find EDGE2FID field ...");
 
-                var iEdge1Pos = fCls1.FindField(edge1Pos);
+                var iEdge1Pos = turnClass.FindField(edge1Pos);
                 if (iEdge1Pos < 0)
                     message.AddError(2, "Cannot find EDGE1POS field ...");
 
-                var iEdge2Pos = fCls1.FindField(edge2Pos);
+                var iEdge2Pos = turnClass.FindField(edge2Pos);
                 if (iEdge2Pos < 0)
                     message.AddError(2, "Cannot find EDGE2POS field ...");
 
                 gpValue = GpUtilities.UnpackGPValue(ParDev.NextParameter);
-                GpUtilities.DecodeFeatureLayer(gpValue, out fCls2, out coloration);
-                if (fCls2 == null)
+                GpUtilities.DecodeFeatureLayer(gpValue, out pointClass, out coloration);
+                if (pointClass == null)
                 {
                     message.AddError(2, "Cannot find Turn Points Feature Layer ...");
                     return;
@@ -314,20 +314,20 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
                 eidn = ((IField) ParDev.NextParameter.Value).Name;
 
-                var iTP1ID = fCls2.FindField(eidn);
+                var iTP1ID = pointClass.FindField(eidn);
                 if (iTP1ID < 0)
                     message.AddError(2, "Cannot find EID field ...");
 
 
                 bidn = ((IField) ParDev.NextParameter.Value).Name;
 
-                var iTP2ID = fCls2.FindField(bidn);
+                var iTP2ID = pointClass.FindField(bidn);
                 if (iTP2ID < 0)
                     message.AddError(2, "Cannot find SID field ...");
 
                 gpValue = GpUtilities.UnpackGPValue(ParDev.NextParameter);
-                GpUtilities.DecodeFeatureLayer(gpValue, out fCls3, out IQueryFilter roadQueryFilter);
-                if (fCls3 == null)
+                GpUtilities.DecodeFeatureLayer(gpValue, out roadClass, out IQueryFilter roadQueryFilter);
+                if (roadClass == null)
                 {
                     message.AddError(2, "Cannot find Turn Roads Feature Layer ...");
                     return;
@@ -335,7 +335,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
                 var rlrid = ((IField) ParDev.NextParameter.Value).Name;
 
-                var iR1ID = fCls3.FindField(rlrid);
+                var iR1ID = roadClass.FindField(rlrid);
                 if (iR1ID < 0)
                     message.AddError(2, "Cannot find RoadID field ...");
 
@@ -349,7 +349,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
                 #endregion
 
-                int featureCount = fCls2.FeatureCount(null);
+                int featureCount = pointClass.FeatureCount(null);
 
                 #region wsEdit open
 
@@ -371,7 +371,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
                 // The edit session is opened on the turn layer's workspace. Once gpeditinfo is
                 // set, the outer catch also tries to close this session.
-                GeoprocessingHelpers.GpSupportTools.GpEditStartEditing(ref wsEdit, ref fCls1, ref gpeditinfo);
+                GeoprocessingHelpers.GpSupportTools.GpEditStartEditing(ref wsEdit, ref turnClass, ref gpeditinfo);
 
                 if (stepPro != null)
                     stepPro.Show();
@@ -384,11 +384,11 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 // out, are filtered out here and never reach the loop.
                 var qFilter = new QueryFilterClass {WhereClause = string.Format(@"NOT {0} is null and not {1} is null", eidn, bidn)};
                 qFilter.WhereClause = GpComonTool.NarrowWhereClause(coloration?.WhereClause, qFilter.WhereClause);
-                // The cursor is recycling, so feature1 is reused on each call. It is released
+                // The cursor is recycling, so turnPoint is reused on each call. It is released
                 // through the ComReleaser inside every iteration.
-                fCurNA = fCls2.Search(qFilter, true);
-                feature1 = fCurNA.NextFeature();
-                while (feature1 != null)
+                fCurNA = pointClass.Search(qFilter, true);
+                turnPoint = fCurNA.NextFeature();
+                while (turnPoint != null)
                 {
                     #region Track cancel...
 
@@ -403,45 +403,45 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
                     using (var releaser = new OtherHelpers.ComReleaser())
                     {
-                        releaser.ManageLifetime(feature1);
+                        releaser.ManageLifetime(turnPoint);
 
                         #region fill some inicializations
 
                         try
                         {
-                            // feature2 is the start road, looked up by the start ID field. It
+                            // startRoad is the start road, looked up by the start ID field. It
                             // supplies the EDGE1 values.
-                            feature2 = (IFeature) GpComonTool.GetOneObject((ITable) fCls3, String.Concat(searchColumn, feature1.Value[iTP2ID]));
-                            releaser.ManageLifetime(feature2);
+                            startRoad = (IFeature) GpComonTool.GetOneObject((ITable) roadClass, String.Concat(searchColumn, turnPoint.Value[iTP2ID]));
+                            releaser.ManageLifetime(startRoad);
                         }
                         catch (Exception ex)
                         {
                             message.AddWarning(string.Format(
                                 "[MSGOUT]		For record with OID: {0} there is no coresponding Road record for ID in field {1}. \n{2}",
-                                feature1.OID, eidn, ex));
-                            feature2 = null;
+                                turnPoint.OID, eidn, ex));
+                            startRoad = null;
                         }
 
                         try
                         {
-                            // feature3 is the end road, looked up by the end ID field. It supplies
+                            // endRoad is the end road, looked up by the end ID field. It supplies
                             // the EDGE2 values.
-                            feature3 = (IFeature) GpComonTool.GetOneObject((ITable) fCls3, String.Concat(searchColumn, feature1.Value[iTP1ID]));
-                            releaser.ManageLifetime(feature3);
+                            endRoad = (IFeature) GpComonTool.GetOneObject((ITable) roadClass, String.Concat(searchColumn, turnPoint.Value[iTP1ID]));
+                            releaser.ManageLifetime(endRoad);
                         }
                         catch (Exception ex)
                         {
                             message.AddWarning(string.Format(
                                 "[MSGOUT]		For record with OID: {0} there is no coresponding Road record for ID in field {1}. \n{2}",
-                                feature1.OID, bidn, ex));
-                            feature3 = null;
+                                turnPoint.OID, bidn, ex));
+                            endRoad = null;
                         }
 
                         #endregion
 
                         // Both roads are required. If either lookup failed, no feature is written
                         // for this point.
-                        if (feature2 != null && feature3 != null)
+                        if (startRoad != null && endRoad != null)
                         {
                             #region creation part
 
@@ -451,20 +451,20 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                                 IPointCollection pc = myPointCollection;
                                 // First vertex: the point projected onto the start road.
                                 // distToEdge1 is later checked against the search distance.
-                                var ipnt = (IPoint) GeometryTools.MyMegaNearest(feature1.Shape, feature2.Shape, gpeom, out distToEdge1);
+                                var ipnt = (IPoint) GeometryTools.MyMegaNearest(turnPoint.Shape, startRoad.Shape, gpeom, out distToEdge1);
                                 pc.AddPoint(ipnt);
 
                                 var ipos = 0.0;
                                 var flgAr = false;
 
-                                ((IPolycurve) feature2.Shape).QueryPointAndDistance(esriSegmentExtension.esriExtendTangents, ipnt, true, null, ref edgeAfterPoint,
+                                ((IPolycurve) startRoad.Shape).QueryPointAndDistance(esriSegmentExtension.esriExtendTangents, ipnt, true, null, ref edgeAfterPoint,
                                                                                     ref ipos, ref flgAr);
 
                                 // The start road's from and to ends are both projected onto the
                                 // end road. The end closer to it decides which end the turn leaves
                                 // by.
-                                ipnt = (IPoint) GeometryTools.MyMegaNearest(((IPolyline) feature2.Shape).FromPoint, feature3.Shape, gpeom, out fromPointDist);
-                                var ipnt2 = (IPoint) GeometryTools.MyMegaNearest(((IPolyline) feature2.Shape).ToPoint, feature3.Shape, gpeom, out toPointDist);
+                                ipnt = (IPoint) GeometryTools.MyMegaNearest(((IPolyline) startRoad.Shape).FromPoint, endRoad.Shape, gpeom, out fromPointDist);
+                                var ipnt2 = (IPoint) GeometryTools.MyMegaNearest(((IPolyline) startRoad.Shape).ToPoint, endRoad.Shape, gpeom, out toPointDist);
                                 string stpCalc;
 
                                 // A tie counts as the to end, so equal distances give "Y".
@@ -484,10 +484,10 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
                                 // Third vertex: the point projected onto the end road. distToEdge2
                                 // is also checked against the search distance.
-                                ipnt = (IPoint) GeometryTools.MyMegaNearest(feature1.Shape, feature3.Shape, gpeom, out distToEdge2);
+                                ipnt = (IPoint) GeometryTools.MyMegaNearest(turnPoint.Shape, endRoad.Shape, gpeom, out distToEdge2);
 
                                 pc.AddPoint(ipnt);
-                                ((IPolycurve) feature3.Shape).QueryPointAndDistance(esriSegmentExtension.esriExtendTangents, ipnt, true, null, ref edgeBeforePoint,
+                                ((IPolycurve) endRoad.Shape).QueryPointAndDistance(esriSegmentExtension.esriExtendTangents, ipnt, true, null, ref edgeBeforePoint,
                                                                                     ref ipos, ref flgAr);
 
                                 // The whole polyline is built before this test. A distance exactly
@@ -495,26 +495,26 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                                 if (distToEdge1 > snap | distToEdge2 > snap)
                                 {
                                     message.AddWarning(string.Format("[MSGOUT]		Error in processing record: {0} - Point to far from Road!",
-                                                                     feature1.OID));
+                                                                     turnPoint.OID));
                                 }
                                 else
                                 {
                                     // Both FCID values below come from the same road class,
-                                    // because both roads are looked up in fCls3.
-                                    feature4 = fCls1.CreateFeature();
-                                    feature4.Shape = myPointCollection;
+                                    // because both roads are looked up in roadClass.
+                                    newTurn = turnClass.CreateFeature();
+                                    newTurn.Shape = myPointCollection;
 
 
-                                    GeoprocessingHelpers.GpComonTool.UpdatefieldFunc(ref feature4, iEdge1End, stpCalc, ref message);
-                                    GeoprocessingHelpers.GpComonTool.UpdatefieldFunc(ref feature4, iEdge1Fcid, fCls3.ObjectClassID, ref message);
-                                    GeoprocessingHelpers.GpComonTool.UpdatefieldFunc(ref feature4, iEdge1Pos, edgeAfterPoint, ref message);
-                                    GeoprocessingHelpers.GpComonTool.UpdatefieldFunc(ref feature4, iEdge1Fid, feature2.OID, ref message);
+                                    GeoprocessingHelpers.GpComonTool.UpdatefieldFunc(ref newTurn, iEdge1End, stpCalc, ref message);
+                                    GeoprocessingHelpers.GpComonTool.UpdatefieldFunc(ref newTurn, iEdge1Fcid, roadClass.ObjectClassID, ref message);
+                                    GeoprocessingHelpers.GpComonTool.UpdatefieldFunc(ref newTurn, iEdge1Pos, edgeAfterPoint, ref message);
+                                    GeoprocessingHelpers.GpComonTool.UpdatefieldFunc(ref newTurn, iEdge1Fid, startRoad.OID, ref message);
 
-                                    GeoprocessingHelpers.GpComonTool.UpdatefieldFunc(ref feature4, iEdge2Fcid, fCls3.ObjectClassID, ref message);
-                                    GeoprocessingHelpers.GpComonTool.UpdatefieldFunc(ref feature4, iEdge2Fid, feature3.OID, ref message);
-                                    GeoprocessingHelpers.GpComonTool.UpdatefieldFunc(ref feature4, iEdge2Pos, edgeBeforePoint, ref message);
+                                    GeoprocessingHelpers.GpComonTool.UpdatefieldFunc(ref newTurn, iEdge2Fcid, roadClass.ObjectClassID, ref message);
+                                    GeoprocessingHelpers.GpComonTool.UpdatefieldFunc(ref newTurn, iEdge2Fid, endRoad.OID, ref message);
+                                    GeoprocessingHelpers.GpComonTool.UpdatefieldFunc(ref newTurn, iEdge2Pos, edgeBeforePoint, ref message);
 
-                                    feature4.Store();
+                                    newTurn.Store();
                                     // Counted only after Store succeeds. Skipped and failed points
                                     // leave the count unchanged.
                                     editReClean++;
@@ -524,7 +524,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                             {
                                 // A failure for one point is reported as a warning, and the loop
                                 // moves on to the next point.
-                                message.AddWarning(string.Format("[MSGOUT]		Error in processing record: {0}\n{1}", feature1.OID, ex));
+                                message.AddWarning(string.Format("[MSGOUT]		Error in processing record: {0}\n{1}", turnPoint.OID, ex));
                             }
 
                             #endregion
@@ -532,14 +532,14 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                         else
                         {
                             message.AddWarning(string.Format("[MSGOUT]		For record with OID: {0} there is no coresponding Road record for ID in field {1} or field {2}",
-                                                             feature1.OID, eidn, bidn));
+                                                             turnPoint.OID, eidn, bidn));
                         }
                     }
 
 
                     // The next point is fetched before the edit restart check below, and the
                     // restart check runs once per point.
-                    feature1 = fCurNA.NextFeature();
+                    turnPoint = fCurNA.NextFeature();
                     if (stepPro != null)
                         stepPro.Step();
 
