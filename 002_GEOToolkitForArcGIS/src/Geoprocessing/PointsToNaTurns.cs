@@ -250,7 +250,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 const string edge2Pos = "EDGE2POS";
                 const string edge1End = "EDGE1END";
 
-                IQueryFilter coloration = null;
+                IQueryFilter layerQueryFilter = null;
                 string eidn, bidn;            
                 #endregion
 
@@ -260,7 +260,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 // would make these reads take the wrong parameter.
                 var ParDev = new ParamEnum(paramvalues);
                 var gpValue = GpUtilities.UnpackGPValue(ParDev.EnumeratorCurrent);
-                GpUtilities.DecodeFeatureLayer(gpValue, out turnClass, out coloration);
+                GpUtilities.DecodeFeatureLayer(gpValue, out turnClass, out layerQueryFilter);
                 if (turnClass == null)
                 {
                     message.AddError(2, "Cannot find Turn Feature Layer ...");
@@ -305,7 +305,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     message.AddError(2, "Cannot find EDGE2POS field ...");
 
                 gpValue = GpUtilities.UnpackGPValue(ParDev.NextParameter);
-                GpUtilities.DecodeFeatureLayer(gpValue, out pointClass, out coloration);
+                GpUtilities.DecodeFeatureLayer(gpValue, out pointClass, out layerQueryFilter);
                 if (pointClass == null)
                 {
                     message.AddError(2, "Cannot find Turn Points Feature Layer ...");
@@ -383,7 +383,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 // Points where either ID is null, or that the point layer's definition query leaves
                 // out, are filtered out here and never reach the loop.
                 var qFilter = new QueryFilterClass {WhereClause = string.Format(@"NOT {0} is null and not {1} is null", eidn, bidn)};
-                qFilter.WhereClause = GpComonTool.NarrowWhereClause(coloration?.WhereClause, qFilter.WhereClause);
+                qFilter.WhereClause = GpComonTool.NarrowWhereClause(layerQueryFilter?.WhereClause, qFilter.WhereClause);
                 // The cursor is recycling, so turnPoint is reused on each call. It is released
                 // through the ComReleaser inside every iteration.
                 fCurNA = pointClass.Search(qFilter, true);
