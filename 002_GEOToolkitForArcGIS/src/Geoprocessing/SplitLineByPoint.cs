@@ -120,7 +120,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
             IWorkspaceEdit ewSrc = null;
             GpEditInfo gpEditHelper = null;
             int editedCount = 0;
-            IFeatureCursor lineCursor = null;
+            IFeatureCursor pointCursor = null;
             try
             {
                 // Parameters are read strictly in order: line layer, line where clause, point
@@ -208,11 +208,11 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     loStepProgressor.Show();
                 }
 
-                IFeature lineObject;
+                IFeature pointFeature;
                 IEnumIDs enumIDs = null;
                 int gdbID;
                 // The outer loop walks the point records, either by selected IDs or by the
-                // filtered cursor, even though the variables are named for lines.
+                // filtered cursor.
                 if (pointSelexists)
                 {
                     enumIDs = selectionSet.IDs;
@@ -220,37 +220,37 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
                     // An ID of -1 marks the end of the selection, which ends the loop with a null
                     // feature.
-                    lineObject = gdbID != -1 ? pointLayer.GetFeature(gdbID) : null;
+                    pointFeature = gdbID != -1 ? pointLayer.GetFeature(gdbID) : null;
 
                 }
                 else
                 {
-                    lineCursor = pointLayer.Search(queryFilterSplit, false);
-                    lineObject = lineCursor.NextFeature();
+                    pointCursor = pointLayer.Search(queryFilterSplit, false);
+                    pointFeature = pointCursor.NextFeature();
                 }
 
                 IFeature snapObject = null;
                 IPoint inPoint = null;
-                while (lineObject != null)
+                while (pointFeature != null)
                 {
                     if (trackcancel != null && !trackcancel.Continue())
                     {
                         break;
                     }
                     //calculation operations here
-                    if (lineObject.Shape != null)
+                    if (pointFeature.Shape != null)
                     {
-                        if (!lineObject.Shape.IsEmpty)
+                        if (!pointFeature.Shape.IsEmpty)
                         {
                             snapObject = null;
                             try
                             {
                                 // Looks for the nearest line within maxdistance and returns the
                                 // split location through inPoint.
-                                snapObject = GeometryTools.FindFeatureNearest(ref lineObject, ref srcLayer, maxdistance,
+                                snapObject = GeometryTools.FindFeatureNearest(ref pointFeature, ref srcLayer, maxdistance,
                                                                               message, queryFilterSource.WhereClause,
                                                                               ref inPoint);
-                                if (lineObject != null)
+                                if (pointFeature != null)
                                 {
                                     IFeatureEdit2 featureEdit = (IFeatureEdit2) snapObject;
                                     // When no line is found within the distance, snapObject is
@@ -277,27 +277,27 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                             {
                                 // A failure on one record is only a warning, so the remaining
                                 // records are still processed.
-                                message.AddWarning(string.Format("Problems with record {0} \n Kïûda:\n{1}", lineObject.OID, e));
+                                message.AddWarning(string.Format("Problems with record {0} \n Kïûda:\n{1}", pointFeature.OID, e));
                             }
                         }
                     }
 
-                    if (lineObject != null)
+                    if (pointFeature != null)
                     {
                         // Each COM feature is released as soon as it is used so that long runs do
                         // not hold many features open.
-                        ComReleaser.ReleaseCOMObject(lineObject);
+                        ComReleaser.ReleaseCOMObject(pointFeature);
                     }
 
                     if (pointSelexists)
                     {
                         gdbID = enumIDs.Next();
 
-                        lineObject = gdbID != -1 ? pointLayer.GetFeature(gdbID) : null;
+                        pointFeature = gdbID != -1 ? pointLayer.GetFeature(gdbID) : null;
                     }
                     else
                     {
-                        lineObject = lineCursor.NextFeature();
+                        pointFeature = pointCursor.NextFeature();
                     }
 
                     //Edit session  restart every x record
@@ -345,8 +345,8 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 }
             }
             // Outside the try, so the cursor is released on both success and error.
-            if (lineCursor != null)
-                ComReleaser.ReleaseCOMObject(lineCursor);
+            if (pointCursor != null)
+                ComReleaser.ReleaseCOMObject(pointCursor);
         }
         #endregion
     }
