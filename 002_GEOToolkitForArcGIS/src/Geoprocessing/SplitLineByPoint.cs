@@ -35,8 +35,8 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
                 // line layer to split
                 IGPParameterEdit3 gpParam = new GPParameterClass();
-                gpParam.DataType = new GPFeatureLayerTypeClass() as IGPDataType;
-                gpParam.Value = new GPFeatureLayerClass() as IGPValue;
+                gpParam.DataType = new GPFeatureLayerTypeClass();
+                gpParam.Value = new GPFeatureLayerClass();
                 gpParam.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
                 gpParam.DisplayName = "Line layer";
                 gpParam.Name = "LineFeatures";
@@ -45,8 +45,8 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
                 // line layer query
                 gpParam = new GPParameterClass();
-                gpParam.DataType = new GPSQLExpressionTypeClass() as IGPDataType;
-                gpParam.Value = new GPSQLExpressionClass() as IGPValue;
+                gpParam.DataType = new GPSQLExpressionTypeClass();
+                gpParam.Value = new GPSQLExpressionClass();
                 gpParam.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
                 gpParam.DisplayName = "Line layer query";
                 gpParam.Name = "LineQuery";
@@ -56,8 +56,8 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
                 // point layer
                 gpParam = new GPParameterClass();
-                gpParam.DataType = new GPFeatureLayerTypeClass() as IGPDataType;
-                gpParam.Value = new GPFeatureLayerClass() as IGPValue;
+                gpParam.DataType = new GPFeatureLayerTypeClass();
+                gpParam.Value = new GPFeatureLayerClass();
                 gpParam.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
                 gpParam.DisplayName = "Point layer";
                 gpParam.Name = "PointFeatures";
@@ -66,8 +66,8 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
                 // point layer query
                 gpParam = new GPParameterClass();
-                gpParam.DataType = new GPSQLExpressionTypeClass() as IGPDataType;
-                gpParam.Value = new GPSQLExpressionClass() as IGPValue;
+                gpParam.DataType = new GPSQLExpressionTypeClass();
+                gpParam.Value = new GPSQLExpressionClass();
                 gpParam.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
                 gpParam.DisplayName = "Point layer query";
                 gpParam.Name = "PointQuery";
@@ -77,8 +77,8 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
                 // search distance
                 gpParam = new GPParameterClass();
-                gpParam.DataType = new GPDoubleTypeClass() as IGPDataType;
-                gpParam.Value = new GPDoubleClass() as IGPValue;
+                gpParam.DataType = new GPDoubleTypeClass();
+                gpParam.Value = new GPDoubleClass();
                 gpParam.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
                 gpParam.DisplayName = "Search distance";
                 gpParam.Name = "SearchDistance";
@@ -87,9 +87,9 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
                 // outFeatureclass
                 IGPParameterEdit3 paramOut = new GPParameterClass();
-                paramOut.DataType = new GPFeatureLayerTypeClass() as IGPDataType;
-                paramOut.Value = (IGPValue)new DEFeatureClassClass();
-                IGPSchema schema = (IGPSchema)new GPFeatureSchemaClass();
+                paramOut.DataType = new GPFeatureLayerTypeClass();
+                paramOut.Value = new DEFeatureClassClass();
+                IGPSchema schema = new GPFeatureSchemaClass();
                 schema.CloneDependency = true;
                 paramOut.Direction = esriGPParameterDirection.esriGPParameterDirectionOutput;
                 paramOut.DisplayName = "Output FeatureClass";
