@@ -625,22 +625,22 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
                 //PointLayer
                 IGPParameterEdit3 gpParameter = new GPParameterClass();
-                gpParameter.DataType = new GPFeatureLayerTypeClass() as IGPDataType;
-                gpParameter.Value = (new GPFeatureLayerClass()) as IGPValue;
+                gpParameter.DataType = new GPFeatureLayerTypeClass();
+                gpParameter.Value = new GPFeatureLayerClass();
                 gpParameter.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
                 gpParameter.DisplayName = "Point layer";
                 gpParameter.Name = "WorkLayer";
 
-                IGPFeatureClassDomain domain2 = (new GPFeatureClassDomainClass()) as IGPFeatureClassDomain;
+                IGPFeatureClassDomain domain2 = new GPFeatureClassDomainClass();
                 domain2.AddType(esriGeometryType.esriGeometryPoint);
                 gpParameter.Domain = domain2 as IGPDomain;
                 gpParameter.ParameterType = esriGPParameterType.esriGPParameterTypeRequired;
                 parameters.Add(gpParameter);
 
                 //QueryLayer for calculation layer
-                gpParameter = (new GPParameterClass()) as IGPParameterEdit3;
-                gpParameter.DataType = (new GPSQLExpressionTypeClass()) as IGPDataType;
-                gpParameter.Value = (new GPSQLExpressionClass()) as IGPValue;
+                gpParameter = new GPParameterClass();
+                gpParameter.DataType = new GPSQLExpressionTypeClass();
+                gpParameter.Value = new GPSQLExpressionClass();
                 gpParameter.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
                 gpParameter.DisplayName = "Query for calculation layer";
                 gpParameter.Name = "WorkLayerQuery";
@@ -661,7 +661,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 gpParameter.DisplayName = "Line identification fields";
                 gpParameter.Name = "WorkLayerIdentifyFields";
 
-                IGPFieldDomain fieldDomain = new GPFieldDomainClass() as IGPFieldDomain;
+                IGPFieldDomain fieldDomain = new GPFieldDomainClass();
                 fieldDomain.AddType(esriFieldType.esriFieldTypeInteger);
                 fieldDomain.AddType(esriFieldType.esriFieldTypeSmallInteger);
                 fieldDomain.AddType(esriFieldType.esriFieldTypeDouble);
@@ -687,7 +687,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 gpParameter.DisplayName = "Line segment identification fields";
                 gpParameter.Name = "WorkLayerPartIdentifyFields";
 
-                fieldDomain = new GPFieldDomainClass() as IGPFieldDomain;
+                fieldDomain = new GPFieldDomainClass();
                 fieldDomain.AddType(esriFieldType.esriFieldTypeInteger);
                 fieldDomain.AddType(esriFieldType.esriFieldTypeSmallInteger);
                 fieldDomain.AddType(esriFieldType.esriFieldTypeDouble);
@@ -714,7 +714,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 gpParameter.DisplayName = "Sorting fields";
                 gpParameter.Name = "WorkLayerSortFields";
 
-                fieldDomain = new GPFieldDomainClass() as IGPFieldDomain;
+                fieldDomain = new GPFieldDomainClass();
                 fieldDomain.AddType(esriFieldType.esriFieldTypeInteger);
                 fieldDomain.AddType(esriFieldType.esriFieldTypeSmallInteger);
                 fieldDomain.AddType(esriFieldType.esriFieldTypeDouble);
@@ -734,7 +734,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 IGPValueTable valueTble = new GPValueTableClass();
                 IGPCompositeDomain valueTableDomain = new GPCompositeDomainClass();
 
-                IGPFieldDomain f1Domain = new GPFieldDomainClass() as IGPFieldDomain;
+                IGPFieldDomain f1Domain = new GPFieldDomainClass();
                 f1Domain.AddType(esriFieldType.esriFieldTypeInteger);
                 f1Domain.AddType(esriFieldType.esriFieldTypeSmallInteger);
                 f1Domain.AddType(esriFieldType.esriFieldTypeDouble);
@@ -781,14 +781,14 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 parameters.Add(gpParameter);
 
                 //ResultLine Calc Layer
-                gpParameter = (new GPParameterClass()) as IGPParameterEdit3;
-                gpParameter.DataType = (new GPFeatureLayerTypeClass()) as IGPDataType;
-                gpParameter.Value = (new GPFeatureLayerClass()) as IGPValue;
+                gpParameter = new GPParameterClass();
+                gpParameter.DataType = new GPFeatureLayerTypeClass();
+                gpParameter.Value = new GPFeatureLayerClass();
                 gpParameter.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
                 gpParameter.DisplayName = "Line layer";
                 gpParameter.Name = "ResultLayer";
 
-                IGPFeatureClassDomain domain22 = (new GPFeatureClassDomainClass()) as IGPFeatureClassDomain;
+                IGPFeatureClassDomain domain22 = new GPFeatureClassDomainClass();
                 domain22.AddType(esriGeometryType.esriGeometryPolyline);
                 gpParameter.Domain = domain22 as IGPDomain;
                 gpParameter.ParameterType = esriGPParameterType.esriGPParameterTypeRequired;
@@ -798,10 +798,10 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
                 //pārtraukšanas kritērijs
                 gpParameter = new GPParameterClass();
-                IGPLong lval = new GPLongClass() as IGPLong;
+                IGPLong lval = new GPLongClass();
                 lval.Value = 0;
 
-                gpParameter.DataType = (new GPLongTypeClass()) as IGPDataType;
+                gpParameter.DataType = new GPLongTypeClass();
                 gpParameter.Value = lval as IGPValue;
                 gpParameter.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
                 gpParameter.DisplayName = "Max number of points (0 means unlimited)";
@@ -811,10 +811,10 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
                 //max līnijas garums
                 gpParameter = new GPParameterClass();
-                lval = new GPLongClass() as IGPLong;
+                lval = new GPLongClass();
                 lval.Value = 0;
 
-                gpParameter.DataType = (new GPLongTypeClass()) as IGPDataType;
+                gpParameter.DataType = new GPLongTypeClass();
                 gpParameter.Value = lval as IGPValue;
                 gpParameter.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
                 gpParameter.DisplayName = "Max length of the segment (0 means unlimited)";
@@ -824,8 +824,8 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
                 //Output feature class as derived parameter
                 IGPParameterEdit3 featureParameter = new GPParameterClass();
-                featureParameter.DataType = (new GPFeatureLayerTypeClass()) as IGPDataType;
-                featureParameter.Value = new DEFeatureClassClass() as IGPValue;
+                featureParameter.DataType = new GPFeatureLayerTypeClass();
+                featureParameter.Value = new DEFeatureClassClass();
                 IGPFeatureSchema pGPFeatSchema = new GPFeatureSchemaClass();
                 IGPSchema pSchema = pGPFeatSchema as IGPSchema;
                 pSchema.CloneDependency = true;
