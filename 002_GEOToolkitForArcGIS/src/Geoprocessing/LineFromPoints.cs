@@ -631,9 +631,9 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 gpParameter.DisplayName = "Point layer";
                 gpParameter.Name = "WorkLayer";
 
-                IGPFeatureClassDomain domain2 = new GPFeatureClassDomainClass();
-                domain2.AddType(esriGeometryType.esriGeometryPoint);
-                gpParameter.Domain = domain2 as IGPDomain;
+                IGPFeatureClassDomain pointDomain = new GPFeatureClassDomainClass();
+                pointDomain.AddType(esriGeometryType.esriGeometryPoint);
+                gpParameter.Domain = pointDomain as IGPDomain;
                 gpParameter.ParameterType = esriGPParameterType.esriGPParameterTypeRequired;
                 parameters.Add(gpParameter);
 
@@ -788,9 +788,9 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 gpParameter.DisplayName = "Line layer";
                 gpParameter.Name = "ResultLayer";
 
-                IGPFeatureClassDomain domain22 = new GPFeatureClassDomainClass();
-                domain22.AddType(esriGeometryType.esriGeometryPolyline);
-                gpParameter.Domain = domain22 as IGPDomain;
+                IGPFeatureClassDomain lineDomain = new GPFeatureClassDomainClass();
+                lineDomain.AddType(esriGeometryType.esriGeometryPolyline);
+                gpParameter.Domain = lineDomain as IGPDomain;
                 gpParameter.ParameterType = esriGPParameterType.esriGPParameterTypeRequired;
                 parameters.Add(gpParameter);
 
@@ -871,10 +871,10 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                                 paramEnum.MoveNext();
                                 paramEnum.MoveNext();
 
-                                IFields resultFC = DecodeRezultSchema(paramEnum, paramvalues, inFeatureClass, createHelper);
+                                IFields resultFields = DecodeRezultSchema(paramEnum, paramvalues, inFeatureClass, createHelper);
                                 IGPParameter3 resultParam = (IGPParameter3)paramvalues.get_Element(9); 
                                 IGPFeatureSchema resultSchema = (IGPFeatureSchema)resultParam.Schema;
-                                resultSchema.AdditionalFields = resultFC;
+                                resultSchema.AdditionalFields = resultFields;
                                 
 
                             }
@@ -1071,8 +1071,8 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     IEnumIDs enumIDs = null;
                     bool hasInputSelection = false;
 
-                    int iF = 0;
-                    int rg = 0;
+                    int lineCount = 0;
+                    int duplicateCount = 0;
 
                 GeoprocessingHelpers.ParamEnum paramEnum = new GeoprocessingHelpers.ParamEnum(paramvalues);
                 // step 1 input feature layer
@@ -1224,7 +1224,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     comReleaser.ManageLifetime(pFeature);
                     try
                     {
-                        createHelper.ProcessRow(pFeature, ref iF, ref rg, message);
+                        createHelper.ProcessRow(pFeature, ref lineCount, ref duplicateCount, message);
                     }
                     catch
                     {
@@ -1232,7 +1232,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                         // cursor and closes the edit session before the error goes to the host.
                         if (inFCursor != null)
                             ComReleaser.ReleaseCOMObject(inFCursor);
-                        GeoprocessingHelpers.GpSupportTools.GpEditStopEditing(ref workspaceEdit, ref editInfo, iF);
+                        GeoprocessingHelpers.GpSupportTools.GpEditStopEditing(ref workspaceEdit, ref editInfo, lineCount);
                         throw;
                     }
                     if (hasInputSelection)
@@ -1245,7 +1245,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                         pFeature = inFCursor.NextFeature();
                     }
                     
-                    GeoprocessingHelpers.GpSupportTools.GpEditRestartEditing(ref workspaceEdit, ref editInfo, iF);
+                    GeoprocessingHelpers.GpSupportTools.GpEditRestartEditing(ref workspaceEdit, ref editInfo, lineCount);
                     if (progressor != null)
                         progressor.Step();
                     if (trackcancel != null && !trackcancel.Continue())
@@ -1257,7 +1257,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 }
             }
             // The last line is never closed by ProcessRow, so it is written here.
-            createHelper.ProcNewLine(ref iF, message);
+            createHelper.ProcNewLine(ref lineCount, message);
             if (trackcancel != null && !trackcancel.Continue())
             {
                 message.AddWarning("Proccess was stopped due to user cancelling it ...");
@@ -1277,8 +1277,8 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 progressor.Hide();
             }
 
-            GeoprocessingHelpers.GpSupportTools.GpEditStopEditing(ref workspaceEdit, ref editInfo, iF);
-            message.AddMessage("             ... Ignored " + rg + " duplicate points");
+            GeoprocessingHelpers.GpSupportTools.GpEditStopEditing(ref workspaceEdit, ref editInfo, lineCount);
+            message.AddMessage("             ... Ignored " + duplicateCount + " duplicate points");
         }
         /////////////////////////////** GEOtoolkit end **///////////////////////////////////
         #endregion
