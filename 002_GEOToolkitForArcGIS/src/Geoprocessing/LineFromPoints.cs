@@ -625,22 +625,22 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
                 //PointLayer
                 IGPParameterEdit3 gpParameter = new GPParameterClass();
-                gpParameter.DataType = new GPFeatureLayerTypeClass() as IGPDataType;
-                gpParameter.Value = (new GPFeatureLayerClass()) as IGPValue;
+                gpParameter.DataType = new GPFeatureLayerTypeClass();
+                gpParameter.Value = new GPFeatureLayerClass();
                 gpParameter.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
                 gpParameter.DisplayName = "Point layer";
                 gpParameter.Name = "WorkLayer";
 
-                IGPFeatureClassDomain domain2 = (new GPFeatureClassDomainClass()) as IGPFeatureClassDomain;
-                domain2.AddType(esriGeometryType.esriGeometryPoint);
-                gpParameter.Domain = domain2 as IGPDomain;
+                IGPFeatureClassDomain pointDomain = new GPFeatureClassDomainClass();
+                pointDomain.AddType(esriGeometryType.esriGeometryPoint);
+                gpParameter.Domain = pointDomain as IGPDomain;
                 gpParameter.ParameterType = esriGPParameterType.esriGPParameterTypeRequired;
                 parameters.Add(gpParameter);
 
                 //QueryLayer for calculation layer
-                gpParameter = (new GPParameterClass()) as IGPParameterEdit3;
-                gpParameter.DataType = (new GPSQLExpressionTypeClass()) as IGPDataType;
-                gpParameter.Value = (new GPSQLExpressionClass()) as IGPValue;
+                gpParameter = new GPParameterClass();
+                gpParameter.DataType = new GPSQLExpressionTypeClass();
+                gpParameter.Value = new GPSQLExpressionClass();
                 gpParameter.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
                 gpParameter.DisplayName = "Query for calculation layer";
                 gpParameter.Name = "WorkLayerQuery";
@@ -661,7 +661,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 gpParameter.DisplayName = "Line identification fields";
                 gpParameter.Name = "WorkLayerIdentifyFields";
 
-                IGPFieldDomain fieldDomain = new GPFieldDomainClass() as IGPFieldDomain;
+                IGPFieldDomain fieldDomain = new GPFieldDomainClass();
                 fieldDomain.AddType(esriFieldType.esriFieldTypeInteger);
                 fieldDomain.AddType(esriFieldType.esriFieldTypeSmallInteger);
                 fieldDomain.AddType(esriFieldType.esriFieldTypeDouble);
@@ -687,7 +687,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 gpParameter.DisplayName = "Line segment identification fields";
                 gpParameter.Name = "WorkLayerPartIdentifyFields";
 
-                fieldDomain = new GPFieldDomainClass() as IGPFieldDomain;
+                fieldDomain = new GPFieldDomainClass();
                 fieldDomain.AddType(esriFieldType.esriFieldTypeInteger);
                 fieldDomain.AddType(esriFieldType.esriFieldTypeSmallInteger);
                 fieldDomain.AddType(esriFieldType.esriFieldTypeDouble);
@@ -714,7 +714,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 gpParameter.DisplayName = "Sorting fields";
                 gpParameter.Name = "WorkLayerSortFields";
 
-                fieldDomain = new GPFieldDomainClass() as IGPFieldDomain;
+                fieldDomain = new GPFieldDomainClass();
                 fieldDomain.AddType(esriFieldType.esriFieldTypeInteger);
                 fieldDomain.AddType(esriFieldType.esriFieldTypeSmallInteger);
                 fieldDomain.AddType(esriFieldType.esriFieldTypeDouble);
@@ -734,7 +734,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 IGPValueTable valueTble = new GPValueTableClass();
                 IGPCompositeDomain valueTableDomain = new GPCompositeDomainClass();
 
-                IGPFieldDomain f1Domain = new GPFieldDomainClass() as IGPFieldDomain;
+                IGPFieldDomain f1Domain = new GPFieldDomainClass();
                 f1Domain.AddType(esriFieldType.esriFieldTypeInteger);
                 f1Domain.AddType(esriFieldType.esriFieldTypeSmallInteger);
                 f1Domain.AddType(esriFieldType.esriFieldTypeDouble);
@@ -781,16 +781,16 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 parameters.Add(gpParameter);
 
                 //ResultLine Calc Layer
-                gpParameter = (new GPParameterClass()) as IGPParameterEdit3;
-                gpParameter.DataType = (new GPFeatureLayerTypeClass()) as IGPDataType;
-                gpParameter.Value = (new GPFeatureLayerClass()) as IGPValue;
+                gpParameter = new GPParameterClass();
+                gpParameter.DataType = new GPFeatureLayerTypeClass();
+                gpParameter.Value = new GPFeatureLayerClass();
                 gpParameter.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
                 gpParameter.DisplayName = "Line layer";
                 gpParameter.Name = "ResultLayer";
 
-                IGPFeatureClassDomain domain22 = (new GPFeatureClassDomainClass()) as IGPFeatureClassDomain;
-                domain22.AddType(esriGeometryType.esriGeometryPolyline);
-                gpParameter.Domain = domain22 as IGPDomain;
+                IGPFeatureClassDomain lineDomain = new GPFeatureClassDomainClass();
+                lineDomain.AddType(esriGeometryType.esriGeometryPolyline);
+                gpParameter.Domain = lineDomain as IGPDomain;
                 gpParameter.ParameterType = esriGPParameterType.esriGPParameterTypeRequired;
                 parameters.Add(gpParameter);
 
@@ -798,10 +798,10 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
                 //pārtraukšanas kritērijs
                 gpParameter = new GPParameterClass();
-                IGPLong lval = new GPLongClass() as IGPLong;
+                IGPLong lval = new GPLongClass();
                 lval.Value = 0;
 
-                gpParameter.DataType = (new GPLongTypeClass()) as IGPDataType;
+                gpParameter.DataType = new GPLongTypeClass();
                 gpParameter.Value = lval as IGPValue;
                 gpParameter.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
                 gpParameter.DisplayName = "Max number of points (0 means unlimited)";
@@ -811,10 +811,10 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
                 //max līnijas garums
                 gpParameter = new GPParameterClass();
-                lval = new GPLongClass() as IGPLong;
+                lval = new GPLongClass();
                 lval.Value = 0;
 
-                gpParameter.DataType = (new GPLongTypeClass()) as IGPDataType;
+                gpParameter.DataType = new GPLongTypeClass();
                 gpParameter.Value = lval as IGPValue;
                 gpParameter.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
                 gpParameter.DisplayName = "Max length of the segment (0 means unlimited)";
@@ -824,8 +824,8 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
                 //Output feature class as derived parameter
                 IGPParameterEdit3 featureParameter = new GPParameterClass();
-                featureParameter.DataType = (new GPFeatureLayerTypeClass()) as IGPDataType;
-                featureParameter.Value = new DEFeatureClassClass() as IGPValue;
+                featureParameter.DataType = new GPFeatureLayerTypeClass();
+                featureParameter.Value = new DEFeatureClassClass();
                 IGPFeatureSchema pGPFeatSchema = new GPFeatureSchemaClass();
                 IGPSchema pSchema = pGPFeatSchema as IGPSchema;
                 pSchema.CloneDependency = true;
@@ -871,10 +871,10 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                                 paramEnum.MoveNext();
                                 paramEnum.MoveNext();
 
-                                IFields resultFC = DecodeRezultSchema(paramEnum, paramvalues, inFeatureClass, createHelper);
+                                IFields resultFields = DecodeRezultSchema(paramEnum, paramvalues, inFeatureClass, createHelper);
                                 IGPParameter3 resultParam = (IGPParameter3)paramvalues.get_Element(9); 
                                 IGPFeatureSchema resultSchema = (IGPFeatureSchema)resultParam.Schema;
-                                resultSchema.AdditionalFields = resultFC;
+                                resultSchema.AdditionalFields = resultFields;
                                 
 
                             }
@@ -1071,8 +1071,8 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     IEnumIDs enumIDs = null;
                     bool hasInputSelection = false;
 
-                    int iF = 0;
-                    int rg = 0;
+                    int lineCount = 0;
+                    int duplicateCount = 0;
 
                 GeoprocessingHelpers.ParamEnum paramEnum = new GeoprocessingHelpers.ParamEnum(paramvalues);
                 // step 1 input feature layer
@@ -1224,7 +1224,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     comReleaser.ManageLifetime(pFeature);
                     try
                     {
-                        createHelper.ProcessRow(pFeature, ref iF, ref rg, message);
+                        createHelper.ProcessRow(pFeature, ref lineCount, ref duplicateCount, message);
                     }
                     catch
                     {
@@ -1232,7 +1232,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                         // cursor and closes the edit session before the error goes to the host.
                         if (inFCursor != null)
                             ComReleaser.ReleaseCOMObject(inFCursor);
-                        GeoprocessingHelpers.GpSupportTools.GpEditStopEditing(ref workspaceEdit, ref editInfo, iF);
+                        GeoprocessingHelpers.GpSupportTools.GpEditStopEditing(ref workspaceEdit, ref editInfo, lineCount);
                         throw;
                     }
                     if (hasInputSelection)
@@ -1245,7 +1245,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                         pFeature = inFCursor.NextFeature();
                     }
                     
-                    GeoprocessingHelpers.GpSupportTools.GpEditRestartEditing(ref workspaceEdit, ref editInfo, iF);
+                    GeoprocessingHelpers.GpSupportTools.GpEditRestartEditing(ref workspaceEdit, ref editInfo, lineCount);
                     if (progressor != null)
                         progressor.Step();
                     if (trackcancel != null && !trackcancel.Continue())
@@ -1257,7 +1257,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 }
             }
             // The last line is never closed by ProcessRow, so it is written here.
-            createHelper.ProcNewLine(ref iF, message);
+            createHelper.ProcNewLine(ref lineCount, message);
             if (trackcancel != null && !trackcancel.Continue())
             {
                 message.AddWarning("Proccess was stopped due to user cancelling it ...");
@@ -1277,8 +1277,8 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 progressor.Hide();
             }
 
-            GeoprocessingHelpers.GpSupportTools.GpEditStopEditing(ref workspaceEdit, ref editInfo, iF);
-            message.AddMessage("             ... Ignored " + rg + " duplicate points");
+            GeoprocessingHelpers.GpSupportTools.GpEditStopEditing(ref workspaceEdit, ref editInfo, lineCount);
+            message.AddMessage("             ... Ignored " + duplicateCount + " duplicate points");
         }
         /////////////////////////////** GEOtoolkit end **///////////////////////////////////
         #endregion
