@@ -48,32 +48,32 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 Param0.ParameterType = esriGPParameterType.esriGPParameterTypeRequired;
                 parameters.Add(Param0);
 
-                IGPParameterEdit3 Param00 = new GPParameterClass();
-                Param00.DataType = new GPSQLExpressionTypeClass();
-                Param00.Value = new GPSQLExpressionClass();
-                Param00.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
-                Param00.DisplayName = "Query for Calculate Table";
-                Param00.Name = "WorkTableQuery";
-                // The query depends on WorkTable so the SQL builder can show that table's fields.
-                Param00.AddDependency("WorkTable");
-                Param00.ParameterType = esriGPParameterType.esriGPParameterTypeOptional;
-                parameters.Add(Param00);
-
                 IGPParameterEdit3 Param1 = new GPParameterClass();
-                Param1.DataType = new GPTableViewTypeClass();
-                Param1.Value = new GPTableViewClass();
+                Param1.DataType = new GPSQLExpressionTypeClass();
+                Param1.Value = new GPSQLExpressionClass();
+                Param1.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
+                Param1.DisplayName = "Query for Calculate Table";
+                Param1.Name = "WorkTableQuery";
+                // The query depends on WorkTable so the SQL builder can show that table's fields.
+                Param1.AddDependency("WorkTable");
+                Param1.ParameterType = esriGPParameterType.esriGPParameterTypeOptional;
+                parameters.Add(Param1);
+
+                IGPParameterEdit3 Param2 = new GPParameterClass();
+                Param2.DataType = new GPTableViewTypeClass();
+                Param2.Value = new GPTableViewClass();
                 IGPTableSchema Schema0 = new GPTableSchemaClass();
                 IGPSchema Schema1 = (IGPSchema)Schema0;
                 // CloneDependency makes the derived output take its schema from the dependency
                 // parameter.
                 Schema1.CloneDependency = true;
-                Param1.Direction = esriGPParameterDirection.esriGPParameterDirectionOutput;
-                Param1.DisplayName = "OutputTable";
-                Param1.Name = "out_table";
-                Param1.ParameterType = esriGPParameterType.esriGPParameterTypeDerived;
-                Param1.Schema = Schema1;
-                Param1.AddDependency("WorkTable");
-                parameters.Add(Param1);
+                Param2.Direction = esriGPParameterDirection.esriGPParameterDirectionOutput;
+                Param2.DisplayName = "OutputTable";
+                Param2.Name = "out_table";
+                Param2.ParameterType = esriGPParameterType.esriGPParameterTypeDerived;
+                Param2.Schema = Schema1;
+                Param2.AddDependency("WorkTable");
+                parameters.Add(Param2);
 
                 return parameters;
             }
@@ -91,7 +91,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 {
                     ITable workTable;
                     IQueryFilter workTableQueryFilter;
-                    ICursor pointCursor = null;
+                    ICursor rowCursor = null;
                     IRow row;
                     bool isSelection = false;
                     ITableSelection pTableSelection = null;
@@ -139,11 +139,10 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     // The second parameter narrows the table view's own definition query, and
                     // together they decide which rows are read when there is no selection.
                     string layerQuery = workTableQueryFilter?.WhereClause, toolQuery = pEnumVarViews.NextParameter.Value.GetAsText();
-                    var workTableQueryFilter1 = new QueryFilterClass()
+                    workTableQueryFilter = new QueryFilterClass()
                     {
                         WhereClause = GpComonTool.NarrowWhereClause(layerQuery, toolQuery)
                     };
-                    workTableQueryFilter = workTableQueryFilter1;
 
                     // With a selection the count comes from the selection set and the query is not
                     // applied; otherwise it is the number of rows that match the query.
@@ -164,12 +163,11 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     message.AddMessage(string.Format("\t... {0} records for calculation", recordcount));
                     pStepProgressor?.Show();
 
-                    var myGpEditInfo = new GpEditInfo()
+                    currentProgress = new GpEditInfo()
                     {
                         Message = message,
                         RecStep = 500,
                     };
-                    currentProgress = myGpEditInfo;
                     // RecStep starts at 500 and is then adjusted from the record count by
                     // CalcRecStep.
                     currentProgress.CalcRecStep(recordcount);
@@ -187,9 +185,9 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     {
                         // A recycling cursor reuses one row object, so a row is only usable until
                         // the next NextRow call.
-                        pointCursor = workTable.Search(workTableQueryFilter, true);
-                        disposer.ManageLifetime(pointCursor);
-                        row = pointCursor.NextRow();
+                        rowCursor = workTable.Search(workTableQueryFilter, true);
+                        disposer.ManageLifetime(rowCursor);
+                        row = rowCursor.NextRow();
                     }
 
                     while (row != null)
@@ -246,7 +244,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                         }
                         else
                         {
-                            row = pointCursor.NextRow();
+                            row = rowCursor.NextRow();
                         }
                     }
 
