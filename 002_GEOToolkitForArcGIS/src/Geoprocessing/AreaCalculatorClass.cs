@@ -6,7 +6,6 @@ using ESRI.ArcGIS.Geoprocessing;
 using ESRI.ArcGIS.esriSystem;
 using System.Runtime.InteropServices;
 using System.ComponentModel;
-using GpUI = ESRI.ArcGIS.Geoprocessing.IGPUtilities;
 using GEOToolkitHelperTools.GeoprocessingHelpers;
 using GEOToolkitHelperTools.OtherHelpers;
 using ESRI.ArcGIS.Geometry;
@@ -58,11 +57,11 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 parameter = new GPParameterClass();
                 // The configuration starts disabled and set to "Not selected", and UpdateMessages
                 // treats that text as the error state until a layer with scenarios is chosen.
-                IGPString parameter2 = new GPStringClass();
-                parameter2 .Value = "Not selected";
+                IGPString defValChar = new GPStringClass();
+                defValChar .Value = "Not selected";
                 parameter.DataType = new GPStringTypeClass();
                 parameter.Enabled = false;
-                parameter.Value = (IGPValue)parameter2;
+                parameter.Value = (IGPValue)defValChar;
                 parameter.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
                 parameter.DisplayName = "Configuration";
                 parameter.Name = "Configuration";
@@ -110,12 +109,12 @@ namespace GEOToolkitForArcGIS.Geoprocessing
             if (paramLayer != null && paramLayer.Altered)
             {
                 if (paramLayer.HasBeenValidated) return;
-                IFeatureClass feature;
+                IFeatureClass featureClass;
                 IQueryFilter filter;
-                GpUtilities.DecodeFeatureLayer(paramLayer.Value, out feature, out filter);
+                GpUtilities.DecodeFeatureLayer(paramLayer.Value, out featureClass, out filter);
                 // Scenarios are looked up by the dataset browse name, not by the layer name shown
                 // in the map.
-                string ftrName = ((IDataset)feature).BrowseName;
+                string ftrName = ((IDataset)featureClass).BrowseName;
 
                 scenarios = GpToolsUtil.AreaCalculatorConfig.ScenarioListByLayer(ftrName);
             }
@@ -190,7 +189,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
         {
             IGPValue gpvalue;
             IWorkspaceEdit work = null;
-            IFeatureClass feature;
+            IFeatureClass featureClass;
             IQueryFilter filter;
             IFeatureSelection fSelection = null;
             ISelectionSet selectionSet = null;
@@ -205,10 +204,10 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 ParamEnum ParamVal = new ParamEnum(paramvalues);
                 gpvalue = this.GpUtilities.UnpackGPValue(ParamVal.EnumeratorCurrent);
 
-                this.GpUtilities.DecodeFeatureLayer(gpvalue, out feature, out filter);
+                this.GpUtilities.DecodeFeatureLayer(gpvalue, out featureClass, out filter);
                 // The workspace is cast to IWorkspaceEdit before the null check below; a null
                 // feature class leaves it null, so that check reports the missing layer.
-                work = (IWorkspaceEdit)((IDataset)feature)?.Workspace;
+                work = (IWorkspaceEdit)((IDataset)featureClass)?.Workspace;
 
                 // Only a layer value carries a selection. Other inputs are always processed in
                 // full through the query filter.
@@ -223,7 +222,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     }
                 }
 
-                if (feature == null)
+                if (featureClass == null)
                 {
                     message.AddError(2, "Cannot find Calculate Layer...");
                     return;
@@ -236,7 +235,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 if (selection)
                     fcount = fSelection.SelectionSet.Count;
                 else
-                    fcount = feature.FeatureCount(filter);
+                    fcount = featureClass.FeatureCount(filter);
                 message.AddMessage(string.Format("\t... {0} records for calculation", fcount));
 
                 string confName = ((IGPString)ParamVal.NextParameter.Value).Value;
@@ -252,7 +251,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 calcSteps.CalcRecStep(fcount);
                 // The edit session opens before any feature is fetched, so the reads and updates
                 // below happen inside it.
-                GpSupportTools.GpEditStartEditing(ref work, ref feature, ref calcSteps);
+                GpSupportTools.GpEditStartEditing(ref work, ref featureClass, ref calcSteps);
 
                 IFeature feat;
                 if (selection)
@@ -264,11 +263,11 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     if (nextID == -1)
                         feat = null;
                     else
-                        feat = feature.GetFeature(nextID);
+                        feat = featureClass.GetFeature(nextID);
                 }
                 else
                 {
-                    featCur = feature.Search(filter, false);
+                    featCur = featureClass.Search(filter, false);
                     feat = featCur.NextFeature();
                 }
 
@@ -277,14 +276,14 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 Hashtable initDataCont = new Hashtable();
                 //
                 // process layer from workspace
-                initDataCont.Add("layer", feature);
+                initDataCont.Add("layer", featureClass);
                 initDataCont.Add("configuration", scenario);
 
                 // create debug database
                 if (scenario.CreateDebugDb)
                 {
                     var debugDb = new AreaCalculator.DA.DebugDataDbCreator (trackcancel, message, this.GpUtilities);
-                    initDataCont.Add("debug", (object)debugDb);
+                    initDataCont.Add("debug", debugDb);
                 }
 
                 message.AddMessage("\nUsākam procesa inicializāciju\n-------------------------------------------");
@@ -332,7 +331,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                         if (nextID == -1)
                             feat = null;
                         else
-                            feat = feature.GetFeature(nextID);
+                            feat = featureClass.GetFeature(nextID);
                     }
                     else
                     {
