@@ -90,11 +90,11 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
         public override void UpdateParameters(IArray paramvalues, IGPEnvironmentManager envMgr)
         {
-            List<GEOToolkitForArcGIS.ConfigAndTemplates.SupportClasses.ConfAppenderHelperScenario> aTryList = null;
+            List<GEOToolkitForArcGIS.ConfigAndTemplates.SupportClasses.ConfAppenderHelperScenario> scenarios = null;
             IGPParameter paramL = (IGPParameter)paramvalues.get_Element(0);
             // Scenarios are reloaded only when the layer has changed since the last validation; a
             // layer validated already returns early and keeps the chosen configuration. If the layer
-            // is unaltered, aTryList stays null and the else branch resets the configuration.
+            // is unaltered, scenarios stays null and the else branch resets the configuration.
             if (paramL != null && paramL.Altered)
             {
                 if (paramL.HasBeenValidated) return;
@@ -102,17 +102,17 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 IQueryFilter refFilter;
                 GpUtilities.DecodeFeatureLayer(paramL.Value, out refFClass, out refFilter);
                 string LayerBrowseName = ((IDataset)refFClass).BrowseName;
-                aTryList = GpToolsUtil.AppenderHelperConfig.ScenarioListByLayer(LayerBrowseName);
+                scenarios = GpToolsUtil.AppenderHelperConfig.ScenarioListByLayer(LayerBrowseName);
                 
             }
 
             IGPParameterEdit3 confParm = (IGPParameterEdit3)paramvalues.get_Element(1);
-            if (aTryList != null && aTryList.Count > 0)
+            if (scenarios != null && scenarios.Count > 0)
             {
                 confParm.Enabled = true;
                 IGPCodedValueDomain gpDomain = new GPCodedValueDomainClass();
                 IGPString newvalue = new GPStringClass();
-                foreach (GEOToolkitForArcGIS.ConfigAndTemplates.SupportClasses.ConfAppenderHelperScenario scenario in aTryList)
+                foreach (GEOToolkitForArcGIS.ConfigAndTemplates.SupportClasses.ConfAppenderHelperScenario scenario in scenarios)
                 {
                     // Scenario names are stored as codes and aliases are shown, so Execute
                     // receives the name.
@@ -205,17 +205,17 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 }
 
 
-                int features;
+                int featureCount;
 
                 if (SelectionUsing)
                 {
                     // The count comes from the same source the loop walks, selection or filtered
                     // search, so the progress range matches the work.
-                    features = inSelection.SelectionSet.Count;
+                    featureCount = inSelection.SelectionSet.Count;
                 }
                 else
                 {
-                    features = inFClass.FeatureCount(inFilter);
+                    featureCount = inFClass.FeatureCount(inFilter);
                 }
 
 
@@ -223,12 +223,12 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 if (pStepPro != null)
                 {
                     pStepPro.MinRange = 0;
-                    pStepPro.MaxRange = features;
+                    pStepPro.MaxRange = featureCount;
                     pStepPro.StepValue = 1;
                     pStepPro.Message = "Progress";
                     pStepPro.Position = 0;
                 }
-                message.AddMessage(string.Format("\t... {0} records for calculation", features));
+                message.AddMessage(string.Format("\t... {0} records for calculation", featureCount));
 
 
 
@@ -307,13 +307,13 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 EditInfo.Message = message;
                 // The record step is derived from the total count, so it must be set before the
                 // loop begins.
-                EditInfo.CalcRecStep(features);
+                EditInfo.CalcRecStep(featureCount);
 
 
 
                 // A MaxReccount of -1 means no limit. The check runs before editing starts, so an
                 // oversized input leaves the target untouched.
-                if (selectedScenario.MaxReccount != -1 && features > selectedScenario.MaxReccount)
+                if (selectedScenario.MaxReccount != -1 && featureCount > selectedScenario.MaxReccount)
                 {
                     message.AddError(2, string.Format("To many features selected. Select maximums of {0} feature!", selectedScenario.MaxReccount));
                     return;
