@@ -77,7 +77,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing {
     }
 
     private IGPParameterEdit3 PropSourceLayerInfo() {
-      IGPParameterEdit3 pWorkingParam = (IGPParameterEdit3)new GPParameterClass();
+      IGPParameterEdit3 pWorkingParam = new GPParameterClass();
       pWorkingParam.DataType = new GPFeatureLayerTypeClass();
       pWorkingParam.Value = new GPFeatureLayerClass();
       pWorkingParam.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
@@ -115,7 +115,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing {
     private IGPParameterEdit3 PropMinPrecInfo() {
       // The default of 0 applies no coverage threshold, so any overlap counts.
       IGPParameterEdit3 pWorkingParam = new GPParameterClass();
-      var pWorkingValue = (IGPDouble)new GPDoubleClass();
+      IGPDouble pWorkingValue = new GPDoubleClass();
       pWorkingValue.Value = 0;
       pWorkingParam.DataType = new GPDoubleTypeClass();
       pWorkingParam.Value = (IGPValue)pWorkingValue;
@@ -127,7 +127,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing {
     }
 
     private IGPParameterEdit3 PropOutputInfo() {
-      IGPParameterEdit3 pWorkingParam = (IGPParameterEdit3)new GPParameterClass();
+      IGPParameterEdit3 pWorkingParam = new GPParameterClass();
       pWorkingParam.DataType = new GPFeatureLayerTypeClass();
       // A derived output tied to WorkLayer; no new feature class is created, and the edited input
       // layer is reported back as the result.
@@ -285,11 +285,11 @@ namespace GEOToolkitForArcGIS.Geoprocessing {
         editInfo.CalcRecStep(totalFeats);
         if (hasSelection) {
           pEnumIDs = pSelectionSet.IDs;
-          int tmpId = pEnumIDs.Next();
+          int nextId = pEnumIDs.Next();
           // -1 marks the end of the ID enumeration, so an empty set yields no feature and the loop
           // does not run.
-          if (tmpId != -1) {
-            geoFindedFeature = geoFinded.GetFeature(tmpId);
+          if (nextId != -1) {
+            geoFindedFeature = geoFinded.GetFeature(nextId);
             }
           else {
             geoFindedFeature = null;
@@ -342,9 +342,9 @@ namespace GEOToolkitForArcGIS.Geoprocessing {
             ComReleaser.ReleaseCOMObject(geoFindedFeature);
           }
           if (hasSelection) {
-            int tmpId = pEnumIDs.Next();
-            if (tmpId != -1) {
-              geoFindedFeature = geoFinded.GetFeature(tmpId);
+            int nextId = pEnumIDs.Next();
+            if (nextId != -1) {
+              geoFindedFeature = geoFinded.GetFeature(nextId);
             } else {
               geoFindedFeature = null;
             }
