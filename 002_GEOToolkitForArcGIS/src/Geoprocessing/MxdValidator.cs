@@ -223,9 +223,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
         #endregion
         private static int GetLayersCountFromMxdDocument(IMapDocument mxdDocument)
         {
-            var counter = mxdDocument.ActiveView.FocusMap.LayerCount;
-
-            return counter;
+            return mxdDocument.ActiveView.FocusMap.LayerCount;
         }
     }
 }
