@@ -30,8 +30,8 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 IArray parameters = new ESRI.ArcGIS.esriSystem.ArrayClass();
 
                 IGPParameterEdit3 gpParam = new GPParameterClass();
-                gpParam.DataType = new GPFeatureLayerTypeClass() as IGPDataType;
-                gpParam.Value = new GPFeatureLayerClass() as IGPValue;
+                gpParam.DataType = new GPFeatureLayerTypeClass();
+                gpParam.Value = new GPFeatureLayerClass();
                 gpParam.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
                 gpParam.DisplayName = "Point layer";
                 gpParam.Name = "PointFeatures";
@@ -44,8 +44,8 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
                 // pointLayerFieldName
                 gpParam = new GPParameterClass();
-                gpParam.DataType = new FieldTypeClass() as IGPDataType;
-                gpParam.Value = new FieldClass() as IGPValue;
+                gpParam.DataType = new FieldTypeClass();
+                gpParam.Value = new FieldClass();
                 gpParam.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
                 gpParam.DisplayName = "Angle field point layer";
                 gpParam.Name = "PointAngleFieldName";
@@ -59,8 +59,8 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
                 // pointLayerquery
                 gpParam = new GPParameterClass();
-                gpParam.DataType = new GPSQLExpressionTypeClass() as IGPDataType;
-                gpParam.Value = new GPSQLExpressionClass() as IGPValue;
+                gpParam.DataType = new GPSQLExpressionTypeClass();
+                gpParam.Value = new GPSQLExpressionClass();
                 gpParam.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
                 gpParam.DisplayName = "Point layer query";
                 gpParam.Name = "PointQuery";
@@ -70,8 +70,8 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
                 // buffer distance
                 gpParam = new GPParameterClass();
-                gpParam.DataType = new GPDoubleTypeClass() as IGPDataType;
-                gpParam.Value = new GPDoubleClass() as IGPValue;
+                gpParam.DataType = new GPDoubleTypeClass();
+                gpParam.Value = new GPDoubleClass();
                 gpParam.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
                 gpParam.DisplayName = "Buffer";
                 gpParam.Name = "Buffer";
@@ -81,10 +81,10 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 // lineLayers
                 gpParam = new GPParameterClass();
                 IGPMultiValueType mvLayers = new GPMultiValueTypeClass();
-                mvLayers.MemberDataType = new GPFeatureLayerTypeClass() as IGPDataType;
+                mvLayers.MemberDataType = new GPFeatureLayerTypeClass();
                 gpParam.DataType = mvLayers as IGPDataType;
                 IGPMultiValue layerValue = new GPMultiValueClass();
-                layerValue.MemberDataType = new GPFeatureLayerTypeClass() as IGPDataType;
+                layerValue.MemberDataType = new GPFeatureLayerTypeClass();
                 gpParam.Value = (IGPValue)layerValue;
                 gpParam.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
                 gpParam.DisplayName = "Line or polygon layers";
@@ -99,9 +99,9 @@ namespace GEOToolkitForArcGIS.Geoprocessing
 
                 // outFeatureclass
                 IGPParameterEdit3 paramOut = new GPParameterClass();
-                paramOut.DataType = new GPFeatureLayerTypeClass() as IGPDataType;
-                paramOut.Value = (IGPValue)new DEFeatureClassClass();
-                IGPFeatureSchema results = (IGPFeatureSchema)new GPFeatureSchemaClass();
+                paramOut.DataType = new GPFeatureLayerTypeClass();
+                paramOut.Value = new DEFeatureClassClass();
+                IGPFeatureSchema results = new GPFeatureSchemaClass();
                 IGPSchema schema = (IGPSchema)results;
                 schema.CloneDependency = true;
 
@@ -230,10 +230,10 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                 //  Check Spatial Reference
                 foreach (IFeatureClass checkFC in lineFCollection)
                 {
-                    IGeometryDef checkPointGeoDef = checkFC.Fields.get_Field(checkFC.FindField(checkFC.ShapeFieldName)).GeometryDef;
-                    IGeometryDef checkLinesGeoDef = pointFeatureClass.Fields.get_Field(pointFeatureClass.FindField(pointFeatureClass.ShapeFieldName)).GeometryDef;
+                    IGeometryDef checkLinesGeoDef = checkFC.Fields.get_Field(checkFC.FindField(checkFC.ShapeFieldName)).GeometryDef;
+                    IGeometryDef checkPointGeoDef = pointFeatureClass.Fields.get_Field(pointFeatureClass.FindField(pointFeatureClass.ShapeFieldName)).GeometryDef;
 
-                    if (checkPointGeoDef.SpatialReference.Name.ToLower() != checkLinesGeoDef.SpatialReference.Name.ToLower())
+                    if (checkLinesGeoDef.SpatialReference.Name.ToLower() != checkPointGeoDef.SpatialReference.Name.ToLower())
                     {
                         message.AddError(2, string.Format("Point and Line layer {0} have diferent Spatial Reference...", checkFC.AliasName));
                         return;
@@ -331,7 +331,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                     // The next feature is fetched only after the current one has been stored and
                     // released.
                     if (pointFeature != null)
-                        ComReleaser.ReleaseCOMObject((object)pointFeature);
+                        ComReleaser.ReleaseCOMObject(pointFeature);
 
                     if (boolIsSelectionSet)
                     {
