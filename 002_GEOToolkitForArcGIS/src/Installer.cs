@@ -33,20 +33,20 @@ namespace GEOToolkitForArcGIS
 				RegistrationServices RegAsm = new RegistrationServices();
 				RegAsm.RegisterAssembly(GetType().Assembly, AssemblyRegistrationFlags.SetCodeBase);
 
-				string folder;
-				// Also sets folder to the /p product flag for the edition whose folder was chosen.
-				string exe = "\"" + ArcGisInstallFolder(out folder) + "\\ESRIRegAsm.exe\"";
+				string product;
+				// Also sets product to the /p product flag for the edition whose folder was chosen.
+				string exe = "\"" + ArcGisInstallFolder(out product) + "\\ESRIRegAsm.exe\"";
 				string selfFile = Assembly.GetExecutingAssembly().Location;
 				// Example: " /p:Server /s" when the 64-bit ArcGIS bin folder exists, else "
 				// /p:Desktop /s".
-				string aFlags = string.Format(" {0} /s", folder);
-				string issExe = "\"" + selfFile + "\"" + aFlags;
+				string aFlags = string.Format(" {0} /s", product);
+				string arguments = "\"" + selfFile + "\"" + aFlags;
 				// Overwritten on each install; records the exact command line run.
-				using (var logStreamReader = new System.IO.StreamWriter(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "GEOToolkitForArcGISInstaller.Log")))
+				using (var logStreamWriter = new System.IO.StreamWriter(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "GEOToolkitForArcGISInstaller.Log")))
 				{
-					logStreamReader.WriteLine(string.Format("{0} {1}", exe, issExe));
+					logStreamWriter.WriteLine(string.Format("{0} {1}", exe, arguments));
 					// A nonzero exit code means the registration failed, so the install fails too.
-					int exitCode = ExecuteCommand(exe, issExe, 10000);
+					int exitCode = ExecuteCommand(exe, arguments, 10000);
 					if (exitCode != 0)
 						throw new InstallException(string.Format("ESRIRegAsm exited with code {0}", exitCode));
 				}
@@ -54,10 +54,10 @@ namespace GEOToolkitForArcGIS
             catch (Exception ex)
             {
 				// Errors are logged, then passed on, so the installer reports the failure.
-				using (var logStreamReader = new System.IO.StreamWriter(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "GEOToolkitForArcGISInstallerError.Log")))
+				using (var logStreamWriter = new System.IO.StreamWriter(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "GEOToolkitForArcGISInstallerError.Log")))
 				{
-					logStreamReader.WriteLine(string.Format("Install {0}", DateTime.Now));
-					logStreamReader.WriteLine(ex.ToString());
+					logStreamWriter.WriteLine(string.Format("Install {0}", DateTime.Now));
+					logStreamWriter.WriteLine(ex.ToString());
 				}
 				throw;
 			}
@@ -76,19 +76,19 @@ namespace GEOToolkitForArcGIS
 				RegistrationServices RegAsm = new RegistrationServices();
 				RegAsm.UnregisterAssembly(GetType().Assembly);
 
-				string folder;
-				string exe = "\"" + ArcGisInstallFolder(out folder) + "\\ESRIRegAsm.exe\"";
+				string product;
+				string exe = "\"" + ArcGisInstallFolder(out product) + "\\ESRIRegAsm.exe\"";
 				string selfFile = Assembly.GetExecutingAssembly().Location;
-				string aFlags = string.Format(" {0} /u /s", folder);
-				string issExe = "\"" + selfFile + "\"" + aFlags;
-				ExecuteCommand(exe, issExe, 10000);
+				string aFlags = string.Format(" {0} /u /s", product);
+				string arguments = "\"" + selfFile + "\"" + aFlags;
+				ExecuteCommand(exe, arguments, 10000);
 			}
             catch (Exception ex)
             {
-				using (var logStreamReader = new System.IO.StreamWriter(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "GEOToolkitForArcGISInstallerError.Log")))
+				using (var logStreamWriter = new System.IO.StreamWriter(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "GEOToolkitForArcGISInstallerError.Log")))
 				{
-					logStreamReader.WriteLine(string.Format("Uninstall {0}", DateTime.Now));
-					logStreamReader.WriteLine(ex.ToString());
+					logStreamWriter.WriteLine(string.Format("Uninstall {0}", DateTime.Now));
+					logStreamWriter.WriteLine(ex.ToString());
 				}
 			}
 		}
