@@ -94,9 +94,7 @@ namespace GEOToolkitHelperTools.GeoprocessingHelpers
         /// <param name="message"></param>
         public static void BasicUpdatefield(IRow upFeature, int upfield, object inVAl, IGPMessages message)
         {
-            IRow tmpupRow = upFeature;
-            IGPMessages tmpgpMessage = message;
-            Updatefield(ref tmpupRow, upfield, inVAl, ref tmpgpMessage);
+            Updatefield(ref upFeature, upfield, inVAl, ref message);
         }
         /// <summary>
         /// Realizē lauka datu ievietošanu
@@ -209,11 +207,10 @@ namespace GEOToolkitHelperTools.GeoprocessingHelpers
 
 
             //Create a query filter using the where clause
-            ITable sourceWorkClass = sourceTable as ITable;
 
             // Counts matches only to warn about duplicates; the extra query runs even when message
             // is null.
-            int recc = sourceWorkClass.RowCount(new QueryFilter()
+            int recc = sourceTable.RowCount(new QueryFilter()
             {
                 WhereClause = whereDC
             });
@@ -222,9 +219,7 @@ namespace GEOToolkitHelperTools.GeoprocessingHelpers
                 message.AddWarning(string.Format("\t\t... Source Table contains more than one instance of {0}. Randomly selected record will be used.", searchVal));
             }
 
-            IObject attributeObj = GetOneObject(sourceTable, whereDC);
-
-            return attributeObj;
+            return GetOneObject(sourceTable, whereDC);
         }
         
         /// <summary>
