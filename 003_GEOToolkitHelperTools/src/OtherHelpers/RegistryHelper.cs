@@ -15,8 +15,7 @@ namespace GEOToolkitHelperTools.OtherHelpers
             {
                 using (RegistryKey rg = Registry.CurrentUser.OpenSubKey(path))
                 {
-                    bool res = rg != null ? true : false;
-                    return res;
+                    return rg != null;
                 }
             }
             catch
