@@ -30,10 +30,8 @@ namespace GEOToolkitHelperTools.GeoprocessingHelpers
 
         public FieldCopyer(ref IFeatureClass sourceTable, ref IFeatureClass rezultTable) :this()
         {
-            ITable tmpSt = sourceTable as ITable;
-            ITable tmpTt = rezultTable as ITable;
-            SourceTable = tmpSt;
-            TargetTable = tmpTt;
+            SourceTable = sourceTable as ITable;
+            TargetTable = rezultTable as ITable;
         }
 
         /// <summary>
@@ -77,8 +75,8 @@ namespace GEOToolkitHelperTools.GeoprocessingHelpers
         /// <returns> Funkcijas izpildes statusu </returns>
         public FunctionRezultInfo CopyFields(IRow source, ref IRow target, ref IGPMessages message)
         {
-            string TmpSFName = string.Empty;
-            string TmpTFName = string.Empty;
+            string sourceFieldName = string.Empty;
+            string rezultFieldName = string.Empty;
 
             
            
@@ -90,8 +88,8 @@ namespace GEOToolkitHelperTools.GeoprocessingHelpers
                     // unmatched pairs are silently ignored.
                     if (!(item.SourceFieldIndex == -1) && !(item.RezultFieldIndex == -1))
                     {
-                        TmpSFName = item.SourceFieldName;
-                        TmpTFName = item.RezultFieldName;
+                        sourceFieldName = item.SourceFieldName;
+                        rezultFieldName = item.RezultFieldName;
                         // Katram laukam tiec uzsaukta Updatefield nesja Lauku mainigo vertibu.:
                         GpComonTool.UpdatefieldFunc(ref target, item.RezultFieldIndex, source.get_Value(item.SourceFieldIndex), ref message);
                     }
@@ -104,14 +102,14 @@ namespace GEOToolkitHelperTools.GeoprocessingHelpers
             }
             catch (Exception ex)
             {
-                // TmpSFName and TmpTFName hold the last pair that was attempted, so the error
+                // sourceFieldName and rezultFieldName hold the last pair that was attempted, so the error
                 // names the field pair that failed. Nothing is rolled back: fields already set on
                 // target stay set.
                 message.AddError(2, string.Format("\tError in Copy from [{0}] to [{1}] from field [{2}] to [{3}] \r\n{4}",
                     (SourceTable as IObjectClass).AliasName,
                     (TargetTable as IObjectClass).AliasName,
-                    TmpSFName,
-                    TmpTFName,
+                    sourceFieldName,
+                    rezultFieldName,
                     ex));
                 return new FunctionRezultInfo()
                 {
