@@ -35,13 +35,13 @@ namespace GEOToolkitHelperTools.OtherHelpers
             switch (path.Substring(path.Length - 3, 3))
             {
                 case "gdb":
-                    workspaceFactory = new FileGDBWorkspaceFactoryClass() as IWorkspaceFactory;
+                    workspaceFactory = new FileGDBWorkspaceFactoryClass();
                     break;
                 case "mdb":
-                    workspaceFactory = new AccessWorkspaceFactoryClass() as IWorkspaceFactory;
+                    workspaceFactory = new AccessWorkspaceFactoryClass();
                     break;
                 case "sde":
-                    workspaceFactory = new SdeWorkspaceFactoryClass() as IWorkspaceFactory;
+                    workspaceFactory = new SdeWorkspaceFactoryClass();
                     break;
                 default:
                     throw new System.IO.FileLoadException("Faila paplašinājums neatbilstošs");
