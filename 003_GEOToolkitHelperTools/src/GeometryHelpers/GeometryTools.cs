@@ -1161,7 +1161,7 @@ namespace GEOToolkitHelperTools.GeometryHelpers
                 ITopologicalOperator3 topoOperator3 = null;
                 ITopologicalOperator4 topoOperator4 = null;
                 IGeometry outputGeometry;
-                IGeometryCollection geoColl = (IGeometryCollection)new GeometryBagClass();
+                IGeometryCollection geoColl = new GeometryBagClass();
 
                 // Projection object we'll use (for x, y, z, and m, with default tolerances and resolutions).
                 var spatRefFactory = new SpatialReferenceEnvironmentClass();
@@ -1232,17 +1232,17 @@ namespace GEOToolkitHelperTools.GeometryHelpers
                 {
                     case esriGeometryType.esriGeometryPoint:
                         // Several distinct points only fit in a multipoint.
-                        topoOperator = (ITopologicalOperator)new MultipointClass();
+                        topoOperator = new MultipointClass();
                         topoOperator.ConstructUnion(geometryEnumAttribute);
                         outputGeometry = (IGeometry)topoOperator;
                         break;
                     case esriGeometryType.esriGeometryPolygon:
-                        topoOperator4 = (ITopologicalOperator4)new PolygonClass();
+                        topoOperator4 = new PolygonClass();
                         topoOperator4.ConstructUnion(geometryEnumAttribute);
                         outputGeometry = (IGeometry)topoOperator4;
                         break;
                     default:
-                        topoOperator3 = (ITopologicalOperator3)new PolylineClass();
+                        topoOperator3 = new PolylineClass();
                         topoOperator3.ConstructUnion(geometryEnumAttribute);
                         outputGeometry = (IGeometry)topoOperator3;
                         break;
@@ -1406,10 +1406,9 @@ namespace GEOToolkitHelperTools.GeometryHelpers
                         topoOperator3.Clip(envelope);
                         break;
                 }
-                var geoGeometry3 = geometry;
-                if (!(geoGeometry3.IsEmpty))
+                if (!(geometry.IsEmpty))
                 {
-                    return geoGeometry3;
+                    return geometry;
                 }
                 return null;
             }
