@@ -127,7 +127,7 @@ namespace AreaCalculator.Model
             }
 
             //Sumarize geometries - disolve
-            var geometries = RuntimePriorities.Where(elements => elements.DisolvedGeometry != null && !elements.DisolvedGeometry.IsEmpty).Select(elements => elements.DisolvedGeometry).ToArray();
+            var geometries = RuntimePriorities.Where(priorities => priorities.DisolvedGeometry != null && !priorities.DisolvedGeometry.IsEmpty).Select(priorities => priorities.DisolvedGeometry).ToArray();
 
             DisolvedGeometry = GeometryTools.ConstructUnion(geometries, geometryDef);
 
