@@ -103,7 +103,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
         }
 
         private int iterator;
-        public void ProcessRow (IFeature pFeature, ref int k, ref int l, IGPMessages message) {
+        public void ProcessRow (IFeature pFeature, ref int lineCount, ref int duplicateCount, IGPMessages message) {
              bool newLine = false;
             bool newSegLine = false;
             
@@ -165,10 +165,10 @@ namespace GEOToolkitForArcGIS.Geoprocessing
             // ProcNewLine must run before the current point is added. That way the closing feature
             // ends at the previous point, and the current row starts the new line.
             if (newLine) {
-                ProcNewLine(ref k, message);
+                ProcNewLine(ref lineCount, message);
             }
             else if (newSegLine) {
-                ProcNewLine(ref k, message, true);
+                ProcNewLine(ref lineCount, message, true);
             }
 
             if (PointCollection != null && PointCollection.PointCount > 0) {
@@ -189,9 +189,9 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                         Math.Round(PointCollection.get_Point(PointCollection.PointCount - 1).Y, 1)) < 0.001)) {
                     PointCollection.AddPoint(pPointNew);
                 } else {
-                    // l counts dropped duplicate points across the whole run. Execute reports it
-                    // once at the end.
-                    l++;
+                    // duplicateCount counts dropped duplicate points across the whole run. Execute
+                    // reports it once at the end.
+                    duplicateCount++;
                 }
                     
             }
@@ -213,18 +213,18 @@ namespace GEOToolkitForArcGIS.Geoprocessing
         }
 
         /// <summary>
-        /// ProcNewLine writes the current polyline as a feature and then starts a new empty one. k
-        /// counts stored features. Execute also calls it once after the last row to write the final
-        /// line.
+        /// ProcNewLine writes the current polyline as a feature and then starts a new empty one.
+        /// lineCount counts stored features. Execute also calls it once after the last row to write
+        /// the final line.
         /// </summary>
-        public void ProcNewLine(ref int k, IGPMessages message, bool isSegment = false) {
+        public void ProcNewLine(ref int lineCount, IGPMessages message, bool isSegment = false) {
                 IPoint pLastPoint = null;
                 if (PointCollection != null && PointCollection.PointCount > 0) {
                     // A line with a single point cannot form a polyline, so it is skipped with a
                     // warning. In that case pLastPoint stays null, and a following segment starts
                     // empty rather than from that point.
                     if (PointCollection.PointCount == 1) {
-                        message.AddWarning("Ignored line which consisted of only one point: " + k);
+                        message.AddWarning("Ignored line which consisted of only one point: " + lineCount);
                     } else {
                         //polilīnija tiek papildināta ar pēdējo nolasīto punktu, lai segmentu nerastos robs
                         pLastPoint = PointCollection.get_Point(PointCollection.PointCount - 1);
@@ -244,7 +244,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                         }
                         catch (Exception)
                         {
-                            message.AddWarning("Problems with simplify process for record: " + k);
+                            message.AddWarning("Problems with simplify process for record: " + lineCount);
                         }
                         pFeatureNew.Shape = (IGeometry) pTopoOper;
                         // Each helper's Value is written to its output field index. That index is
@@ -254,7 +254,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
                             pFeatureNew.set_Value(pFieldHelper.IdxOutput, pFieldHelper.Value);
                         }
                         pFeatureNew.Store();
-                        k++;
+                        lineCount++;
                     }
                 }
 
