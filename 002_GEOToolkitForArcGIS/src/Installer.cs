@@ -92,9 +92,9 @@ namespace GEOToolkitForArcGIS
 				}
 			}
 		}
-		public static int ExecuteCommand(string command1, string command2, int timeout)
+		public static int ExecuteCommand(string fileName, string arguments, int timeout)
 		{
-			ProcessStartInfo ProcessInfo = new ProcessStartInfo(command1, command2);
+			ProcessStartInfo ProcessInfo = new ProcessStartInfo(fileName, arguments);
 			ProcessInfo.CreateNoWindow = true;
 			ProcessInfo.UseShellExecute = false;
 
