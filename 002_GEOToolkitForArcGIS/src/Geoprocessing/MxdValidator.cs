@@ -110,7 +110,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
             // time, and any other layer type is passed over without a message.
             if(layer is IGeoFeatureLayer)
             {
-                ValidateLayers(messages, layer);
+                ValidateFeatureLayer(messages, layer);
             }
             else
             {
@@ -125,7 +125,7 @@ namespace GEOToolkitForArcGIS.Geoprocessing
             }
         }
 
-        private static void ValidateLayers(IGPMessages messages, ILayer layer)
+        private static void ValidateFeatureLayer(IGPMessages messages, ILayer layer)
         {
             var featureLayer = layer as IGeoFeatureLayer;
             // A layer that exposes fields but is not a feature layer gets an unsupported-type
